@@ -127,7 +127,7 @@ public class UNIOCtrlDefs {
 			language = Packet.byteArrayToShort_Little(result, index += 4);
 			watermark = Packet.byteArrayToShort_Little(result, index += 4);
 			dev_type = Packet.byteArrayToShort_Little(result, index += 4);
-			Array.Copy(result, index, firmware_version, 0, firmware_version.Length);
+			Array.Copy(result, index + 4, firmware_version, 0, firmware_version.Length);
 		}
 		public string toString() {
 			string tmp = string.Empty;
