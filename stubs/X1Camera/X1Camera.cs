@@ -10,7 +10,8 @@
  * with --card-mb N, a card of N MB (bounded by the disk) less the size of the files on it.
  *
  * Options (defaults): --card DIR (card) --cmd-port N (8600) --http-port N (8080) --uid UID (X1CAMERA0001)
- * --password PWD (connect password, empty) --ssid NAME (X360-CAMERA) --wifi-password PWD (12345678) --card-mb N.
+ * --password PWD (connect password; default: its current Wi-Fi password, as the app sends) --ssid NAME (X360-CAMERA)
+ * --wifi-password PWD (12345678) --card-mb N.
  * Standard input: a line "offline" tells the connected apps the camera went off line (as does shutting down).
  * One line per command it handles on standard output.
  */
@@ -67,7 +68,7 @@ public class X1Camera {
 		cmdPort = int.Parse(option("--cmd-port", "8600"));
 		httpPort = int.Parse(option("--http-port", "8080"));
 		uid = option("--uid", "X1CAMERA0001");
-		password = option("--password", "");
+		password = option("--password", null);
 		ssid = option("--ssid", "X360-CAMERA");
 		wifiPassword = option("--wifi-password", "12345678");
 		cardMb = long.Parse(option("--card-mb", "0"));
@@ -112,7 +113,7 @@ public class X1Camera {
 			return;
 		}
 		if (type == IOTYPE.AW_IOTYPE_USER_IPCAM_CONNECT) {
-			if (text(data, 0, 64) == uid && text(data, 64, 64) == password) {
+			if (text(data, 0, 64) == uid && text(data, 64, 64) == (password ?? wifiPassword)) {
 				clients[nextSid] = from;
 				send(from, IOTYPE.AW_IOTYPE_USER_IPCAM_CONNECT_SUCESS, nextSid, null);
 				log(type + " -> sid=" + nextSid++);
