@@ -317,7 +317,7 @@ public class FileLocalFragment : FileFragmentBase
             return;
         }
 
-        UIController.GetInstance().OpenShowPhotoView(isPhoto ?  ThreeDView.ThreeDType.SINGLE_PHOTO : ThreeDView.ThreeDType.SINGLE_VIDEO, fileName, fileUrl, index, false);
+        UIController.GetInstance().OpenShowPhotoView(isPhoto ?  ThreeDView.ThreeDType.TDT_SHOW_PHOTO : ThreeDView.ThreeDType.TDT_SHOW_VIDEO, fileName, fileUrl, index, false);
     }
     #endregion
 

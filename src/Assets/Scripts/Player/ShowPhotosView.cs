@@ -62,7 +62,7 @@ public class ShowPhotosView : MonoBehaviour {
             mSaveButtonImage.sprite = mShareSptire;
         } else {
             for (int i = 0; i < mShowModeDropdown.options.Count; i++) {
-                if (int.Parse (mShowModeDropdown.options[i].text) == (int) ThreeDView.ShowModeType.SMT_DEVICE_STERO) {
+                if (int.Parse (mShowModeDropdown.options[i].text) == (int) ThreeDView.ShowModeType.SMT_ONE_EYE_PANO) {
                     mShowModeDropdown.options.RemoveAt (i);
                     break;
                 }
@@ -339,7 +339,7 @@ public class ShowPhotosView : MonoBehaviour {
                 }
             }
 
-            if (int.Parse(mShowModeDropdown.options[v].text) == (int)ThreeDView.ShowModeType.SMT_DEVICE_STERO) {
+            if (int.Parse(mShowModeDropdown.options[v].text) == (int)ThreeDView.ShowModeType.SMT_ONE_EYE_PANO) {
                 mSaveTexButtonObj.SetActive (false);
                 mUIObj.SetActive (false);
             }
@@ -524,9 +524,9 @@ public class ShowPhotosView : MonoBehaviour {
     }
 
     public void OnClickUploadMedia () {
-        if (mShowModeDropdown.value != (int)ThreeDView.ShowModeType.SMT_DEVICE_STERO) {
-            mShowModeDropdown.value = (int)ThreeDView.ShowModeType.SMT_DEVICE_STERO;
-            OnShowModeChange ((int)ThreeDView.ShowModeType.SMT_DEVICE_STERO);
+        if (mShowModeDropdown.value != (int)ThreeDView.ShowModeType.SMT_ONE_EYE_PANO) {
+            mShowModeDropdown.value = (int)ThreeDView.ShowModeType.SMT_ONE_EYE_PANO;
+            OnShowModeChange ((int)ThreeDView.ShowModeType.SMT_ONE_EYE_PANO);
         }
 
         if (!CCGlobal.isOffLineMode)
@@ -574,7 +574,7 @@ public class ShowPhotosView : MonoBehaviour {
     public void VideoDirectShareAnroid() {
         string path = Application.persistentDataPath;
 
-        if (mShowModeDropdown.value == (int)ThreeDView.ShowModeType.SMT_DEVICE_STERO) {
+        if (mShowModeDropdown.value == (int)ThreeDView.ShowModeType.SMT_ONE_EYE_PANO) {
             Toast.getInstance().Show(StringRes.GetStringByName("share_3d_media"));
             mShareDialog.SetPlatformShow(true);
         } else {
@@ -624,9 +624,9 @@ public class ShowPhotosView : MonoBehaviour {
                 return;
             }
 
-            if (mShowModeDropdown.value != (int)ThreeDView.ShowModeType.SMT_DEVICE_STERO) {
-                mShowModeDropdown.value = (int)ThreeDView.ShowModeType.SMT_DEVICE_STERO;
-                OnShowModeChange ((int)ThreeDView.ShowModeType.SMT_DEVICE_STERO);
+            if (mShowModeDropdown.value != (int)ThreeDView.ShowModeType.SMT_ONE_EYE_PANO) {
+                mShowModeDropdown.value = (int)ThreeDView.ShowModeType.SMT_ONE_EYE_PANO;
+                OnShowModeChange ((int)ThreeDView.ShowModeType.SMT_ONE_EYE_PANO);
             }
 
             VideoDirectShareAnroid();
@@ -653,7 +653,7 @@ public class ShowPhotosView : MonoBehaviour {
 
         path = Application.persistentDataPath;
         
-        if (mShowModeDropdown.value == (int)ThreeDView.ShowModeType.SMT_DEVICE_STERO) {
+        if (mShowModeDropdown.value == (int)ThreeDView.ShowModeType.SMT_ONE_EYE_PANO) {
             Toast.getInstance().Show(StringRes.GetStringByName("share_3d_media"));
             mShareDialog.SetPlatformShow(true);
         } else {

@@ -172,7 +172,7 @@ public class UNDLTool : MonoBehaviour,UNDLRunnableListener {
 
 	public class HttpRequestCreator : IWebRequestCreate {
 		public WebRequest Create(Uri uri) {
-			return new HttpWebRequest(uri);
+			return WebRequest.CreateHttp(uri);
 		}
 	}
 }

@@ -19,7 +19,7 @@ public class PortraitPanel : MonoBehaviour
             UIController.GetInstance().mThreeDView.mShowModeType = ThreeDView.ShowModeType.SMT_ONED;
         }
         mTitleText.text = StringRes.GetStringByName("app_name");
-        if (UIController.GetInstance().mThreeDView.mShowModeType >= ThreeDView.ShowModeType.SMT_FISH_UP)
+        if (UIController.GetInstance().mThreeDView.mShowModeType >= ThreeDView.ShowModeType.SMT_SINGLE_Right)
         {
             SetToggleOn((int)UIController.GetInstance().mThreeDView.mShowModeType -1);
         }
@@ -48,7 +48,7 @@ public class PortraitPanel : MonoBehaviour
 
     public void OnShowModeChange(int v)
     {
-        if(v == (int)ThreeDView.ShowModeType.SMT_FISH_EYE && CCGlobal.toggleSinglecount %2 == 0)
+        if(v == (int)ThreeDView.ShowModeType.SMT_SINGLE_Left && CCGlobal.toggleSinglecount %2 == 0)
         {
             v ++;
         }

@@ -531,7 +531,7 @@ public class FileDevFragment : FileFragmentBase, UNDLToolCallbackListener
             Debug.Log("file_size = " + curFileSizeInM + " left-size = " + left + "   cha = " + (left - curFileSizeInM));
         }
 
-        UIController.GetInstance().OpenShowPhotoView(isPhoto ? ThreeDView.ThreeDType.Image : ThreeDView.ThreeDType.Video, name, path, curIndex, true);
+        UIController.GetInstance().OpenShowPhotoView(isPhoto ? ThreeDView.ThreeDType.TDT_SHOW_PHOTO : ThreeDView.ThreeDType.TDT_SHOW_VIDEO, name, path, curIndex, true);
     }
 
     private int getFileState(X1File file)

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+/**
+ * A list's data: how many rows it has; refreshing shows them through the FileItemMover under it.
+ */
+public abstract class ListAdapter : MonoBehaviour
+{
+    public abstract int getCount();
+
+    public void refreshList(bool isDownload = false)
+    {
+        GetComponentInChildren<FileItemMover>().Refresh(this, isDownload);
+    }
+}
