@@ -59,7 +59,7 @@ namespace UnityEngine.Player
                     default: Say("unknown command '" + w[0] + "'"); break;
                 }
             }
-            catch (Exception e) when (e is ArgumentException || e is FormatException || e is OverflowException || e is InvalidCastException)
+            catch (Exception e)
             {
                 Say("bad command '" + line.Trim() + "': " + e.Message);
             }

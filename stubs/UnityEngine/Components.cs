@@ -74,7 +74,8 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponentAttribute : Attribute
     {
-        public RequireComponentAttribute(Type requiredComponent) { }
+        public readonly Type type;
+        public RequireComponentAttribute(Type requiredComponent) { type = requiredComponent; }
     }
 
     [AttributeUsage(AttributeTargets.Field)]

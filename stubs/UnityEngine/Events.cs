@@ -31,15 +31,14 @@ namespace UnityEngine.Events
 
         public void RemoveListener(UnityAction<T0> call) { runtime.Remove(call); }
 
-        // Persistent listeners first (those not Off), then runtime ones, as Unity calls them; each failure is logged.
+        // Persistent listeners first (those not Off), then runtime ones, as Unity calls them; an exception goes to the caller.
         public void Invoke(T0 arg0)
         {
             var calls = new List<UnityAction<T0>>();
             for (int i = 0; i < persistent.Count; i++)
                 if (states[i] != UnityEventCallState.Off) calls.Add(persistent[i]);
             calls.AddRange(runtime);
-            foreach (UnityAction<T0> call in calls)
-                Player.Loop.Guard(() => call(arg0));
+            foreach (UnityAction<T0> call in calls) call(arg0);
         }
     }
 }
@@ -64,8 +63,10 @@ namespace UnityEngine.SceneManagement
     {
         // Builds the scene with no lifecycle running (as a scene file is read), then wakes it as Unity loads a scene:
         // Awake and OnEnable of each active object's behaviours, in hierarchy order. Start comes before the first Update.
+        // The objects of a scene loaded before are destroyed first.
         public static void LoadScene(Action build)
         {
+            foreach (GameObject old in GameObject.roots.ToArray()) Object.Destroy(old);
             GameObject.loading = true;
             try { build(); }
             finally { GameObject.loading = false; }

@@ -74,8 +74,11 @@ namespace UnityEngine
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
+        // As in Unity, the components a script requires ([RequireComponent]) come first when missing.
         public Component AddComponent(Type type)
         {
+            foreach (RequireComponentAttribute r in type.GetCustomAttributes(typeof(RequireComponentAttribute), true))
+                if (!components.Exists(x => r.type.IsInstanceOfType(x))) AddComponent(r.type);
             var c = (Component)Activator.CreateInstance(type, true);
             c.go = this;
             components.Add(c);
@@ -153,7 +156,7 @@ namespace UnityEngine
             foreach (Component c in components.ToArray())
             {
                 if (!(c is MonoBehaviour mb)) continue;
-                MethodInfo m = Reflect.Method(c.GetType(), methodName, value == null ? -1 : 1);
+                MethodInfo m = Reflect.Method(c.GetType(), methodName, value == null ? 0 : 1) ?? Reflect.Method(c.GetType(), methodName, 1);
                 if (m == null) continue;
                 received = true;
                 object[] args = m.GetParameters().Length == 0 ? new object[0] : new[] { Reflect.Convert(value, m.GetParameters()[0].ParameterType) };

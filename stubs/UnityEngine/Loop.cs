@@ -35,7 +35,9 @@ namespace UnityEngine.Player
                 Volatile.Write(ref ended, true);
             }) { IsBackground = true };
             reader.Start();
-            clock.Start();
+            quitting = focused = false;
+            Time.now = 0;
+            clock.Restart();
             double waitUntil = 0;
             while (!quitting)
             {

@@ -6,7 +6,7 @@ namespace UnityEngine
 {
     public class Object
     {
-        string mName;
+        string mName = "";
         internal bool destroyed;
 
         public virtual string name { get { return mName; } set { mName = value; } }
@@ -54,6 +54,7 @@ namespace UnityEngine
         {
             if (go == null || go.transform == this) { base.OnDestroyed(); return; }
             if (this is Behaviour b && go.activeInHierarchy) b.SetLive(false);
+            if (this is MonoBehaviour mb) Scheduler.Forget(mb);
             go.components.Remove(this);
             base.OnDestroyed();
         }
