@@ -46,12 +46,12 @@ namespace UnityEngine
         {
             type = ClassOf(className);
             args = args ?? new object[0];
-            foreach (ConstructorInfo c in type.GetConstructors())
-                if (Fits(c.GetParameters(), args))
-                {
-                    instance = Run(() => c.Invoke(Unwrap(c.GetParameters(), args)));
-                    return;
-                }
+            var c = (ConstructorInfo)Pick(type.GetConstructors(), args);
+            if (c != null)
+            {
+                instance = Run(() => c.Invoke(Unwrap(c.GetParameters(), args)));
+                return;
+            }
             throw new AndroidJavaException("java.lang.NoSuchMethodError: no constructor of " + className + " with " + args.Length + " arguments");
         }
 
@@ -102,9 +102,8 @@ namespace UnityEngine
             args = args ?? new object[1];
             if (!isStatic && instance == null) throw new AndroidJavaException("java.lang.NullPointerException: " + ClassName + "." + methodName + " called on a class");
             BindingFlags flags = BindingFlags.Public | (isStatic ? BindingFlags.Static : BindingFlags.Instance);
-            foreach (MethodInfo m in type.GetMethods(flags))
-                if (m.Name == methodName && Fits(m.GetParameters(), args))
-                    return Run(() => m.Invoke(isStatic ? null : instance, Unwrap(m.GetParameters(), args)));
+            MethodBase m = Pick(Array.FindAll(type.GetMethods(flags), x => x.Name == methodName), args);
+            if (m != null) return Run(() => m.Invoke(isStatic ? null : instance, Unwrap(m.GetParameters(), args)));
             throw new AndroidJavaException("java.lang.NoSuchMethodError: no method " + ClassName + "." + methodName + " with " + args.Length + " arguments");
         }
 
@@ -129,15 +128,25 @@ namespace UnityEngine
             throw new AndroidJavaException("java.lang.NoSuchFieldError: no field " + ClassName + "." + name);
         }
 
-        static bool Fits(ParameterInfo[] ps, object[] args)
+        // The overload with as many parameters whose types take the arguments as they are, else one they convert to.
+        static MethodBase Pick(MethodBase[] candidates, object[] args)
+        {
+            foreach (bool strict in new[] { true, false })
+                foreach (MethodBase m in candidates)
+                    if (Fits(m.GetParameters(), args, strict)) return m;
+            return null;
+        }
+
+        static bool Fits(ParameterInfo[] ps, object[] args, bool strict)
         {
             if (ps.Length != args.Length) return false;
             for (int i = 0; i < ps.Length; i++)
             {
                 object a = Java.Unwrap(args[i]);
                 Type t = ps[i].ParameterType;
-                if (a == null ? t.IsValueType : !(t.IsInstanceOfType(a) || (a is IConvertible && typeof(IConvertible).IsAssignableFrom(t)) || (a is Delegate && typeof(Delegate).IsAssignableFrom(t))))
-                    return false;
+                bool fits = a == null ? !t.IsValueType : t.IsInstanceOfType(a) || t == typeof(AndroidJavaObject);
+                if (!fits && !strict) fits = (a is IConvertible && typeof(IConvertible).IsAssignableFrom(t)) || (a is Delegate && typeof(Delegate).IsAssignableFrom(t));
+                if (!fits) return false;
             }
             return true;
         }

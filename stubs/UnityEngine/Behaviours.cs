@@ -61,6 +61,7 @@ namespace UnityEngine
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object wait;
         internal float resumeAt;
+        internal int frame;
         internal bool done;
     }
 
@@ -94,6 +95,9 @@ namespace UnityEngine
         }
 
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
+        // The frame the loop is in: a coroutine resumes after Update no sooner than the frame after it yielded.
+        internal static int frame;
+        static bool fixedPhase;
         static readonly List<Invocation> invocations = new List<Invocation>();
 
         internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
@@ -130,6 +134,7 @@ namespace UnityEngine
                 if (y is IEnumerator nested) { c.stack.Push(nested); continue; }
                 if (y is Coroutine other && other.done) continue;
                 c.wait = y;
+                c.frame = fixedPhase ? frame - 1 : frame;
                 if (y is WaitForSeconds w) c.resumeAt = Time.time + w.seconds;
                 return;
             }
@@ -146,7 +151,7 @@ namespace UnityEngine
             object w = c.wait;
             if (w is WaitForFixedUpdate) return phase == Phase.Fixed;
             if (w is WaitForEndOfFrame) return phase == Phase.EndOfFrame;
-            if (phase != Phase.Update) return false;
+            if (phase != Phase.Update || c.frame >= frame) return false;
             if (w is WaitForSeconds) return Time.time >= c.resumeAt;
             if (w is Coroutine other) return other.done;
             if (w is IDone d) return d.isDone;
@@ -155,8 +160,10 @@ namespace UnityEngine
 
         internal static void Resume(Phase phase)
         {
+            fixedPhase = phase == Phase.Fixed;
             foreach (Coroutine c in coroutines.ToArray())
                 if (!c.done && Ready(c, phase)) Step(c);
+            fixedPhase = false;
         }
 
         internal static void StopCoroutines(MonoBehaviour owner)

@@ -64,6 +64,7 @@ namespace UnityEngine.Player
             float now = (float)clock.Elapsed.TotalSeconds;
             Time.delta = Time.now == 0 && now < 0.1f ? 1f / 60 : now - Time.now;
             Time.now = now;
+            Scheduler.frame++;
             MainThread.RunPosted();
             Input.NextFrame();
             Scheduler.Resume(Scheduler.Phase.Fixed);
