@@ -35,7 +35,9 @@ namespace UnityEngine.Player
                 Volatile.Write(ref ended, true);
             }) { IsBackground = true };
             reader.Start();
-            clock.Start();
+            quitting = focused = false;
+            Time.now = 0;
+            clock.Restart();
             double waitUntil = 0;
             while (!quitting)
             {
@@ -62,6 +64,7 @@ namespace UnityEngine.Player
             float now = (float)clock.Elapsed.TotalSeconds;
             Time.delta = Time.now == 0 && now < 0.1f ? 1f / 60 : now - Time.now;
             Time.now = now;
+            Scheduler.frame++;
             MainThread.RunPosted();
             Input.NextFrame();
             Scheduler.Resume(Scheduler.Phase.Fixed);
