@@ -154,6 +154,8 @@ namespace UnityEngine.AndroidJava
         }
     }
 
+    // The game fills it through Set<T>.
+#pragma warning disable CS0649
     [JavaClass("android.net.wifi.WifiConfiguration")]
     internal class WifiConfiguration
     {
@@ -163,6 +165,7 @@ namespace UnityEngine.AndroidJava
         public BitSet allowedAuthAlgorithms = new BitSet(), allowedGroupCiphers = new BitSet(),
             allowedKeyManagement = new BitSet(), allowedPairwiseCiphers = new BitSet(), allowedProtocols = new BitSet();
     }
+#pragma warning restore CS0649
 
     [JavaClass("java.util.BitSet")]
     internal class BitSet
