@@ -237,7 +237,7 @@ public class UIController : MonoBehaviour {
             onCheckFailed(StringRes.GetStringByName("verify_device_overtime"));
             yield break;
         }
-        using (WWW www = new WWW("http://192.168.100.1/system/build.prop"))
+        using (WWW www = new WWW("http://" + Setting.DEVICE_IP + ":" + Setting.DEVICE_HTTP_PORT + "/system/build.prop"))
         {
             yield return www;
 

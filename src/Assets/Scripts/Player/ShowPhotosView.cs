@@ -375,7 +375,7 @@ public class ShowPhotosView : MonoBehaviour {
         string fileName = null;
         string thumbPath = null;
         string thumbFileName = null;
-        string uploadURL = "http://share.example/api/pano/upload_video";
+        string uploadURL = Setting.SHARE_SERVER + "/api/pano/upload_video";
 
         var form = new WWWForm ();
 
@@ -467,7 +467,7 @@ public class ShowPhotosView : MonoBehaviour {
 
     private static IEnumerator PostImage(string imagePath) {        
         string fileName = null;
-        string uploadURL = "http://share.example/api/pano/upload_pic_2";
+        string uploadURL = Setting.SHARE_SERVER + "/api/pano/upload_pic_2";
 
         var form = new WWWForm ();
 

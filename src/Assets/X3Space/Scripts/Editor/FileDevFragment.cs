@@ -320,7 +320,7 @@ public class FileDevFragment : FileFragmentBase, UNDLToolCallbackListener
     }
     private void getBaseUrl()
     {
-        baseUrl = "http://192.168.100.1:80";
+        baseUrl = "http://" + Setting.DEVICE_IP + ":" + Setting.DEVICE_HTTP_PORT;
         refreshListUrl();
         if (isLoadingLatestFile)
         {
