@@ -25,6 +25,7 @@ namespace UnityEngine.Player
      *   wait SECONDS             frames run on, no command for that long.
      *   screen                   "path: text" for each enabled Text on an active object, in hierarchy order.
      *   show OBJECT              "path: active=.. activeSelf=.. position=(..) rotation=(..) scale=(..)" (local values).
+     *   show OBJECT MEMBER       "path.MEMBER = value": the field or property `set` would set, read.
      *   quit                     Application.Quit().
      */
     internal static class Commands
@@ -54,7 +55,7 @@ namespace UnityEngine.Player
                         break;
                     case "wait": Need(w, 2); return now + Num(w[1]);
                     case "screen": PrintScreen(); break;
-                    case "show": Need(w, 2); Show(w[1]); break;
+                    case "show": Need(w, 2); if (w.Count > 2) ShowMember(w[1], w[2]); else Show(w[1]); break;
                     case "quit": Application.Quit(); break;
                     default: Say("unknown command '" + w[0] + "'"); break;
                 }
@@ -161,15 +162,11 @@ namespace UnityEngine.Player
         static void Set(string spec, string member, string value)
         {
             GameObject o = Obj(spec);
-            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
             foreach (Component c in o.components.ToArray())
             {
-                FieldInfo f = null;
-                for (Type type = c.GetType(); type != null && f == null; type = type.BaseType)
-                    f = type.GetField(member, flags | BindingFlags.DeclaredOnly);
-                if (f != null) { f.SetValue(c, Value(value, f.FieldType)); return; }
-                PropertyInfo p = c.GetType().GetProperty(member, flags);
-                if (p != null && p.CanWrite)
+                MemberInfo m = Member(c, member);
+                if (m is FieldInfo f) { f.SetValue(c, Value(value, f.FieldType)); return; }
+                if (m is PropertyInfo p && p.CanWrite)
                 {
                     object v = Value(value, p.PropertyType);
                     Loop.Guard(() => p.SetValue(c, v));
@@ -177,6 +174,33 @@ namespace UnityEngine.Player
                 }
             }
             Say("no field '" + member + "' on " + o.transform.Path());
+        }
+
+        // "path.MEMBER = value" of the first component with that field or property: what `set` sets, read back.
+        static void ShowMember(string spec, string member)
+        {
+            GameObject o = Obj(spec);
+            foreach (Component c in o.components.ToArray())
+            {
+                MemberInfo m = Member(c, member);
+                if (m == null) continue;
+                object v = m is FieldInfo f ? f.GetValue(c) : ((PropertyInfo)m).GetValue(c);
+                Debug.Write(o.transform.Path() + "." + member + " = " + Convert.ToString(v ?? "null", CultureInfo.InvariantCulture));
+                return;
+            }
+            Say("no field '" + member + "' on " + o.transform.Path());
+        }
+
+        // A field (any access, up the class chain) or else a property of the component.
+        static MemberInfo Member(Component c, string name)
+        {
+            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+            for (Type type = c.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo f = type.GetField(name, flags | BindingFlags.DeclaredOnly);
+                if (f != null) return f;
+            }
+            return c.GetType().GetProperty(name, flags);
         }
 
         static object Value(string text, Type type)
