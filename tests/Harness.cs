@@ -149,6 +149,15 @@ public sealed class StandIn : IDisposable
 
 public static class Harness
 {
+    // Wi-Fi networks (Phone.Wifi): the one the phone starts on, and the camera stand-in's (its default name and password).
+    public const string HomeWifi = "HomeNet|[WPA2-PSK-CCMP][ESS]|-60|homepass1|current";
+    public const string CameraWifi = "X360-CAMERA|[WPA2-PSK-CCMP][ESS]|-50|12345678";
+
+    // Console lines that join the camera's network as a user does (WifiSelectView lists it after the current one, the
+    // password dialog takes its password) and wait while the app finds the camera, connects and opens the preview.
+    public const string JoinCamera = "tap UIController OpenWifiSelectView\nwait 1.5\ntap WifiItem1 OnClick\n"
+        + "set PasswordInput text 12345678\ntap PasswordDialog OnClickOK\nwait 5\n";
+
     static string Meta(string key) =>
         typeof(Harness).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == key).Value;
 
