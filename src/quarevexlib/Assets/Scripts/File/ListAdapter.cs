@@ -9,6 +9,11 @@ public abstract class ListAdapter : MonoBehaviour
 
     public void refreshList(bool isDownload = false)
     {
-        GetComponentInChildren<FileItemMover>().Refresh(this, isDownload);
+        // a hidden list has no active mover; it refreshes when it shows again (OnEnable)
+        FileItemMover mover = GetComponentInChildren<FileItemMover>();
+        if (mover)
+        {
+            mover.Refresh(this, isDownload);
+        }
     }
 }
