@@ -829,7 +829,7 @@ public class ThreeDView : MonoBehaviour
             renderedCount++;
         }
 
-        while (recordThread.ThreadState == ThreadState.Running)
+        while (recordThread.IsAlive)
         {
             yield return new WaitForSeconds(0.1f);
         }
