@@ -41,13 +41,14 @@ public class UNService : MonoBehaviour {
 	}
 
 	/**
-	 * The connect view hears every message (the IQ parameters come after it has closed); the main view while it is open:
-	 * its preview answers Events.VIDEO_SEARCH_DEVICE by reopening the connect view, which would restart the connect
-	 * view's own count of searches and never show its error panel.
+	 * The connect view hears every message (the IQ parameters come after it has closed); the main view while it is open
+	 * and the app is online: its preview answers Events.VIDEO_SEARCH_DEVICE by reopening the connect view, which would
+	 * restart the connect view's own count of searches and never show its error panel, and offline would take the user
+	 * away from the phone's gallery at each search the connect view still makes.
 	 */
 	private void handOn(IOCtrlReturnMsg msg) {
 		UIController.GetInstance().mWifiConnectView.handleUNToolCallback(msg);
-		if (UIController.GetInstance().mMainView.gameObject.activeInHierarchy) {
+		if (UIController.GetInstance().mMainView.gameObject.activeInHierarchy && !CCGlobal.isOffLineMode) {
 			UIController.GetInstance().mMainView.handleUNToolCallback(msg);
 		}
 	}
