@@ -1,0 +1,173 @@
+// Issue 8, video: both players in the viewer, the fallback to the software player, the transcode to a VR MP4,
+// TestSpatia's spherical metadata and the spatial audio box (SA3D).
+using System.Diagnostics;
+using System.Globalization;
+using mpeg;
+using Xunit;
+using static Harness;
+
+public class VideoTests
+{
+    const string Media = "sdcard/DCIM/X1-DV/media/";
+    const string Offline = "wait 1\ntap WifiConnectView OnClickCancelButton\ntap WifiConnectView SetVideoOfflineState\nwait 0.5\n";
+    const string View = "UIController/ShowPhotosView/VideoView/";
+    const string SoftwarePlayer = "tap GalleryView OnClickFileTopRightButton\ntap FileOptSelectDialog OnClickVideoHardwareToggle false\n"
+        + "tap FileOptSelectDialog OnCancelClick\n";
+
+    // One viewer session on the gallery's first video: it starts, pauses, seeks with the progress bar, plays to the end
+    // and starts again from the big play button.
+    const string Session = "tap FileItem0 OnClickItem\nshow " + View + "Waiting\nwait 1.5\nshow " + View + "Waiting\nscreen\n"
+        + "show Progress value\ntap VideoView PauseListener\nwait 0.3\nshow Progress value\nshow BigPlayButton\nwait 0.5\n"
+        + "show Progress value\nset Progress value 0.8\nwait 0.1\nshow Progress value\ntap VideoView PauseListener\nwait 1\n"
+        + "show Progress value\nshow BigPlayButton\ntap VideoView PauseListener\nwait 0.5\nshow Progress value\nshow BigPlayButton\n"
+        + "show VideoView mMediaPlayerCtrl\ntap ShowPhotosView OnClickBack\nwait 0.3\n";
+
+    [Fact]
+    public void GalleryVideoPlaysPausesSeeksAndEndsOnBothPlayers()
+    {
+        using var phone = new Phone().Wifi(HomeWifi);
+        Ffmpeg("-f", "lavfi", "-i", "testsrc=size=320x160:rate=10", "-t", "3", "-pix_fmt", "yuv420p", phone.At(Media + "clip.mp4"));
+        Run run = phone.Play(Offline + Session + SoftwarePlayer + Session);
+        float[] progress = Shown(run, "Progress.value = ").Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
+        string[] waiting = Shown(run, View + "Waiting: "), big = Shown(run, View + "BigPlayButton: ");
+        Assert.Equal(new[] { "ShowPhotosView (AVProMediaPlayerCtrl)", "ShowPhotosView (IjkMediaPlayerCtrl)" }, Shown(run, "mMediaPlayerCtrl = "));
+        Assert.Equal(Str("video_hardware_info"), run.Text(0, View + "VideoHardwareInfoButton"));
+        Assert.Null(run.Text(1, View + "VideoHardwareInfoButton"));
+        for (int p = 0; p < 2; p++)
+        {
+            float[] at = progress.Skip(6 * p).ToArray();
+            Assert.StartsWith("active=True", waiting[2 * p]);              // waiting until it starts
+            Assert.StartsWith("active=False", waiting[2 * p + 1]);
+            Assert.Equal("00:01", run.Text(p, View + "ProgressGroup/CurrentTime"));
+            Assert.Equal("00:03", run.Text(p, View + "ProgressGroup/EndTime"));
+            Assert.InRange(at[0], 0.3f, 0.65f);
+            Assert.Equal(at[1], at[2]);                                      // paused
+            Assert.StartsWith("active=True", big[3 * p]);
+            Assert.Equal(0.8f, at[3]);                                       // seeked
+            Assert.Equal(1f, at[4]);                                         // the end
+            Assert.StartsWith("active=True", big[3 * p + 1]);
+            Assert.InRange(at[5], 0.05f, 0.4f);                             // again from the start
+            Assert.StartsWith("active=False", big[3 * p + 2]);
+        }
+    }
+
+    [Fact]
+    public void VideoTheHardwarePlayerCannotOpenGoesToTheSoftwarePlayer()
+    {
+        using var phone = new Phone().Wifi(HomeWifi);
+        File.WriteAllText(phone.At(Media + "broken.mp4"), "not a video");
+        Run run = phone.Play(Offline + "tap FileItem0 OnClickItem\nshow VideoView mMediaPlayerCtrl\nwait 1.5\n"
+            + "show VideoView mMediaPlayerCtrl\nshow VideoHardwareInfoButton\nshow " + View + "Waiting\n");
+        Assert.Equal(new[] { "ShowPhotosView (AVProMediaPlayerCtrl)", "ShowPhotosView (IjkMediaPlayerCtrl)" }, Shown(run, "mMediaPlayerCtrl = "));
+        Assert.StartsWith("active=False", Shown(run, View + "VideoHardwareInfoButton: ")[0]);
+        Assert.StartsWith("active=True", Shown(run, View + "Waiting: ")[0]); // the software player cannot play it either
+    }
+
+    [Fact]
+    public void TranscodeWritesTheVRVideoOnceAndCancelDeletesIt()
+    {
+        using var phone = new Phone().Wifi(HomeWifi);
+        Ffmpeg("-f", "lavfi", "-i", "testsrc=size=320x160:rate=10", "-t", "2", "-pix_fmt", "yuv420p", phone.At(Media + "clip.mp4"));
+        Ffmpeg("-f", "lavfi", "-i", "testsrc=size=160x80:rate=30", "-t", "20", "-pix_fmt", "yuv420p", phone.At(Media + "long.mp4"));
+        File.WriteAllBytes(phone.At(Media + "VR_clip_9.mp4"), new byte[0]); // an empty one left over is done again
+        const string transcode = "tap ShowPhotosView OnClickTransCodingButton\n";
+        Run run = phone.Play(Offline + "tap FileItem0 OnClickItem\nwait 1\ntap ShowPhotosView OnShowModeChange 10\n" + transcode
+            + "wait 6\nscreen\ntap ShowPhotosView OnClickBack\nwait 0.3\n" + SoftwarePlayer
+            + "tap FileItem1 OnClickItem\nwait 1\n" + transcode + "wait 2.5\nscreen\ntap MidConfirmLoadingDialog OnClickCancel\nwait 1\nscreen\n"
+            + "tap ShowPhotosView OnClickBack\nwait 0.3\ntap FileItem0 OnClickItem\nwait 1\n" + transcode + "wait 0.2\nscreen\n");
+        const string title = "UIController/MidConfirmLoadingDialog/Title", toast = "UIController/Toast/TosatTop/Text";
+        Assert.Equal(Str("transcode_succ"), run.Text(0, toast));
+        Assert.Null(run.Text(0, title));
+        string[] counting = Str("is_expansionint_video").Split("{0}");
+        string shown = run.Text(1, title);
+        Assert.True(shown.StartsWith(counting[0]) && shown.EndsWith(counting[1].Replace("{1}", "600")), shown);
+        Assert.InRange(int.Parse(shown.Substring(counting[0].Length).Split(' ')[0]), 1, 599);
+        Assert.Equal(Str("transcode_canceled"), run.Text(2, toast));
+        Assert.Equal(Str("transcode_succ"), run.Text(3, toast));      // at once, no progress
+        Assert.Null(run.Text(3, title));
+        Assert.Equal(new[] { "VR_clip_9.mp4", "clip.mp4", "long.mp4" },
+            Directory.GetFiles(phone.At(Media)).Select(Path.GetFileName).Order(StringComparer.Ordinal));
+        string probe = Ffprobe("-count_frames", "-show_entries", "stream=nb_read_frames:stream_side_data", phone.At(Media + "VR_clip_9.mp4"));
+        Assert.Contains("nb_read_frames=20", probe);
+        Assert.Contains("side_data_type=Spherical Mapping", probe);
+        Assert.Contains("projection=equirectangular", probe);
+    }
+
+    [Fact]
+    public void TestSpatiaWritesSphericalMetadataAndKeepsTheSpatialAudioBox()
+    {
+        using var phone = new Phone().Wifi(HomeWifi);
+        string plain = phone.At("plain.mp4"), input = phone.At("in.mp4"), output = phone.At("out.mp4");
+        Ffmpeg("-f", "lavfi", "-i", "testsrc=size=320x160:rate=10", "-f", "lavfi", "-i", "anullsrc=channel_layout=4.0:sample_rate=48000",
+            "-t", "1", "-pix_fmt", "yuv420p", "-c:a", "aac", plain);
+        using (var ins = new FileStream(plain, FileMode.Open))
+        using (var outs = new FileStream(input, FileMode.Create))
+        {
+            Mp4Container mp4 = Mp4Container.GetInstanceFromLoad(ins);
+            Find(mp4, Constants.TAG_MP4A).boxList.Add(Sa3d.GetInstance(4, SpatMetaUtil.SPATIAL_AUDIO_DEFAULT_METADATA));
+            mp4.Save(ins, outs);
+        }
+        phone.Play("wait 0.5\nset TestSpatia filein " + input + "\nset TestSpatia fileout " + output + "\nkey G\nwait 0.5\n");
+        string probe = Ffprobe("-show_entries", "stream=codec_type,channels:stream_side_data", output);
+        Assert.Contains("side_data_type=Spherical Mapping", probe);
+        Assert.Contains("codec_type=audio\nchannels=4", probe);
+        byte[] sa3d = Sa3dBox(input);
+        Assert.Equal(36, sa3d.Length);                                   // 4 channels: ACN 0 1 2 3
+        Assert.Equal(sa3d, Sa3dBox(output));
+    }
+
+    [Fact]
+    public void Sa3dBoxWhoseSizeDoesNotHoldItsChannelsIsRejected()
+    {
+        string path = Path.GetTempFileName();
+        try
+        {
+            foreach (uint channels in new uint[] { 4, 5 })
+            {
+                // size 36 (20 + 4 x 4), version 0, periphonic, order 1, ACN, SN3D, the channel count, channels 0 1 2 3
+                byte[] box = Be(36).Concat("SA3D\0\0"u8.ToArray()).Concat(Be(1)).Concat(new byte[2]).Concat(Be(channels))
+                    .Concat(new uint[] { 0, 1, 2, 3 }.SelectMany(Be)).ToArray();
+                File.WriteAllBytes(path, box);
+                using var fs = new FileStream(path, FileMode.Open);
+                List<Box> loaded = Container.LoadMultiple(fs, 0, fs.Length);
+                if (channels == 4) Assert.Equal(new uint[] { 0, 1, 2, 3 }, ((Sa3d)Assert.Single(loaded)).channelMap);
+                else Assert.Null(loaded);
+            }
+        }
+        finally { File.Delete(path); }
+    }
+
+    // The values the `show OBJECT MEMBER` (or the states `show OBJECT`) lines print after `start`, in order.
+    static string[] Shown(Run run, string start) => run.Out.Split('\n').Where(l => l.Contains(start))
+        .Select(l => l.Substring(l.IndexOf(start) + start.Length)).ToArray();
+
+    static byte[] Be(uint v) => BitConverter.GetBytes(v).Reverse().ToArray();
+
+    static Container Find(Container c, string name) => c.boxList.OfType<Container>()
+        .Select(b => b.name == name ? b : Find(b, name)).FirstOrDefault(b => b != null);
+
+    // The SA3D box of a file, as its bytes.
+    static byte[] Sa3dBox(string path)
+    {
+        byte[] all = File.ReadAllBytes(path);
+        int at = all.AsSpan().IndexOf("SA3D"u8) - 4;
+        Assert.True(at >= 0, "no SA3D box in " + path);
+        return all.Skip(at).Take((all[at] << 24) | (all[at + 1] << 16) | (all[at + 2] << 8) | all[at + 3]).ToArray();
+    }
+
+    static void Ffmpeg(params string[] args) => Tool("ffmpeg", new[] { "-v", "error", "-y" }.Concat(args));
+
+    static string Ffprobe(params string[] args) => Tool("ffprobe", new[] { "-v", "error", "-of", "default=nw=1" }.Concat(args));
+
+    static string Tool(string name, IEnumerable<string> args)
+    {
+        var psi = new ProcessStartInfo(name) { RedirectStandardOutput = true, RedirectStandardError = true };
+        foreach (string a in args) psi.ArgumentList.Add(a);
+        using Process p = Process.Start(psi);
+        Task<string> err = p.StandardError.ReadToEndAsync();
+        string output = p.StandardOutput.ReadToEnd();
+        p.WaitForExit();
+        Assert.True(p.ExitCode == 0, name + ": " + err.Result);
+        return output;
+    }
+}
