@@ -106,7 +106,7 @@ static class Scene
         Transform t = v.transform;
         v.mConnectingObj = Make(t, "Connecting");
         v.mConnectingText = Label(v.mConnectingObj.transform, "ConnectingText");
-        v.mCancelButtonObj = Control<Button>(v.mConnectingObj.transform, "CancelButton").gameObject;
+        v.mCancelButtonObj = Make(v.mConnectingObj.transform, "CancelButton");
         v.mConnectErrorObj = Hide(Make(t, "ConnectError"));
         v.mTitleText = Label(v.mConnectErrorObj.transform, "Title");
         v.mHelpText = Label(v.mConnectErrorObj.transform, "Help");
@@ -227,7 +227,7 @@ static class Scene
             Label(p.mSwitchToggles[i].transform, "Text");
         }
         Transform lanStateRoot = Make(p.mStatePanelObj.transform, "StatePanelRoot").transform;
-        p.mBackButtonObj = Control<Button>(p.transform, "BackButton").gameObject;
+        p.mBackButtonObj = Make(p.transform, "BackButton");
         Label(p.mBackButtonObj.transform, "Text");
 
         v.mPreviewRootTrans = new[] { porPreviewRoot, lanPreviewRoot };
@@ -339,9 +339,9 @@ static class Scene
 
         FileOptSelectDialog d = v.mFileOptSelectDialog = Hide(Add<FileOptSelectDialog>(t, "FileOptSelectDialog"));
         d.mDeleteText = Label(d.transform, "DeleteText");
-        d.mDownLoadButton = Control<Button>(d.transform, "DownLoadButton").gameObject;
+        d.mDownLoadButton = Make(d.transform, "DownLoadButton");
         d.mDownloadText = Label(d.mDownLoadButton.transform, "Text");
-        d.mShareButton = Control<Button>(d.transform, "ShareButton").gameObject;
+        d.mShareButton = Make(d.transform, "ShareButton");
         d.mShareText = Label(d.mShareButton.transform, "Text");
         d.mVideoHardwareToggle = Control<Toggle>(d.transform, "VideoHardwareToggle");
         d.mHardwareText = Label(d.mVideoHardwareToggle.transform, "Text");
@@ -366,7 +366,7 @@ static class Scene
             item.mVideoTag = Make(r, "VideoTag");
             item.mDownloadImage = Make(r, "DownloadImage");
             item.mSelectToggle = Control<Toggle>(r, "SelectToggle");
-            item.mDownLoadButton = Control<Button>(r, "DownLoadButton").gameObject;
+            item.mDownLoadButton = Make(r, "DownLoadButton");
         }
         return empty;
     }
