@@ -17,6 +17,7 @@ static class Scene
     public static void Build()
     {
         new GameObject("PiMessage", typeof(PiMessage));
+        // off until the connect view first opens and turns it on (starting the net client)
         new GameObject("UNService", typeof(UNService)).GetComponent<UNService>().enabled = false;
         new GameObject("UNTool", typeof(UNTool));
         new GameObject("UNDLTool", typeof(UNDLTool));
@@ -41,6 +42,7 @@ static class Scene
         ui.mShareDialog = ui.mShowPhotosView.mShareDialog;
         ui.mEditorDialog = BuildEditorDialog(t);
         ui.mMidDialog = BuildMidDialog(t);
+        // the toast's top and bottom panels (its animations TosatTop and TosatButtom show one of them)
         Toast toast = Add<Toast>(t, "Toast", typeof(Animation));
         toast.mTitle = new[] { Label(Make(toast.transform, "TosatTop").transform, "Text"), Label(Make(toast.transform, "TosatButtom").transform, "Text") };
 
