@@ -242,9 +242,10 @@ static class Scene
     {
         OptRecordFragment f = Add<OptRecordFragment>(parent, "OptRecordFragment");
         Transform t = f.transform;
-        f.mToggleNormal = Control<Toggle>(t, "Normal");
-        f.mToggleLoop = Control<Toggle>(t, "Loop");
-        f.mToggleSlow = Control<Toggle>(t, "Slow");
+        ToggleGroup modes = f.gameObject.AddComponent<ToggleGroup>();
+        f.mToggleNormal = Choice(t, "Normal", modes, f.OnClickToggleNormal);
+        f.mToggleLoop = Choice(t, "Loop", modes, f.OnClickToggleLoop);
+        f.mToggleSlow = Choice(t, "Slow", modes, f.OnClickToggleSlow);
         labels = new[] { Label(f.mToggleNormal.transform, "Text"), Label(f.mToggleLoop.transform, "Text"), Label(f.mToggleSlow.transform, "Text") };
         f.mSliderRecode = NewSlider(t, 6);
         f.mSliderRecode.onValueChanged.AddPersistentListener(f.OnStopTrackingTouch);
@@ -260,10 +261,11 @@ static class Scene
     {
         OptCaptureFragment f = Add<OptCaptureFragment>(parent, "OptCaptureFragment");
         Transform t = f.transform;
-        f.mToggleNormal = Control<Toggle>(t, "Normal");
-        f.mToggleTiming = Control<Toggle>(t, "Timing");
-        f.mToggleLapse = Control<Toggle>(t, "Lapse");
-        f.mToggleAuto = Control<Toggle>(t, "Auto");
+        ToggleGroup modes = f.gameObject.AddComponent<ToggleGroup>();
+        f.mToggleNormal = Choice(t, "Normal", modes, f.OnClickToggleNormal);
+        f.mToggleTiming = Choice(t, "Timing", modes, f.OnClickToggleTiming);
+        f.mToggleLapse = Choice(t, "Lapse", modes, f.OnClickToggleLapse);
+        f.mToggleAuto = Choice(t, "Auto", modes, f.OnClickToggleAuto);
         labels = new[] { Label(f.mToggleNormal.transform, "Text"), Label(f.mToggleTiming.transform, "Text"),
             Label(f.mToggleLapse.transform, "Text"), Label(f.mToggleAuto.transform, "Text") };
         f.mSlider = NewSlider(t, 5);
@@ -276,6 +278,16 @@ static class Scene
         f.drawable_lapse = Art("lapse");
         f.drawable_lapse_lan = Art("lapse_lan");
         return f;
+    }
+
+    // A fragment's mode toggle: one of a group, Normal on at start; the fragment hears when the user turns one on.
+    static Toggle Choice(Transform parent, string name, ToggleGroup group, Action chosen)
+    {
+        Toggle toggle = Control<Toggle>(parent, name);
+        toggle.isOn = name == "Normal";
+        toggle.group = group;
+        toggle.onValueChanged.AddPersistentListener(on => { if (on) chosen(); });
+        return toggle;
     }
 
     // A panel's show-mode toggles: one per mode it offers (1-7 and VR), the single-eye one alternating left and right.

@@ -79,6 +79,13 @@ namespace UnityEngine.AndroidJava
         public WifiInfo getConnectionInfo()
         {
             WifiConfiguration current = configured.Find(c => c.networkId == currentId);
+            // a network gone out of reach (its line left wifi.txt: the camera turned off) drops the phone, as Android does
+            if (current != null && !ReadNetworks(out _).Exists(n => "\"" + n.SSID + "\"" == current.SSID))
+            {
+                Debug.Log("Wi-Fi: lost " + current.SSID);
+                currentId = -1;
+                current = null;
+            }
             return new WifiInfo(current == null ? "<unknown ssid>" : current.SSID, currentId);
         }
 
