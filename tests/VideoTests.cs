@@ -14,32 +14,27 @@ public class VideoTests
     const string SoftwarePlayer = "tap GalleryView OnClickFileTopRightButton\ntap FileOptSelectDialog OnClickVideoHardwareToggle false\n"
         + "tap FileOptSelectDialog OnCancelClick\n";
 
-    // One viewer session on the gallery's first video: it starts, pauses, seeks with the progress bar, plays to the end
-    // and starts again from the big play button.
-    const string Session = "tap FileItem0 OnClickItem\nshow " + View + "Waiting\nwait 1.5\nshow " + View + "Waiting\nscreen\n"
-        + "show Progress value\ntap VideoView PauseListener\nwait 0.3\nshow Progress value\nshow BigPlayButton\nwait 0.5\n"
-        + "show Progress value\nset Progress value 0.8\nwait 0.1\nshow Progress value\ntap VideoView PauseListener\nwait 1\n"
-        + "show Progress value\nshow BigPlayButton\ntap VideoView PauseListener\nwait 0.5\nshow Progress value\nshow BigPlayButton\n"
-        + "show VideoView mMediaPlayerCtrl\ntap ShowPhotosView OnClickBack\nwait 0.3\n";
+    // The viewer opens the list's first video and waits while it starts; after what a test does, back to the list.
+    const string Open = "tap FileItem0 OnClickItem\nshow " + View + "Waiting\nwait 1.5\nshow " + View + "Waiting\nscreen\n";
+    const string Back = "show VideoView mMediaPlayerCtrl\ntap ShowPhotosView OnClickBack\nwait 0.3\n";
 
     [Fact]
     public void GalleryVideoPlaysPausesSeeksAndEndsOnBothPlayers()
     {
         using var phone = new Phone().Wifi(HomeWifi);
-        Ffmpeg("-f", "lavfi", "-i", "testsrc=size=320x160:rate=10", "-t", "3", "-pix_fmt", "yuv420p", phone.At(Media + "clip.mp4"));
-        Run run = phone.Play(Offline + Session + SoftwarePlayer + Session);
+        Video("320x160", 10, 3, phone.At(Media + "clip.mp4"));
+        // pause, seek with the progress bar, play to the end, start again from the big play button
+        const string session = Open + "show Progress value\ntap VideoView PauseListener\nwait 0.3\nshow Progress value\n"
+            + "show BigPlayButton\nwait 0.5\nshow Progress value\nset Progress value 0.8\nwait 0.1\nshow Progress value\n"
+            + "tap VideoView PauseListener\nwait 1\nshow Progress value\nshow BigPlayButton\ntap VideoView PauseListener\nwait 0.5\n"
+            + "show Progress value\nshow BigPlayButton\n" + Back;
+        Run run = phone.Play(Offline + session + SoftwarePlayer + session);
+        Started(run);
         float[] progress = Shown(run, "Progress.value = ").Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
-        string[] waiting = Shown(run, View + "Waiting: "), big = Shown(run, View + "BigPlayButton: ");
-        Assert.Equal(new[] { "ShowPhotosView (AVProMediaPlayerCtrl)", "ShowPhotosView (IjkMediaPlayerCtrl)" }, Shown(run, "mMediaPlayerCtrl = "));
-        Assert.Equal(Str("video_hardware_info"), run.Text(0, View + "VideoHardwareInfoButton"));
-        Assert.Null(run.Text(1, View + "VideoHardwareInfoButton"));
+        string[] big = Shown(run, View + "BigPlayButton: ");
         for (int p = 0; p < 2; p++)
         {
             float[] at = progress.Skip(6 * p).ToArray();
-            Assert.StartsWith("active=True", waiting[2 * p]);              // waiting until it starts
-            Assert.StartsWith("active=False", waiting[2 * p + 1]);
-            Assert.Equal("00:01", run.Text(p, View + "ProgressGroup/CurrentTime"));
-            Assert.Equal("00:03", run.Text(p, View + "ProgressGroup/EndTime"));
             Assert.InRange(at[0], 0.3f, 0.65f);
             Assert.Equal(at[1], at[2]);                                      // paused
             Assert.StartsWith("active=True", big[3 * p]);
@@ -48,6 +43,34 @@ public class VideoTests
             Assert.StartsWith("active=True", big[3 * p + 1]);
             Assert.InRange(at[5], 0.05f, 0.4f);                             // again from the start
             Assert.StartsWith("active=False", big[3 * p + 2]);
+        }
+    }
+
+    [Fact]
+    public void CardVideoPlaysOnBothPlayers()
+    {
+        using var camera = StandIn.Camera();
+        using var phone = new Phone().Wifi(HomeWifi, CameraWifi);
+        string video = Path.Combine(camera.Dir, "mnt", "extsd", "video");
+        Directory.CreateDirectory(video);
+        Video("320x160", 10, 3, Path.Combine(video, "V1.mp4"));
+        Run run = phone.Play(JoinCamera + "tap MainView OpenGalleryView\nwait 2\n" + Open + Back + SoftwarePlayer + Open + Back, camera.Prefs);
+        Started(run);
+        Assert.Contains("GET /mnt/extsd/video/V1.mp4", camera.Log);      // from the card
+    }
+
+    // Each of the two sessions started a video and showed its time, the first on the hardware player, the second on
+    // the software player.
+    static void Started(Run run)
+    {
+        Assert.Equal(new[] { "ShowPhotosView (AVProMediaPlayerCtrl)", "ShowPhotosView (IjkMediaPlayerCtrl)" }, Shown(run, "mMediaPlayerCtrl = "));
+        Assert.Equal(Str("video_hardware_info"), run.Text(0, View + "VideoHardwareInfoButton"));
+        Assert.Null(run.Text(1, View + "VideoHardwareInfoButton"));
+        Assert.Equal(new[] { "True", "False", "True", "False" }, Shown(run, View + "Waiting: active=").Select(s => s.Split(' ')[0]));
+        for (int p = 0; p < 2; p++)
+        {
+            Assert.Equal("00:01", run.Text(p, View + "ProgressGroup/CurrentTime"));
+            Assert.Equal("00:03", run.Text(p, View + "ProgressGroup/EndTime"));
         }
     }
 
@@ -67,8 +90,8 @@ public class VideoTests
     public void TranscodeWritesTheVRVideoOnceAndCancelDeletesIt()
     {
         using var phone = new Phone().Wifi(HomeWifi);
-        Ffmpeg("-f", "lavfi", "-i", "testsrc=size=320x160:rate=10", "-t", "2", "-pix_fmt", "yuv420p", phone.At(Media + "clip.mp4"));
-        Ffmpeg("-f", "lavfi", "-i", "testsrc=size=160x80:rate=30", "-t", "20", "-pix_fmt", "yuv420p", phone.At(Media + "long.mp4"));
+        Video("320x160", 10, 2, phone.At(Media + "clip.mp4"));
+        Video("160x80", 30, 20, phone.At(Media + "long.mp4"));
         File.WriteAllBytes(phone.At(Media + "VR_clip_9.mp4"), new byte[0]); // an empty one left over is done again
         const string transcode = "tap ShowPhotosView OnClickTransCodingButton\n";
         Run run = phone.Play(Offline + "tap FileItem0 OnClickItem\nwait 1\ntap ShowPhotosView OnShowModeChange 10\n" + transcode
@@ -154,6 +177,10 @@ public class VideoTests
         Assert.True(at >= 0, "no SA3D box in " + path);
         return all.Skip(at).Take((all[at] << 24) | (all[at + 1] << 16) | (all[at + 2] << 8) | all[at + 3]).ToArray();
     }
+
+    // A test video of that size, frames a second and length.
+    static void Video(string size, int rate, int seconds, string path) =>
+        Ffmpeg("-f", "lavfi", "-i", $"testsrc=size={size}:rate={rate}", "-t", seconds.ToString(), "-pix_fmt", "yuv420p", path);
 
     static void Ffmpeg(params string[] args) => Tool("ffmpeg", new[] { "-v", "error", "-y" }.Concat(args));
 
