@@ -69,10 +69,10 @@ public class CameraTests
     public void ACameraThatNeverAnswersLeadsToTheErrorPanelAndRefreshSearchesAgain()
     {
         using var phone = new Phone().Wifi(HomeWifi);
-        Run run = phone.Play("show ConnectError\nwait 7.5\nshow ConnectError\ntap WifiConnectView OnClickRefreshButton\nshow ConnectError\nquit");
-        Assert.Equal(new[] { "False", "True", "False" }, Shown(run, "UIController/WifiConnectView/ConnectError"));
-        string[] counts = run.Out.Split('\n').Where(l => l.StartsWith("searchDevCount is ==")).ToArray();
-        Assert.Equal("searchDevCount is ==5", counts.SkipWhile(l => !l.EndsWith("==4")).ElementAt(1)); // the fifth gives up
+        Run run = phone.Play("show ConnectError\nwait 4\nshow ConnectError\nwait 3.5\nshow ConnectError\n"
+            + "tap WifiConnectView OnClickRefreshButton\nshow ConnectError\nquit");
+        Assert.Equal(new[] { "False", "False", "True", "False" }, Shown(run, "UIController/WifiConnectView/ConnectError"));
+        Assert.Contains("searchDevCount is ==5", run.Out.Split("> show ConnectError")[2]); // the search past SEARCH_MX_COUNT gives up
         Assert.Equal("searchDevCount is ==1", run.Out.Split("OnClickRefreshButton")[1].Split('\n').First(l => l.StartsWith("searchDevCount")));
     }
 
