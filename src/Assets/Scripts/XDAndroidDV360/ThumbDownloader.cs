@@ -155,7 +155,7 @@ public class ThumbDownloader : MonoBehaviour {
 
 				string pr = @"file://C:\Users\devuser\AppData\LocalLow\ExampleStudio\XDV360\X1-DV\F3J9A9NE4E6RUH6PSFZ1\thumb\20160319_110630A.bmp";
 
-				using(WWW www = new WWW(pr)){
+				using(WWW www = new WWW(url)){
 					
 					yield return www;
 
