@@ -593,7 +593,7 @@ public class FileDevFragment : FileFragmentBase, UNDLToolCallbackListener
             AndroidJavaObject jo = new AndroidJavaClass("com.unity3d.player.UnityPlayer").GetStatic<AndroidJavaObject>("currentActivity");
             AndroidJavaObject sMediaScanner = new AndroidJavaObject("com.pi.xdv360.mediascanner.DelNoMediaFilter", jo, Application.bundleIdentifier);
             sMediaScanner.Call("DelFilter");
-            sMediaScanner.Call("Scan", CCGlobal.MEDIA_DIR + fileName);
+            sMediaScanner.Call("Scan", CCGlobal.MEDIA_DIR + "/" + fileName);
             Debug.LogError("deviceModel: " + SystemInfo.deviceModel);
             if (SystemInfo.deviceModel.Contains("OPPO") || SystemInfo.deviceModel.Contains("MI"))
             {
