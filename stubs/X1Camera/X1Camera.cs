@@ -7,11 +7,12 @@
  * Files: HTTP on 127.0.0.1:http-port, GET/HEAD of the card's files by path (/mnt/extsd/...), with Range.
  * The card: DIR/mnt/extsd (missing: no card), videos in video/ (thumbnails in video/.thumb/NAME.bmp), photos in photo/,
  * the IQ parameters (the lens UV text) in DIR/mnt/extsd/iqparam.txt. Capacity in MB from the card folder's disk, or,
- * with --card-mb N, a card of N MB (bounded by the disk) less the size of the files on it.
+ * with --card-mb N, a card of N MB (bounded by the disk) less the size of the files on it. --kbps N sends the files at
+ * N KB/s, as over the camera's Wi-Fi (default: as fast as loopback goes).
  *
  * Options (defaults): --card DIR (card) --cmd-port N (8600) --http-port N (8080) --uid UID (X1CAMERA0001)
  * --password PWD (connect password; default: its current Wi-Fi password, as the app sends) --ssid NAME (X360-CAMERA)
- * --wifi-password PWD (12345678) --card-mb N.
+ * --wifi-password PWD (12345678) --card-mb N --kbps N.
  * Standard input: a line "offline" tells the connected apps the camera went off line (as does shutting down).
  * One line per command it handles on standard output.
  */
@@ -45,6 +46,8 @@ public class X1Camera {
 	private string wifiPassword;
 	private readonly int cmdPort, httpPort;
 	private readonly long cardMb;
+	/** bytes a second the files go out at; 0 unlimited */
+	private static long rate;
 	/** AW_cdr_net_config's int fields: 17 language (2 English), 19 dev_type (3 X1-DV) */
 	private readonly int[] config = new int[CONFIG_FIELDS];
 	private readonly Dictionary<int, IPEndPoint> clients = new Dictionary<int, IPEndPoint>();
@@ -72,6 +75,7 @@ public class X1Camera {
 		ssid = option("--ssid", "X360-CAMERA");
 		wifiPassword = option("--wifi-password", "12345678");
 		cardMb = long.Parse(option("--card-mb", "0"));
+		rate = long.Parse(option("--kbps", "0")) * 1024;
 		config[17] = 2;
 		config[19] = 3;
 	}
@@ -419,6 +423,9 @@ public class X1Camera {
 				int n = stream.Read(buffer, 0, (int) Math.Min(buffer.Length, left));
 				response.OutputStream.Write(buffer, 0, n);
 				left -= n;
+				if (rate > 0) {
+					Thread.Sleep((int) (n * 1000L / rate));
+				}
 			}
 		}
 	}
