@@ -18,6 +18,13 @@ public sealed record Run(string Out, TimeSpan Took)
         return blocks[n + 1].Split('\n').TakeWhile(l => !l.StartsWith("> ")).ToArray();
     }
 
+    // What the n-th `show OBJECT MEMBER` of that path and member printed ("path.MEMBER = value"), n from 0; null if none.
+    public string Shown(string member, int n = 0)
+    {
+        string line = Out.Split('\n').Where(l => l.StartsWith(member + " = ")).ElementAtOrDefault(n);
+        return line?.Substring(member.Length + 3);
+    }
+
     // The text a `screen` shows on the object at that path (from a root), or null when it shows none there.
     public string Text(int screen, string path)
     {
@@ -50,13 +57,24 @@ public sealed class Phone : IDisposable
     // Every setting points at 127.0.0.1 (ports nobody listens on unless `prefs` name a stand-in's); `prefs` come later and win.
     public Run Play(string input, params string[] prefs) => Play(input, TimeSpan.FromSeconds(90), prefs);
 
-    public Run Play(string input, TimeSpan timeout, params string[] prefs)
+    public Run Play(string input, TimeSpan timeout, params string[] prefs) => Play(input, null, timeout, prefs);
+
+    // `seen` hears each line the Player prints as it comes, for a test that acts beside the app at a point of the run.
+    public Run Play(string input, Action<string> seen, TimeSpan timeout, params string[] prefs)
     {
         var args = new List<string> { "--phone", Root };
         foreach (string pref in Harness.Loopback().Concat(prefs)) args.AddRange(new[] { "--pref", pref });
         using Process p = Harness.Start(Harness.Built("Player"), args);
         var clock = Stopwatch.StartNew();
-        Task<string> stdout = p.StandardOutput.ReadToEndAsync(), stderr = p.StandardError.ReadToEndAsync();
+        var stdout = new StringBuilder();
+        p.OutputDataReceived += (_, e) =>
+        {
+            if (e.Data == null) return;
+            stdout.Append(e.Data).Append('\n');
+            seen?.Invoke(e.Data);
+        };
+        p.BeginOutputReadLine();
+        Task<string> stderr = p.StandardError.ReadToEndAsync();
         try
         {
             p.StandardInput.Write(input.Replace("\r", "").TrimEnd('\n') + "\n");
@@ -66,7 +84,7 @@ public sealed class Phone : IDisposable
         if (!p.WaitForExit(timeout)) p.Kill(true);
         p.WaitForExit();
         string err = stderr.Result;
-        return new Run(stdout.Result.Replace("\r", "") + (err.Length > 0 ? "stderr:\n" + err : ""), clock.Elapsed);
+        return new Run(stdout.ToString() + (err.Length > 0 ? "stderr:\n" + err : ""), clock.Elapsed);
     }
 
     public void Dispose()

@@ -26,6 +26,7 @@ namespace UnityEngine.Player
      *   screen                   "path: text" for each enabled Text on an active object, in hierarchy order.
      *   show OBJECT              "path: active=.. activeSelf=.. position=(..) rotation=(..) scale=(..)" (local values).
      *   show OBJECT MEMBER       "path.MEMBER = value": the field or property `set` would set, read.
+     *   show OBJECT METHOD [ARG] "path.METHOD(ARG) = value": what METHOD, called as `tap` calls it, answers.
      *   quit                     Application.Quit().
      */
     internal static class Commands
@@ -55,7 +56,7 @@ namespace UnityEngine.Player
                         break;
                     case "wait": Need(w, 2); return now + Num(w[1]);
                     case "screen": PrintScreen(); break;
-                    case "show": Need(w, 2); if (w.Count > 2) ShowMember(w[1], w[2]); else Show(w[1]); break;
+                    case "show": Need(w, 2); if (w.Count > 2) ShowMember(w[1], w[2], w.Count > 3 ? string.Join(" ", w.GetRange(3, w.Count - 3)) : null); else Show(w[1]); break;
                     case "quit": Application.Quit(); break;
                     default: Say("unknown command '" + w[0] + "'"); break;
                 }
@@ -142,6 +143,13 @@ namespace UnityEngine.Player
                     return;
                 }
             }
+            if (!Call(o, method, arg, out _)) Say("no method '" + method + "' on " + path);
+        }
+
+        // Calls METHOD (any access) of the first component of o that has it, with ARG converted or without; false if none has it.
+        static bool Call(GameObject o, string method, string arg, out object answer)
+        {
+            answer = null;
             foreach (Component c in o.components.ToArray())
                 for (Type type = c.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
                     foreach (MethodInfo m in type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
@@ -153,10 +161,12 @@ namespace UnityEngine.Player
                         var args = new object[ps.Length];
                         for (int i = 0; i < ps.Length; i++) args[i] = ps[i].IsOptional ? ps[i].DefaultValue : null;
                         if (arg != null) args[0] = Value(arg, ps[0].ParameterType);
-                        Loop.Guard(() => m.Invoke(c, args));
-                        return;
+                        object result = null;
+                        Loop.Guard(() => result = m.Invoke(c, args));
+                        answer = result;
+                        return true;
                     }
-            Say("no method '" + method + "' on " + path);
+            return false;
         }
 
         static void Set(string spec, string member, string value)
@@ -177,18 +187,21 @@ namespace UnityEngine.Player
         }
 
         // "path.MEMBER = value" of the first component with that field or property: what `set` sets, read back.
-        static void ShowMember(string spec, string member)
+        // Else "path.METHOD(ARG) = answer" of a method called as `tap` calls it.
+        static void ShowMember(string spec, string member, string arg)
         {
             GameObject o = Obj(spec);
             foreach (Component c in o.components.ToArray())
             {
-                MemberInfo m = Member(c, member);
+                MemberInfo m = arg == null ? Member(c, member) : null;
                 if (m == null) continue;
                 object v = m is FieldInfo f ? f.GetValue(c) : ((PropertyInfo)m).GetValue(c);
                 Debug.Write(o.transform.Path() + "." + member + " = " + Convert.ToString(v ?? "null", CultureInfo.InvariantCulture));
                 return;
             }
-            Say("no field '" + member + "' on " + o.transform.Path());
+            if (Call(o, member, arg, out object answer))
+                Debug.Write(o.transform.Path() + "." + member + "(" + arg + ") = " + Convert.ToString(answer ?? "null", CultureInfo.InvariantCulture));
+            else Say("no field or method '" + member + "' on " + o.transform.Path());
         }
 
         // A field (any access, up the class chain) or else a property of the component.
