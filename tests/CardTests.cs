@@ -5,7 +5,8 @@ using static Harness;
 
 public class CardTests
 {
-    const string Tab = "UIController/MainView/GalleryView/FileDevFragment/", Toast = "UIController/Toast/TosatTop/Text";
+    const string Fragment = "UIController/MainView/GalleryView/FileDevFragment", Tab = Fragment + "/";
+    const string Toast = "UIController/Toast/TosatTop/Text", Count = Fragment + ".getCount()";
     const string Gallery = JoinCamera + "tap MainView OpenGalleryView\nwait 2\n";
     // the phone's folders for the camera's files (CCGlobal): MEDIA_DIR, and DOWNLOAD_DIR and THUMB_DIR of the camera's uid
     const string Media = "sdcard/DCIM/X1-DV/media/", Cache = "sdcard/DCIM/X1-DV/X1CAMERA0001/download/";
@@ -36,6 +37,7 @@ public class CardTests
         return file;
     }
 
+    // The index of the camera's first (or last) log line starting so; -1 if none.
     static int Line(StandIn camera, string start, bool last = false)
     {
         string[] lines = camera.Log.Split('\n');
@@ -57,7 +59,7 @@ public class CardTests
             line => { if (line == "> screen") files.ForEach(File.Delete); }, TimeSpan.FromSeconds(90), camera.Prefs);
         Assert.Equal(Str("mmsize_left") + "1.00GB " + Str("mmsize_total") + "2.00GB", run.Text(0, Tab + "CapacityText"));
         Assert.Equal("0.5", run.Shown(Tab + "Slider.value"));
-        Assert.Equal("44", run.Shown("UIController/MainView/GalleryView/FileDevFragment.getCount()"));
+        Assert.Equal("44", run.Shown(Count));
         Assert.Equal(new[] { "B.mp4 0.14MB", "A.mp4 1024.00MB", "C.jpg 0.05MB", "D.jpg 0.02MB", "P39.jpg 0.00MB" },
             Enumerable.Range(0, 5).Select(i => run.Text(0, Row(i) + "Title") + " " + run.Text(0, Row(i) + "Desc")));
         Assert.Null(run.Text(0, Tab + "EmptyView/Text"));
@@ -93,7 +95,8 @@ public class CardTests
         using var camera = StandIn.Camera();
         using var phone = new Phone();
         Thumb(camera, "A");
-        string ask = "show ThumbDownloader GetTextureFormName http://127.0.0.1:" + camera.Prefs[2].Split('=')[1] + "/mnt/extsd/video/.thumb/A.bmp\n";
+        string port = camera.Prefs.First(p => p.StartsWith("device_http_port=")).Split('=')[1];
+        string ask = "show ThumbDownloader GetTextureFormName http://127.0.0.1:" + port + "/mnt/extsd/video/.thumb/A.bmp\n";
         Run run = phone.Play(ask + "wait 1\n" + ask, camera.Prefs);
         string[] answers = run.Out.Split('\n').Where(l => l.StartsWith("ThumbDownloader.GetTextureFormName(")).ToArray();
         Assert.Equal(2, answers.Length);
@@ -111,12 +114,13 @@ public class CardTests
         Put(camera, "video/A.mp4", 2 << 20, 2);
         Put(camera, "video/Big.mp4", 1L << 42, 1);
         Run run = phone.Play(Gallery + "tap FileItem1 OnClickDownloadButton\nscreen\n"
-            + "tap FileItem0 OnClickDownloadButton\nwait 1\nscreen\ntap MainView OpenSettingView\nscreen\nwait 5\nscreen", camera.Prefs);
+            + "tap FileItem0 OnClickDownloadButton\nwait 1\nscreen\ntap MainView OpenSettingView\ntap MainView OpenPreviewView\n"
+            + "tap GalleryView OpenPhoneView\nscreen\nshow FileDevFragment\nwait 5\nscreen", camera.Prefs);
         Assert.Equal(Str("big_file_storage_notenougth_download_fail"), run.Text(0, Toast));
         string progress = Regex.Escape(Str("file_downloading_in_progress")).Replace(@"\{0}", @"\d{1,2}");
         Assert.Matches("^2.00MB" + progress + "$", run.Text(1, Row(0) + "Desc"));
         Assert.Equal(Str("file_download_no_opt"), run.Text(2, Toast));
-        Assert.Equal("A.mp4", run.Text(2, Row(0) + "Title"));
+        Assert.Contains(Fragment + ": active=True", run.Out);
         Assert.Equal(Str("file_down_all_success"), run.Text(3, Toast));
         Assert.Equal("2.00MB" + Str("file_has_downloaded"), run.Text(3, Row(0) + "Desc"));
         Assert.Equal(new[] { "A.mp4" }, Directory.GetFiles(Path.Combine(phone.Root, Media)).Select(Path.GetFileName));
@@ -176,7 +180,7 @@ public class CardTests
         Assert.False(File.Exists(phone.At(Cache + "B.mp4")));
         Assert.Equal(Str("file_delete_ok"), run.Text(3, Toast));
         Assert.Equal("A.mp4", run.Text(3, Row(0) + "Title"));
-        Assert.Equal("1", run.Shown("UIController/MainView/GalleryView/FileDevFragment.getCount()"));
+        Assert.Equal("1", run.Shown(Count));
     }
 
     [Fact]
@@ -200,7 +204,7 @@ public class CardTests
         Assert.Equal(Str("tfcard_removed"), run.Text(1, Toast));
         Assert.Equal(Str("mmsize_left") + "0GB " + Str("mmsize_total") + "0GB", run.Text(1, Tab + "CapacityText"));
         Assert.Equal("0", run.Shown(Tab + "Slider.value"));
-        Assert.Equal("0", run.Shown("UIController/MainView/GalleryView/FileDevFragment.getCount()"));
+        Assert.Equal("0", run.Shown(Count));
         Assert.Equal(Str("empty"), run.Text(1, Tab + "EmptyView/Text"));
         Assert.Equal(Str("tfcard_inserted"), run.Text(2, Toast));
         Assert.Equal(capacity, run.Text(2, Tab + "CapacityText"));
