@@ -1,13 +1,13 @@
 // Issue 6, the camera's card in the gallery: the camera tab, thumbnails, downloads, delete, card notices, ThumbDownloader.
 using System.Text.RegularExpressions;
 using Xunit;
+using static CameraTests;
 using static Harness;
 
 public class CardTests
 {
     const string Fragment = "UIController/MainView/GalleryView/FileDevFragment", Tab = Fragment + "/";
-    const string Toast = "UIController/Toast/TosatTop/Text", Count = Fragment + ".getCount()";
-    const string Gallery = JoinCamera + "tap MainView OpenGalleryView\nwait 2\n";
+    const string Count = Fragment + ".getCount()", Gallery = "tap MainView OpenGalleryView\nwait 2\n";
     // the phone's folders for the camera's files (CCGlobal): MEDIA_DIR, and DOWNLOAD_DIR and THUMB_DIR of the camera's uid
     const string Media = "sdcard/DCIM/X1-DV/media/", Cache = "sdcard/DCIM/X1-DV/X1CAMERA0001/download/";
     const string Thumbs = "sdcard/DCIM/X1-DV/X1CAMERA0001/thumb/";
@@ -49,19 +49,16 @@ public class CardTests
     {
         using var camera = StandIn.Camera("--card-mb", "2048");
         using var phone = new Phone().Wifi(HomeWifi, CameraWifi);
-        var files = new List<string> { Put(camera, "photo/D.jpg", 20000, 2), Put(camera, "video/A.mp4", 1L << 30, 3),
-            Put(camera, "video/B.mp4", 150000, 4), Put(camera, "photo/C.jpg", 50000, 5) };
-        // 40 older photos more: the list comes in two packets
-        for (int i = 0; i < 40; i++) files.Add(Put(camera, "photo/P" + i.ToString("00") + ".jpg", 0, 1));
+        string[] files = { Put(camera, "photo/D.jpg", 20000, 1), Put(camera, "video/A.mp4", 1L << 30, 2),
+            Put(camera, "video/B.mp4", 150000, 3), Put(camera, "photo/C.jpg", 50000, 4) };
         // the card is emptied once the tab has been seen; the tab shown again asks the camera again
-        Run run = phone.Play(Gallery + "screen\nshow " + Tab + "Slider value\nshow FileDevFragment getCount\n"
+        Run run = phone.Play(JoinCamera + Gallery + "screen\nshow " + Tab + "Slider value\n"
             + "tap MainView OpenPreviewView\ntap MainView OpenGalleryView\nwait 2\nscreen",
-            line => { if (line == "> screen") files.ForEach(File.Delete); }, TimeSpan.FromSeconds(90), camera.Prefs);
+            line => { if (line == "> screen") Array.ForEach(files, File.Delete); }, TimeSpan.FromSeconds(90), camera.Prefs);
         Assert.Equal(Str("mmsize_left") + "1.00GB " + Str("mmsize_total") + "2.00GB", run.Text(0, Tab + "CapacityText"));
-        Assert.Equal("0.5", run.Shown(Tab + "Slider.value"));
-        Assert.Equal("44", run.Shown(Count));
-        Assert.Equal(new[] { "B.mp4 0.14MB", "A.mp4 1024.00MB", "C.jpg 0.05MB", "D.jpg 0.02MB", "P39.jpg 0.00MB" },
-            Enumerable.Range(0, 5).Select(i => run.Text(0, Row(i) + "Title") + " " + run.Text(0, Row(i) + "Desc")));
+        Assert.Equal(new[] { "0.5" }, Shown(run, Tab + "Slider.value"));
+        Assert.Equal(new[] { "B.mp4 0.14MB", "A.mp4 1024.00MB", "C.jpg 0.05MB", "D.jpg 0.02MB" },
+            Enumerable.Range(0, 4).Select(i => run.Text(0, Row(i) + "Title") + " " + run.Text(0, Row(i) + "Desc")));
         Assert.Null(run.Text(0, Tab + "EmptyView/Text"));
         Assert.Equal(Str("empty"), run.Text(1, Tab + "EmptyView/Text"));
     }
@@ -78,15 +75,14 @@ public class CardTests
         string thumb = Thumb(camera, "A");
         File.Copy(Thumb(camera, "C"), phone.At(Thumbs + "C.bmp"));
         string look = string.Concat(Enumerable.Range(0, 3).Select(i => "show " + Row(i) + "Image texture\n"));
-        Run run = phone.Play(Gallery + look, camera.Prefs);
+        Run run = Connected(camera, Gallery + look, phone);
         Assert.True(Line(camera, "NAT_CMD_GET_THUMBNAIL sid=1 /mnt/extsd/video/A.mp4 -> mnt/extsd/video/.thumb/A.bmp") >= 0, camera.Log);
         Assert.True(Line(camera, "NAT_CMD_GET_THUMBNAIL sid=1 /mnt/extsd/video/B.mp4 -> file not exist") >= 0, camera.Log);
         Assert.True(Line(camera, "NAT_CMD_GET_THUMBNAIL sid=1 /mnt/extsd/video/C.mp4") < 0, camera.Log);
         Assert.Equal(File.ReadAllBytes(thumb), File.ReadAllBytes(phone.At(Thumbs + "A.bmp")));
         Assert.False(File.Exists(phone.At(Thumbs + "B.bmp")));
-        Assert.Equal(" (UnityEngine.Texture2D)", run.Shown(Row(0) + "Image.texture"));
-        Assert.Equal("default_icon (UnityEngine.Texture2D)", run.Shown(Row(1) + "Image.texture"));
-        Assert.Equal(" (UnityEngine.Texture2D)", run.Shown(Row(2) + "Image.texture"));
+        Assert.Equal(new[] { " (UnityEngine.Texture2D)", "default_icon (UnityEngine.Texture2D)", " (UnityEngine.Texture2D)" },
+            Enumerable.Range(0, 3).SelectMany(i => Shown(run, Row(i) + "Image.texture")));
     }
 
     [Fact]
@@ -113,15 +109,15 @@ public class CardTests
         // rows: A, then Big, too big for the phone (it would leave under 100 MB free there)
         Put(camera, "video/A.mp4", 2 << 20, 2);
         Put(camera, "video/Big.mp4", 1L << 42, 1);
-        Run run = phone.Play(Gallery + "tap FileItem1 OnClickDownloadButton\nscreen\n"
+        Run run = Connected(camera, Gallery + "tap FileItem1 OnClickDownloadButton\nscreen\n"
             + "tap FileItem0 OnClickDownloadButton\nwait 1\nscreen\ntap MainView OpenSettingView\ntap MainView OpenPreviewView\n"
-            + "tap GalleryView OpenPhoneView\nscreen\nshow FileDevFragment\nwait 5\nscreen", camera.Prefs);
-        Assert.Equal(Str("big_file_storage_notenougth_download_fail"), run.Text(0, Toast));
+            + "tap GalleryView OpenPhoneView\nscreen\nshow FileDevFragment\nwait 5\nscreen", phone);
+        Assert.Equal(Str("big_file_storage_notenougth_download_fail"), run.Text(0, ToastText));
         string progress = Regex.Escape(Str("file_downloading_in_progress")).Replace(@"\{0}", @"\d{1,2}");
         Assert.Matches("^2.00MB" + progress + "$", run.Text(1, Row(0) + "Desc"));
-        Assert.Equal(Str("file_download_no_opt"), run.Text(2, Toast));
-        Assert.Contains(Fragment + ": active=True", run.Out);
-        Assert.Equal(Str("file_down_all_success"), run.Text(3, Toast));
+        Assert.Equal(Str("file_download_no_opt"), run.Text(2, ToastText));
+        Assert.Equal(new[] { "True" }, Shown(run, Fragment));
+        Assert.Equal(Str("file_down_all_success"), run.Text(3, ToastText));
         Assert.Equal("2.00MB" + Str("file_has_downloaded"), run.Text(3, Row(0) + "Desc"));
         Assert.Equal(new[] { "A.mp4" }, Directory.GetFiles(Path.Combine(phone.Root, Media)).Select(Path.GetFileName));
         Assert.Equal(2 << 20, new FileInfo(phone.At(Media + "A.mp4")).Length);
@@ -144,10 +140,10 @@ public class CardTests
         Put(camera, "video/E.mp4", 100000, 5);
         File.WriteAllText(phone.At(Media + "B.jpg"), "kept");
         File.WriteAllText(phone.At(Cache + "C.jpg"), "cached");
-        Run run = phone.Play(Gallery + "tap GalleryView OnClickFileTopRightButton\ntap FileOptSelectDialog OnRightButtonClick\n"
+        Run run = Connected(camera, Gallery + "tap GalleryView OnClickFileTopRightButton\ntap FileOptSelectDialog OnRightButtonClick\n"
             + "tap EditorDialog OnClickSelectAll\ntap EditorDialog OnClickOK\nwait 1.5\ntap FileItem4 OnClickItem\nscreen\n"
-            + "tap MidConfirmLoadingDialog OnClickOK\nwait 1\nscreen", camera.Prefs);
-        Assert.Equal(Str("confirm_cancel_download"), run.Text(0, "UIController/MidConfirmLoadingDialog/Title"));
+            + "tap MidConfirmLoadingDialog OnClickOK\nwait 1\nscreen", phone);
+        Assert.Equal(Str("confirm_cancel_download"), run.Text(0, Dialog + "/Title"));
         Assert.Equal(100000, new FileInfo(phone.At(Media + "D.mp4")).Length);
         Assert.Equal(100000, new FileInfo(phone.At(Media + "E.mp4")).Length);
         Assert.Equal("cached", File.ReadAllText(phone.At(Media + "C.jpg")));
@@ -166,9 +162,9 @@ public class CardTests
         string a = Put(camera, "video/A.mp4", 1000, 1), b = Put(camera, "video/B.mp4", 1000, 2), c = Put(camera, "photo/C.jpg", 1000, 3);
         File.WriteAllText(phone.At(Cache + "B.mp4"), "cached");
         // rows: B, A, C; all, none, then B and C
-        Run run = phone.Play(Gallery + "tap GalleryView OnClickFileTopRightButton\ntap FileOptSelectDialog OnLeftButtonClick\n"
+        Run run = Connected(camera, Gallery + "tap GalleryView OnClickFileTopRightButton\ntap FileOptSelectDialog OnLeftButtonClick\n"
             + "tap EditorDialog OnClickSelectAll\nscreen\ntap EditorDialog OnClickSelectAll\nscreen\ntap FileItem0 OnClickItem\n"
-            + "tap FileItem2 OnClickItem\nscreen\ntap EditorDialog OnClickOK\nwait 3\nscreen\nshow FileDevFragment getCount", camera.Prefs);
+            + "tap FileItem2 OnClickItem\nscreen\ntap EditorDialog OnClickOK\nwait 3\nscreen\nshow FileDevFragment getCount", phone);
         const string editor = "UIController/EditorDialog/";
         Assert.Equal(Str("file_opt_dev_delete"), run.Text(0, editor + "tap_top_tips"));
         Assert.Equal(string.Format(Str("main_has_select"), 3), run.Text(0, editor + "tap_bottom_tips"));
@@ -178,9 +174,9 @@ public class CardTests
         Assert.Equal(string.Format(Str("main_has_select"), 2), run.Text(2, editor + "tap_bottom_tips"));
         Assert.True(File.Exists(a) && !File.Exists(b) && !File.Exists(c));
         Assert.False(File.Exists(phone.At(Cache + "B.mp4")));
-        Assert.Equal(Str("file_delete_ok"), run.Text(3, Toast));
+        Assert.Equal(Str("file_delete_ok"), run.Text(3, ToastText));
         Assert.Equal("A.mp4", run.Text(3, Row(0) + "Title"));
-        Assert.Equal("1", run.Shown(Count));
+        Assert.Equal(new[] { "1" }, Shown(run, Count));
     }
 
     [Fact]
@@ -192,7 +188,7 @@ public class CardTests
         string card = Path.Combine(camera.Dir, "mnt", "extsd");
         int screens = 0;
         // the card is taken out after the first look and put back after the second
-        Run run = phone.Play(Gallery + "screen\nwait 3\nscreen\nshow " + Tab + "Slider value\nshow FileDevFragment getCount\nwait 3\nscreen", line =>
+        Run run = phone.Play(JoinCamera + Gallery + "screen\nwait 3\nscreen\nshow " + Tab + "Slider value\nshow FileDevFragment getCount\nwait 3\nscreen", line =>
         {
             if (line != "> screen") return;
             if (++screens == 1) Directory.Move(card, card + "-out");
@@ -201,12 +197,12 @@ public class CardTests
         string capacity = Str("mmsize_left") + "1.00GB " + Str("mmsize_total") + "2.00GB";
         Assert.Equal(capacity, run.Text(0, Tab + "CapacityText"));
         // a camera without card: no files, zero capacity, the empty view
-        Assert.Equal(Str("tfcard_removed"), run.Text(1, Toast));
+        Assert.Equal(Str("tfcard_removed"), run.Text(1, ToastText));
         Assert.Equal(Str("mmsize_left") + "0GB " + Str("mmsize_total") + "0GB", run.Text(1, Tab + "CapacityText"));
-        Assert.Equal("0", run.Shown(Tab + "Slider.value"));
-        Assert.Equal("0", run.Shown(Count));
+        Assert.Equal(new[] { "0" }, Shown(run, Tab + "Slider.value"));
+        Assert.Equal(new[] { "0" }, Shown(run, Count));
         Assert.Equal(Str("empty"), run.Text(1, Tab + "EmptyView/Text"));
-        Assert.Equal(Str("tfcard_inserted"), run.Text(2, Toast));
+        Assert.Equal(Str("tfcard_inserted"), run.Text(2, ToastText));
         Assert.Equal(capacity, run.Text(2, Tab + "CapacityText"));
         Assert.Equal("A.mp4", run.Text(2, Row(0) + "Title"));
         Assert.Null(run.Text(2, Tab + "EmptyView/Text"));

@@ -18,13 +18,6 @@ public sealed record Run(string Out, TimeSpan Took)
         return blocks[n + 1].Split('\n').TakeWhile(l => !l.StartsWith("> ")).ToArray();
     }
 
-    // What the n-th `show OBJECT MEMBER` of that path and member printed ("path.MEMBER = value"), n from 0; null if none.
-    public string Shown(string member, int n = 0)
-    {
-        string line = Out.Split('\n').Where(l => l.StartsWith(member + " = ")).ElementAtOrDefault(n);
-        return line?.Substring(member.Length + 3);
-    }
-
     // The text a `screen` shows on the object at that path (from a root), or null when it shows none there.
     public string Text(int screen, string path)
     {
