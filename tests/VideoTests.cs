@@ -2,17 +2,21 @@
 // TestSpatia's spherical metadata and the spatial audio box (SA3D).
 using System.Diagnostics;
 using System.Globalization;
+using System.Text.RegularExpressions;
 using mpeg;
 using Xunit;
 using static Harness;
+using static CameraTests;
 
 public class VideoTests
 {
     const string Media = "sdcard/DCIM/X1-DV/media/";
     const string Offline = "wait 1\ntap WifiConnectView OnClickCancelButton\ntap WifiConnectView SetVideoOfflineState\nwait 0.5\n";
     const string View = "UIController/ShowPhotosView/VideoView/";
-    const string SoftwarePlayer = "tap GalleryView OnClickFileTopRightButton\ntap FileOptSelectDialog OnClickVideoHardwareToggle false\n"
-        + "tap FileOptSelectDialog OnCancelClick\n";
+    const string Player = "UIController/ShowPhotosView/VideoView.mMediaPlayerCtrl";
+    // the file options' hardware decoding toggle turned off
+    const string SoftwarePlayer = "tap GalleryView OnClickFileTopRightButton\n"
+        + "tap FileOptSelectDialog OnClickVideoHardwareToggle false\ntap FileOptSelectDialog OnCancelClick\n";
 
     // The viewer opens the list's first video and waits while it starts; after what a test does, back to the list.
     const string Open = "tap FileItem0 OnClickItem\nshow " + View + "Waiting\nwait 1.5\nshow " + View + "Waiting\nscreen\n";
@@ -30,19 +34,20 @@ public class VideoTests
             + "show Progress value\nshow BigPlayButton\n" + Back;
         Run run = phone.Play(Offline + session + SoftwarePlayer + session);
         Started(run);
-        float[] progress = Shown(run, "Progress.value = ").Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
-        string[] big = Shown(run, View + "BigPlayButton: ");
+        float[] progress = Shown(run, View + "ProgressGroup/Progress.value")
+            .Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
+        string[] big = Shown(run, View + "BigPlayButton");
         for (int p = 0; p < 2; p++)
         {
             float[] at = progress.Skip(6 * p).ToArray();
             Assert.InRange(at[0], 0.3f, 0.65f);
             Assert.Equal(at[1], at[2]);                                      // paused
-            Assert.StartsWith("active=True", big[3 * p]);
+            Assert.Equal("True", big[3 * p]);
             Assert.Equal(0.8f, at[3]);                                       // seeked
             Assert.Equal(1f, at[4]);                                         // the end
-            Assert.StartsWith("active=True", big[3 * p + 1]);
+            Assert.Equal("True", big[3 * p + 1]);
             Assert.InRange(at[5], 0.05f, 0.4f);                             // again from the start
-            Assert.StartsWith("active=False", big[3 * p + 2]);
+            Assert.Equal("False", big[3 * p + 2]);
         }
     }
 
@@ -50,11 +55,10 @@ public class VideoTests
     public void CardVideoPlaysOnBothPlayers()
     {
         using var camera = StandIn.Camera();
-        using var phone = new Phone().Wifi(HomeWifi, CameraWifi);
         string video = Path.Combine(camera.Dir, "mnt", "extsd", "video");
         Directory.CreateDirectory(video);
         Video("320x160", 10, 3, Path.Combine(video, "V1.mp4"));
-        Run run = phone.Play(JoinCamera + "tap MainView OpenGalleryView\nwait 2\n" + Open + Back + SoftwarePlayer + Open + Back, camera.Prefs);
+        Run run = Connected(camera, "tap MainView OpenGalleryView\nwait 2\n" + Open + Back + SoftwarePlayer + Open + Back);
         Started(run);
         Assert.Contains("GET /mnt/extsd/video/V1.mp4", camera.Log);      // from the card
     }
@@ -63,10 +67,11 @@ public class VideoTests
     // the software player.
     static void Started(Run run)
     {
-        Assert.Equal(new[] { "ShowPhotosView (AVProMediaPlayerCtrl)", "ShowPhotosView (IjkMediaPlayerCtrl)" }, Shown(run, "mMediaPlayerCtrl = "));
+        Assert.Equal(new[] { "ShowPhotosView (AVProMediaPlayerCtrl)", "ShowPhotosView (IjkMediaPlayerCtrl)" },
+            Shown(run, Player));
         Assert.Equal(Str("video_hardware_info"), run.Text(0, View + "VideoHardwareInfoButton"));
         Assert.Null(run.Text(1, View + "VideoHardwareInfoButton"));
-        Assert.Equal(new[] { "True", "False", "True", "False" }, Shown(run, View + "Waiting: active=").Select(s => s.Split(' ')[0]));
+        Assert.Equal(new[] { "True", "False", "True", "False" }, Shown(run, View + "Waiting"));
         for (int p = 0; p < 2; p++)
         {
             Assert.Equal("00:01", run.Text(p, View + "ProgressGroup/CurrentTime"));
@@ -81,9 +86,10 @@ public class VideoTests
         File.WriteAllText(phone.At(Media + "broken.mp4"), "not a video");
         Run run = phone.Play(Offline + "tap FileItem0 OnClickItem\nshow VideoView mMediaPlayerCtrl\nwait 1.5\n"
             + "show VideoView mMediaPlayerCtrl\nshow VideoHardwareInfoButton\nshow " + View + "Waiting\n");
-        Assert.Equal(new[] { "ShowPhotosView (AVProMediaPlayerCtrl)", "ShowPhotosView (IjkMediaPlayerCtrl)" }, Shown(run, "mMediaPlayerCtrl = "));
-        Assert.StartsWith("active=False", Shown(run, View + "VideoHardwareInfoButton: ")[0]);
-        Assert.StartsWith("active=True", Shown(run, View + "Waiting: ")[0]); // the software player cannot play it either
+        Assert.Equal(new[] { "ShowPhotosView (AVProMediaPlayerCtrl)", "ShowPhotosView (IjkMediaPlayerCtrl)" },
+            Shown(run, Player));
+        Assert.Equal(new[] { "False" }, Shown(run, View + "VideoHardwareInfoButton"));
+        Assert.Equal(new[] { "True" }, Shown(run, View + "Waiting"));   // the software player cannot play it either
     }
 
     [Fact]
@@ -94,23 +100,29 @@ public class VideoTests
         Video("160x80", 30, 20, phone.At(Media + "long.mp4"));
         File.WriteAllBytes(phone.At(Media + "VR_clip_9.mp4"), new byte[0]); // an empty one left over is done again
         const string transcode = "tap ShowPhotosView OnClickTransCodingButton\n";
-        Run run = phone.Play(Offline + "tap FileItem0 OnClickItem\nwait 1\ntap ShowPhotosView OnShowModeChange 10\n" + transcode
-            + "wait 6\nscreen\ntap ShowPhotosView OnClickBack\nwait 0.3\n" + SoftwarePlayer
-            + "tap FileItem1 OnClickItem\nwait 1\n" + transcode + "wait 2.5\nscreen\ntap MidConfirmLoadingDialog OnClickCancel\nwait 1\nscreen\n"
-            + "tap ShowPhotosView OnClickBack\nwait 0.3\ntap FileItem0 OnClickItem\nwait 1\n" + transcode + "wait 0.2\nscreen\n");
-        const string title = "UIController/MidConfirmLoadingDialog/Title", toast = "UIController/Toast/TosatTop/Text";
+        const string back = "tap ShowPhotosView OnClickBack\nwait 0.3\n";
+        Run run = phone.Play(Offline
+            // clip in the one-eye panorama mode, on the hardware player (the transcode turns to the software player)
+            + "tap FileItem0 OnClickItem\nwait 1\ntap ShowPhotosView OnShowModeChange 10\n" + transcode + "wait 6\nscreen\n" + back
+            // long, on the software player: cancelled while it counts
+            + SoftwarePlayer + "tap FileItem1 OnClickItem\nwait 1\n" + transcode + "wait 2.5\nscreen\n"
+            + "tap MidConfirmLoadingDialog OnClickCancel\nwait 1\nscreen\n" + back
+            // clip again
+            + "tap FileItem0 OnClickItem\nwait 1\n" + transcode + "wait 0.2\nscreen\n");
+        const string title = Dialog + "/Title", toast = ToastText;
         Assert.Equal(Str("transcode_succ"), run.Text(0, toast));
         Assert.Null(run.Text(0, title));
-        string[] counting = Str("is_expansionint_video").Split("{0}");
-        string shown = run.Text(1, title);
-        Assert.True(shown.StartsWith(counting[0]) && shown.EndsWith(counting[1].Replace("{1}", "600")), shown);
-        Assert.InRange(int.Parse(shown.Substring(counting[0].Length).Split(' ')[0]), 1, 599);
+        string counting = Regex.Escape(string.Format(Str("is_expansionint_video"), "@", 600)).Replace("@", "([0-9]+)");
+        Match shown = Regex.Match(run.Text(1, title) ?? "", "^" + counting + "$");
+        Assert.True(shown.Success, run.Text(1, title));
+        Assert.InRange(int.Parse(shown.Groups[1].Value), 1, 599);
         Assert.Equal(Str("transcode_canceled"), run.Text(2, toast));
         Assert.Equal(Str("transcode_succ"), run.Text(3, toast));      // at once, no progress
         Assert.Null(run.Text(3, title));
         Assert.Equal(new[] { "VR_clip_9.mp4", "clip.mp4", "long.mp4" },
             Directory.GetFiles(phone.At(Media)).Select(Path.GetFileName).Order(StringComparer.Ordinal));
-        string probe = Ffprobe("-count_frames", "-show_entries", "stream=nb_read_frames:stream_side_data", phone.At(Media + "VR_clip_9.mp4"));
+        string probe = Ffprobe("-count_frames", "-show_entries", "stream=nb_read_frames:stream_side_data",
+            phone.At(Media + "VR_clip_9.mp4"));
         Assert.Contains("nb_read_frames=20", probe);
         Assert.Contains("side_data_type=Spherical Mapping", probe);
         Assert.Contains("projection=equirectangular", probe);
@@ -121,8 +133,8 @@ public class VideoTests
     {
         using var phone = new Phone().Wifi(HomeWifi);
         string plain = phone.At("plain.mp4"), input = phone.At("in.mp4"), output = phone.At("out.mp4");
-        Ffmpeg("-f", "lavfi", "-i", "testsrc=size=320x160:rate=10", "-f", "lavfi", "-i", "anullsrc=channel_layout=4.0:sample_rate=48000",
-            "-t", "1", "-pix_fmt", "yuv420p", "-c:a", "aac", plain);
+        Ffmpeg("-f", "lavfi", "-i", "testsrc=size=320x160:rate=10", "-f", "lavfi",
+            "-i", "anullsrc=channel_layout=4.0:sample_rate=48000", "-t", "1", "-pix_fmt", "yuv420p", "-c:a", "aac", plain);
         using (var ins = new FileStream(plain, FileMode.Open))
         using (var outs = new FileStream(input, FileMode.Create))
         {
@@ -159,10 +171,6 @@ public class VideoTests
         }
         finally { File.Delete(path); }
     }
-
-    // The values the `show OBJECT MEMBER` (or the states `show OBJECT`) lines print after `start`, in order.
-    static string[] Shown(Run run, string start) => run.Out.Split('\n').Where(l => l.Contains(start))
-        .Select(l => l.Substring(l.IndexOf(start) + start.Length)).ToArray();
 
     static byte[] Be(uint v) => BitConverter.GetBytes(v).Reverse().ToArray();
 
