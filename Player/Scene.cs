@@ -380,7 +380,7 @@ static class Scene
     }
 
     // ShowPhotosView with both players (the software IjkMediaPlayerCtrl; the hardware AVProMediaPlayerCtrl over AVPro's
-    // MediaPlayer), the viewer's controls, the show-mode dropdown with options "0".."12", VideoView, ImageView, ShareDialog.
+    // MediaPlayer), the viewer's controls, the show-mode dropdown with options "0".."12" (its choice goes to OnShowModeChange), VideoView, ImageView, ShareDialog.
     static ShowPhotosView BuildShowPhotosView(Transform parent, ThreeDView three)
     {
         GameObject go = Hide(Make(parent, "ShowPhotosView", typeof(MediaPlayer), typeof(ShowPhotosView),
@@ -394,6 +394,7 @@ static class Scene
         v.mIndexText = Label(ui, "Index");
         Dropdown dropdown = v.mShowModeDropdown = Control<Dropdown>(ui, "ShowModeDropdown");
         dropdown.captionImage = Add<Image>(dropdown.transform, "Caption");
+        dropdown.onValueChanged.AddPersistentListener(v.OnShowModeChange);
         for (int i = 0; i <= 12; i++)
         {
             dropdown.options.Add(new Dropdown.OptionData(i.ToString(), i == 7 ? SingleBoth : Art("mode" + i)));
