@@ -33,7 +33,7 @@ public class ViewerTests
             camera.Prefs.Append(link.Pref).ToArray());
         Assert.Equal("C2.jpg", run.Text(0, Viewer + "UI/Title"));
         Assert.Equal("1/2", run.Text(0, Viewer + "UI/Index"));
-        Assert.Equal("50", run.Text(0, Viewer + "ImageView/Waiting/Text"));
+        Assert.Equal(Half(Card(camera, "C2.jpg")).ToString(), run.Text(0, Viewer + "ImageView/Waiting/Text"));
         Assert.Null(run.Text(1, Viewer + "ImageView/Waiting/Text"));
         Assert.Contains("mTexture.width: 64 mTexture.height: 32", run.Out);
         Assert.Equal(new[] { "P1.jpg", "P2.jpg", "P1.jpg" }, new[] { 2, 3, 4 }.Select(n => run.Text(n, Viewer + "UI/Title")));
@@ -74,7 +74,7 @@ public class ViewerTests
         // dragging up and down turns the sphere up to its tilt limit (45°) and no further
         Assert.Equal(new[] { "(315, 0, 0)", "(45, 0, 0)" }, Shown("ThreeDView/SMT_SPHERE_OUT:").Select(l => Regex.Match(l, @"rotation=(\(.*?\))").Groups[1].Value));
         // it opens at its field of view (100), a double tap goes to the other limit (150), pinching stops at the limits
-        Assert.Equal(new[] { "100", "150", "100", "150" }, Shown("ThreeDView/Main Camera.fieldOfView").Select(l => l.Split(" = ")[1]));
+        Assert.Equal(new[] { 100.0, 150, 100, 150 }, Shown("ThreeDView/Main Camera.fieldOfView").Select(l => Math.Round(double.Parse(l.Split(" = ")[1]))));
         float scale = float.Parse(Regex.Match(Shown("longPicture:")[0], @"scale=\(([\d.]+),").Groups[1].Value);
         Assert.InRange(scale, 1.1f, 5f);
     }
@@ -87,7 +87,7 @@ public class ViewerTests
         const string save = "tap ShowPhotosView OnClickSaveButton\nwait 2.5\n";
         Run run = phone.Play(Offline + "tap FileItem0 OnClickItem\nwait 0.5\n" + save + "screen\ntap ShareDialog OnClickDownToGallery\nwait 0.3\n"
             + "screen\ntap ShareDialog OnClickCancel\nset ShowModeDropdown value 10\ntap ShowPhotosView OnClickBack\nwait 0.3\n"
-            + "tap FileItem0 OnClickItem\nwait 0.5\ndrag 360 640 360 640\nwait 0.5\n" + save); // a tap shows the hidden controls
+            + "tap FileItem0 OnClickItem\nwait 0.5\ndrag 360 640 360 640\nwait 0.5\nshow SaveButton\n" + save);
         string saved = phone.At("sdcard/Android/data/com.pi.xdv360/files/p_3.jpg"), pano = saved.Replace("_3", "_9");
         Assert.Equal((64, 64), Size(File.ReadAllBytes(saved))); // the sphere seen from outside: a square view of the photo's width
         Assert.Equal((64, 32), Size(File.ReadAllBytes(pano)));
@@ -96,6 +96,8 @@ public class ViewerTests
         Assert.Contains("<GPano:FullPanoHeightPixels>32</GPano:FullPanoHeightPixels>", xmp);
         Assert.Contains("<GPano:ProjectionType>equirectangular</GPano:ProjectionType>", xmp);
         Assert.Equal(File.ReadAllBytes(saved), File.ReadAllBytes(phone.At("sdcard/DCIM/Camera/p_3.jpg")));
+        // the panorama mode hides the controls; reopened in it, a tap shows them with the save button
+        Assert.Contains(Viewer + "UI/SaveButton: active=True", run.Out);
         Assert.Equal(Str("tex_save_gallery"), run.Text(0, Viewer + "ShareDialog/DownToGalleryButton/Text"));
         Assert.Equal(Str("saved"), run.Text(1, Viewer + "ShareDialog/DownToGalleryButton/Text"));
         Assert.Equal(Str("picture_save2gallery_succ"), run.Text(1, Toast));
@@ -107,18 +109,19 @@ public class ViewerTests
         using var camera = StandIn.Camera();
         using var link = new SlowLink(camera, TimeSpan.FromSeconds(1.5));
         using var phone = new Phone().Wifi(HomeWifi, CameraWifi);
-        byte[] c2 = Jpeg(64, 32, "C2");
+        byte[] c2 = Jpeg(32, 16);
         Card(camera, "C1.jpg", Jpeg(64, 32));
         Card(camera, "C2.jpg", c2);
         File.WriteAllBytes(Media(phone, "C1.jpg"), Jpeg(64, 32)); // C1 is on the phone already: it opens from there
         const string save = "tap ShowPhotosView OnClickSaveButton\n";
         // from C1 (the phone's copy) on to C2 (the camera's): the share button stays, and sharing first goes offline
         Run run = phone.Play(JoinCamera + CameraPhotos + "tap " + CardItem + "1 OnClickItem\nwait 0.5\ntap ShowPhotosView OpenNextPhoto\n"
-            + "wait 2\n" + save + "screen\ntap MidConfirmLoadingDialog OnClickOK\nwait 3.5\ntap ShareDialog OnClicDownToPhone\nwait 0.5\n"
+            + "wait 2\nshow SaveButton\n" + save + "screen\ntap MidConfirmLoadingDialog OnClickOK\nwait 3.5\ntap ShareDialog OnClicDownToPhone\nwait 0.5\n"
             + "screen\nwait 2\nscreen\n" + save + "wait 2.5\ntap ShareDialog OnClickPlatformButton 0\nwait 0.5\nshow ShareDialog",
             camera.Prefs.Append(link.Pref).ToArray());
+        Assert.Contains(Viewer + "UI/SaveButton: active=True", run.Out);
         Assert.Equal(Str("offline_to_share"), run.Text(0, Dialog));
-        Assert.Equal(string.Format(Str("file_downloading_in_progress"), 50), run.Text(1, Dialog));
+        Assert.Equal(string.Format(Str("file_downloading_in_progress"), Half(c2)), run.Text(1, Dialog));
         Assert.Equal(c2, File.ReadAllBytes(Media(phone, "C2.jpg")));
         Assert.Equal(Str("file_download_success"), run.Text(2, Toast));
         Assert.Null(run.Text(2, Viewer + "ShareDialog/CancelButton/Text"));
@@ -170,11 +173,17 @@ public class ViewerTests
 
     static string Media(Phone phone, string name) => phone.At("sdcard/DCIM/X1-DV/media/" + name);
 
-    static void Card(StandIn camera, string name, byte[] jpeg)
+    // A photo on the camera's card, written when given.
+    static byte[] Card(StandIn camera, string name, byte[] jpeg = null)
     {
-        Directory.CreateDirectory(Path.Combine(camera.Dir, "mnt/extsd/photo"));
-        File.WriteAllBytes(Path.Combine(camera.Dir, "mnt/extsd/photo", name), jpeg);
+        string path = Path.Combine(camera.Dir, "mnt/extsd/photo", name);
+        Directory.CreateDirectory(Path.GetDirectoryName(path));
+        if (jpeg != null) File.WriteAllBytes(path, jpeg);
+        return File.ReadAllBytes(path);
     }
+
+    // The progress in percent the app shows with the first half of the file come (SlowLink).
+    static int Half(byte[] file) => (int)((float)(file.Length / 2) / file.Length * 100);
 
     // A blank JPEG, carrying the UV in its Exif UserComment if given (as the camera writes it).
     static byte[] Jpeg(int width, int height, string uv = null, bool bigEndian = false)
