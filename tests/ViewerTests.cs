@@ -9,7 +9,7 @@ using static Harness;
 
 public class ViewerTests
 {
-    const string Offline = "wait 1\ntap WifiConnectView SetVideoOfflineState\nwait 0.5\n";
+    const string Offline = "wait 1\ntap WifiConnectView OnClickCancelButton\ntap WifiConnectView SetVideoOfflineState\nwait 0.5\n";
     const string CameraPhotos = "tap MainView OpenGalleryView\nwait 0.5\ntap GalleryView OpenDVView\nwait 2\n";
     const string CardItem = "UIController/MainView/GalleryView/FileDevFragment/FileItemMover/Items/FileItem";
     const string Portrait = "UIController/MainView/PreviewView/Portrait/PortraitPanel/";
