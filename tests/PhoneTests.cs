@@ -26,7 +26,7 @@ public class PhoneTests
             + "tap WifiItem1 OnClick\nscreen\ntap PasswordDialog OnClickOK\nscreen\n"
             + "set PasswordInput text 1234567\ntap PasswordDialog OnClickOK\nscreen\n"
             + "set PasswordInput text 12345678\ntap PasswordDialog OnClickOK\nwait 5\n"
-            + "tap UIController OpenWifiSelectView\nwait 1.5\nscreen\ntap WifiItem0 OnClick\nshow WifiConnectView\n", camera.Prefs);
+            + "tap UIController OpenWifiSelectView\nwait 1.5\nscreen\ntap WifiItem0 OnClick\n", camera.Prefs);
         string connecting = "(" + Str("connecting") + ")";
 
         Assert.Equal("HomeNet", run.Text(0, items + "WifiItem0/Title"));
@@ -47,7 +47,9 @@ public class PhoneTests
         Assert.Contains("X360-CAMERA", run.Text(4, items + "WifiItem0/Title"));
         Assert.Equal(Str("saved") + connecting, run.Text(4, items + "WifiItem0/Desc"));
         Assert.Equal("HomeNet", run.Text(4, items + "WifiItem1/Title"));
-        Assert.Contains("UIController/WifiConnectView: active=True", run.Out);
+        // tapping the current network opens the connect screen at once, which starts searching (and finds the camera again)
+        string afterTap = run.Out.Substring(run.Out.LastIndexOf("> tap WifiItem0 OnClick"));
+        Assert.Contains("searchDevCount is ==1", afterTap);
     }
 
     [Fact]
