@@ -95,35 +95,9 @@ namespace UnityEngine.Player
 
         static float Num(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
 
-        // A name (an active object first) or a path from a root.
-        internal static GameObject Find(string spec)
-        {
-            GameObject any = null;
-            if (spec.Contains("/"))
-            {
-                string[] parts = spec.Trim('/').Split('/', 2);
-                foreach (GameObject root in GameObject.roots.ToArray())
-                {
-                    if (root.name != parts[0]) continue;
-                    Transform t = parts.Length == 1 ? root.transform : root.transform.Find(parts[1]);
-                    if (t == null) continue;
-                    if (t.gameObject.activeInHierarchy) return t.gameObject;
-                    any = any ?? t.gameObject;
-                }
-                return any;
-            }
-            foreach (GameObject o in GameObject.All())
-            {
-                if (o.name != spec) continue;
-                if (o.activeInHierarchy) return o;
-                any = any ?? o;
-            }
-            return any;
-        }
-
         static GameObject Obj(string spec)
         {
-            GameObject o = Find(spec);
+            GameObject o = GameObject.Find(spec, true);
             if (o == null) throw new ArgumentException("no object '" + spec + "'");
             return o;
         }

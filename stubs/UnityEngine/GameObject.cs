@@ -127,23 +127,31 @@ namespace UnityEngine
         }
 
         // Like Unity: a name or a path ("a/b/c", "/a" from a root); active objects only.
-        public static GameObject Find(string name)
+        public static GameObject Find(string name) { return Find(name, false); }
+
+        // The first object of that name or path in hierarchy order that is active, else (inactiveToo) the first inactive one.
+        internal static GameObject Find(string name, bool inactiveToo)
         {
-            if (name.Contains("/"))
+            GameObject any = null;
+            foreach (GameObject o in Named(name))
             {
-                string path = name.TrimStart('/');
-                string first = path.Split('/')[0];
-                foreach (GameObject root in roots.ToArray())
-                {
-                    if (root.name != first) continue;
-                    Transform t = path == first ? root.transform : root.transform.Find(path.Substring(first.Length + 1));
-                    if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
-                }
-                return null;
+                if (o.activeInHierarchy) return o;
+                if (inactiveToo) any = any ?? o;
             }
-            foreach (GameObject o in All())
-                if (o.name == name && o.activeInHierarchy) return o;
-            return null;
+            return any;
+        }
+
+        // The objects of that name, or at that path from a root, in hierarchy order.
+        static IEnumerable<GameObject> Named(string name)
+        {
+            bool path = name.Contains("/");
+            string[] parts = name.TrimStart('/').Split('/', 2);
+            foreach (GameObject o in path ? roots.ToArray() : All())
+            {
+                if (o.name != parts[0]) continue;
+                Transform t = parts.Length == 1 ? o.transform : o.transform.Find(parts[1]);
+                if (t != null) yield return t.gameObject;
+            }
         }
 
         public void SendMessage(string methodName) { SendMessage(methodName, null); }
