@@ -48,8 +48,7 @@ namespace UnityEngine
 
     public class AudioSource : Behaviour
     {
-        public bool isPlaying { get; private set; }
-        public void Play() { isPlaying = true; }
+        public void Play() { }
     }
 
     public class Animation : Behaviour

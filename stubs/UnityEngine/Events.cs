@@ -23,8 +23,6 @@ namespace UnityEngine.Events
             states.Add(UnityEventCallState.RuntimeOnly);
         }
 
-        public int GetPersistentEventCount() { return persistent.Count; }
-
         public void SetPersistentListenerState(int index, UnityEventCallState state) { states[index] = state; }
 
         public void AddListener(UnityAction<T0> call) { runtime.Add(call); }

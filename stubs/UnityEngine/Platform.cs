@@ -130,7 +130,6 @@ namespace UnityEngine
         public static void Log(object message) { Write(Text(message)); }
         public static void LogFormat(string format, params object[] args) { Write(string.Format(format, args)); }
         public static void LogError(object message) { Write("Error: " + Text(message)); }
-        public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
         public static void LogWarning(object message) { Write("Warning: " + Text(message)); }
         public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
         public static void LogException(Exception exception) { Write("Exception: " + exception); }
@@ -156,7 +155,6 @@ namespace UnityEngine
                     if (p.Length < 3) continue;
                     string v = p[2].Replace("\\n", "\n").Replace("\\t", "\t").Replace("\\\\", "\\");
                     if (p[1] == "int") values[p[0]] = int.Parse(v);
-                    else if (p[1] == "float") values[p[0]] = float.Parse(v, System.Globalization.CultureInfo.InvariantCulture);
                     else values[p[0]] = v;
                 }
                 return values;
@@ -167,11 +165,8 @@ namespace UnityEngine
         public static void SetInt(string key, int value) { Values[key] = value; }
         public static int GetInt(string key) { return GetInt(key, 0); }
         public static int GetInt(string key, int defaultValue) { return Values.TryGetValue(key, out object v) && v is int i ? i : defaultValue; }
-        public static void SetFloat(string key, float value) { Values[key] = value; }
-        public static float GetFloat(string key, float defaultValue) { return Values.TryGetValue(key, out object v) && v is float f ? f : defaultValue; }
         public static void SetString(string key, string value) { Values[key] = value; }
         public static string GetString(string key, string defaultValue) { return Values.TryGetValue(key, out object v) && v is string s ? s : defaultValue; }
-        public static void DeleteKey(string key) { Values.Remove(key); }
 
         public static void Save()
         {
@@ -179,7 +174,7 @@ namespace UnityEngine
             var sb = new StringBuilder();
             foreach (KeyValuePair<string, object> kv in values)
             {
-                string type = kv.Value is int ? "int" : kv.Value is float ? "float" : "string";
+                string type = kv.Value is int ? "int" : "string";
                 string v = Convert.ToString(kv.Value, System.Globalization.CultureInfo.InvariantCulture);
                 sb.Append(kv.Key).Append('\t').Append(type).Append('\t')
                   .Append(v.Replace("\\", "\\\\").Replace("\n", "\\n").Replace("\t", "\\t")).Append('\n');

@@ -4,7 +4,7 @@ using SkiaSharp;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, BGRA32 = 14 }
+    public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
 
     public enum RenderTextureFormat { ARGB32 = 0, Default = 7 }
 
@@ -43,7 +43,6 @@ namespace UnityEngine
         {
             switch (f)
             {
-                case TextureFormat.Alpha8: return 1;
                 case TextureFormat.RGB24: return 3;
                 default: return 4;
             }
@@ -73,10 +72,8 @@ namespace UnityEngine
             {
                 switch (format)
                 {
-                    case TextureFormat.Alpha8: pixels[i] = new Color32(255, 255, 255, data[o]); break;
                     case TextureFormat.RGB24: pixels[i] = new Color32(data[o], data[o + 1], data[o + 2], 255); break;
                     case TextureFormat.ARGB32: pixels[i] = new Color32(data[o + 1], data[o + 2], data[o + 3], data[o]); break;
-                    case TextureFormat.BGRA32: pixels[i] = new Color32(data[o + 2], data[o + 1], data[o], data[o + 3]); break;
                     default: pixels[i] = new Color32(data[o], data[o + 1], data[o + 2], data[o + 3]); break;
                 }
             }
@@ -93,10 +90,8 @@ namespace UnityEngine
                 Color32 c = pixels[i];
                 switch (format)
                 {
-                    case TextureFormat.Alpha8: data[o] = c.a; break;
                     case TextureFormat.RGB24: data[o] = c.r; data[o + 1] = c.g; data[o + 2] = c.b; break;
                     case TextureFormat.ARGB32: data[o] = c.a; data[o + 1] = c.r; data[o + 2] = c.g; data[o + 3] = c.b; break;
-                    case TextureFormat.BGRA32: data[o] = c.b; data[o + 1] = c.g; data[o + 2] = c.r; data[o + 3] = c.a; break;
                     default: data[o] = c.r; data[o + 1] = c.g; data[o + 2] = c.b; data[o + 3] = c.a; break;
                 }
             }

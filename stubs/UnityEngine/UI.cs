@@ -112,17 +112,16 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
-        float mValue, mMin, mMax = 1;
+        float mValue, mMax = 1;
 
         public UnityEvent<float> onValueChanged { get; } = new UnityEvent<float>();
         public bool wholeNumbers { get; set; }
-        public float minValue { get { return mMin; } set { mMin = value; Set(mValue); } }
         public float maxValue { get { return mMax; } set { mMax = value; Set(mValue); } }
         public float value { get { return wholeNumbers ? (float)System.Math.Round(mValue) : mValue; } set { Set(value); } }
 
         void Set(float input)
         {
-            float v = System.Math.Max(mMin, System.Math.Min(mMax, input));
+            float v = System.Math.Max(0, System.Math.Min(mMax, input));
             if (wholeNumbers) v = (float)System.Math.Round(v);
             if (v == mValue) return;
             mValue = v;
@@ -158,9 +157,6 @@ namespace UnityEngine.UI
     {
         public class OptionData
         {
-            public OptionData() { }
-            public OptionData(string text) { this.text = text; }
-            public OptionData(Sprite image) { this.image = image; }
             public OptionData(string text, Sprite image) { this.text = text; this.image = image; }
 
             public string text { get; set; }
@@ -171,7 +167,6 @@ namespace UnityEngine.UI
 
         public List<OptionData> options { get; set; } = new List<OptionData>();
         public UnityEvent<int> onValueChanged { get; } = new UnityEvent<int>();
-        public Text captionText { get; set; }
         public Image captionImage { get; set; }
 
         // Like Unity: the value stays within the options, the caption shows the chosen option, listeners hear the change.
@@ -187,14 +182,13 @@ namespace UnityEngine.UI
             }
         }
 
-        public void RefreshShownValue()
+        void RefreshShownValue()
         {
-            OptionData data = mValue < options.Count ? options[mValue] : new OptionData();
-            if (captionText != null) captionText.text = data.text ?? "";
+            Sprite image = options[mValue].image;
             if (captionImage != null)
             {
-                captionImage.sprite = data.image;
-                captionImage.enabled = data.image != null;
+                captionImage.sprite = image;
+                captionImage.enabled = image != null;
             }
         }
 

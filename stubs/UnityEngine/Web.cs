@@ -19,7 +19,6 @@ namespace UnityEngine
 
         public byte[] data = new byte[0];
         public string error, httpError;
-        public long code;
 
         public bool isDone { get { return done; } }
         public float progress { get { return done ? 1 : total > 0 ? (float)Interlocked.Read(ref received) / total : 0; } }
@@ -44,7 +43,6 @@ namespace UnityEngine
                 if (content != null) request.Content = content();
                 using (HttpResponseMessage response = await client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, cancel.Token))
                 {
-                    code = (int)response.StatusCode;
                     total = response.Content.Headers.ContentLength ?? -1;
                     var body = new MemoryStream();
                     using (Stream s = await response.Content.ReadAsStreamAsync(cancel.Token))
@@ -58,7 +56,7 @@ namespace UnityEngine
                         }
                     }
                     data = body.ToArray();
-                    if (!response.IsSuccessStatusCode) httpError = code + " " + response.ReasonPhrase;
+                    if (!response.IsSuccessStatusCode) httpError = (int)response.StatusCode + " " + response.ReasonPhrase;
                 }
             }
             catch (OperationCanceledException) when (cancel.IsCancellationRequested) { error = "Request aborted"; }
@@ -154,7 +152,6 @@ namespace UnityEngine.Experimental.Networking
         bool done { get { return transfer != null && transfer.isDone; } }
         public string error { get { return done ? transfer.error : null; } }
         public bool isError { get { return error != null; } }
-        public long responseCode { get { return done ? transfer.code : 0; } }
         public DownloadHandler downloadHandler { get { return new DownloadHandler(done ? transfer.data : new byte[0]); } }
 
         public void Dispose() { if (transfer != null && !transfer.isDone) transfer.Abort(); }
