@@ -6,6 +6,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Xml.Linq;
+using Xunit;
 
 // What one Player run printed: its standard output (standard error after it) and how long it ran.
 public sealed record Run(string Out, TimeSpan Took)
@@ -225,5 +226,21 @@ public static class Harness
             if (e != null) return e.Value;
         }
         throw new KeyNotFoundException(name);
+    }
+
+    // Runs ffmpeg (test media) and fails the test if it fails.
+    public static void Ffmpeg(params string[] args) => Tool("ffmpeg", new[] { "-v", "error", "-y" }.Concat(args));
+
+    // Runs a tool to its end; fails the test if the tool fails; returns what it printed.
+    public static string Tool(string name, IEnumerable<string> args)
+    {
+        var psi = new ProcessStartInfo(name) { RedirectStandardOutput = true, RedirectStandardError = true };
+        foreach (string a in args) psi.ArgumentList.Add(a);
+        using Process p = Process.Start(psi);
+        Task<string> err = p.StandardError.ReadToEndAsync();
+        string output = p.StandardOutput.ReadToEnd();
+        p.WaitForExit();
+        Assert.True(p.ExitCode == 0, name + ": " + err.Result);
+        return output;
     }
 }

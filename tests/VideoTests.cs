@@ -1,6 +1,5 @@
 // Issue 8, video: both players in the viewer, the fallback to the software player, the transcode to a VR MP4,
 // TestSpatia's spherical metadata and the spatial audio box (SA3D).
-using System.Diagnostics;
 using System.Globalization;
 using System.Text.RegularExpressions;
 using mpeg;
@@ -190,19 +189,5 @@ public class VideoTests
     static void Video(string size, int rate, int seconds, string path) =>
         Ffmpeg("-f", "lavfi", "-i", $"testsrc=size={size}:rate={rate}", "-t", seconds.ToString(), "-pix_fmt", "yuv420p", path);
 
-    static void Ffmpeg(params string[] args) => Tool("ffmpeg", new[] { "-v", "error", "-y" }.Concat(args));
-
     static string Ffprobe(params string[] args) => Tool("ffprobe", new[] { "-v", "error", "-of", "default=nw=1" }.Concat(args));
-
-    static string Tool(string name, IEnumerable<string> args)
-    {
-        var psi = new ProcessStartInfo(name) { RedirectStandardOutput = true, RedirectStandardError = true };
-        foreach (string a in args) psi.ArgumentList.Add(a);
-        using Process p = Process.Start(psi);
-        Task<string> err = p.StandardError.ReadToEndAsync();
-        string output = p.StandardOutput.ReadToEnd();
-        p.WaitForExit();
-        Assert.True(p.ExitCode == 0, name + ": " + err.Result);
-        return output;
-    }
 }

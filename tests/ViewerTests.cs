@@ -136,7 +136,7 @@ public class ViewerTests
         using var server = StandIn.ShareServer();
         using var phone = new Phone();
         File.WriteAllBytes(Media(phone, "P.jpg"), Jpeg(64, 32));
-        Ffmpeg("-f lavfi -i color=c=red:s=64x32:d=1 -pix_fmt yuv420p " + Media(phone, "V.mp4"));
+        Ffmpeg("-f", "lavfi", "-i", "color=c=red:s=64x32:d=1", "-pix_fmt", "yuv420p", Media(phone, "V.mp4"));
         const string upload = "tap ShowPhotosView OnClickUploadMedia\n";
         // the list shows videos first: FileItem0 is the video, FileItem1 the photo
         Run run = phone.Play(Offline + "tap FileItem1 OnClickItem\nwait 0.5\n" + upload + "wait 3.5\ntap ShowPhotosView OnClickBack\n"
@@ -219,13 +219,6 @@ public class ViewerTests
         var t = new Texture2D(1, 1);
         Assert.True(t.LoadImage(jpeg));
         return (t.width, t.height);
-    }
-
-    static void Ffmpeg(string args)
-    {
-        using var p = System.Diagnostics.Process.Start("ffmpeg", "-loglevel error -y " + args);
-        p.WaitForExit();
-        Assert.Equal(0, p.ExitCode);
     }
 
     // The camera's file server behind a slow link: each answer's first half comes at once, the rest after a pause.
