@@ -8,8 +8,8 @@ public class CardTests
 {
     const string Fragment = "UIController/MainView/GalleryView/FileDevFragment", Tab = Fragment + "/";
     const string Count = Fragment + ".getCount()", Gallery = "tap MainView OpenGalleryView\nwait 2\n";
-    // the phone's folders for the camera's files (CCGlobal): MEDIA_DIR, and DOWNLOAD_DIR and THUMB_DIR of the camera's uid
-    const string Media = "sdcard/DCIM/X1-DV/media/", Cache = "sdcard/DCIM/X1-DV/X1CAMERA0001/download/";
+    // the phone's folders for the camera's files (CCGlobal): DOWNLOAD_DIR and THUMB_DIR of the camera's uid (MEDIA_DIR: Media)
+    const string Cache = "sdcard/DCIM/X1-DV/X1CAMERA0001/download/";
     const string Thumbs = "sdcard/DCIM/X1-DV/X1CAMERA0001/thumb/";
 
     static string Row(int i) => Tab + "FileItemMover/Items/FileItem" + i + "/";

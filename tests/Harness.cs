@@ -170,6 +170,12 @@ public static class Harness
     public const string JoinCamera = "tap UIController OpenWifiSelectView\nwait 1.5\ntap WifiItem1 OnClick\n"
         + "set PasswordInput text 12345678\ntap PasswordDialog OnClickOK\nwait 5\n";
 
+    // Console lines that stop looking for the camera and open the phone's own gallery (offline mode).
+    public const string Offline = "wait 1\ntap WifiConnectView OnClickCancelButton\ntap WifiConnectView SetVideoOfflineState\nwait 0.5\n";
+
+    // The phone's media folder (CCGlobal.MEDIA_DIR) in the phone folder: the downloaded and saved photos and videos.
+    public const string Media = "sdcard/DCIM/X1-DV/media/";
+
     static string Meta(string key) =>
         typeof(Harness).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == key).Value;
 

@@ -56,9 +56,9 @@ public class PhoneTests
     public void OfflineGalleryListsDeletesAndBrowsesThePhonesMedia()
     {
         using var phone = new Phone().Wifi(HomeWifi);
-        const string media = "sdcard/DCIM/X1-DV/media/", local = "UIController/MainView/GalleryView/FileLocalFragment/";
+        const string local = "UIController/MainView/GalleryView/FileLocalFragment/";
         foreach (string f in new[] { "A.mp4", "B.jpg", "C.jpg", "VR_A.mp4", "B_1.jpg", "notes.txt" })
-            File.WriteAllText(phone.At(media + f), f);
+            File.WriteAllText(phone.At(Media + f), f);
         string other = Path.GetDirectoryName(phone.At("other/D.jpg"));
         File.WriteAllText(Path.Combine(other, "D.jpg"), "D");
         // Offline once the connect screen has given up on the camera (a pending search's timeout would bring it back).
@@ -83,7 +83,7 @@ public class PhoneTests
         Assert.Equal(Str("main_choose_all"), run.Text(2, "UIController/EditorDialog/tap_bottom_choose"));
 
         Assert.Equal(new[] { "B.jpg", "B_1.jpg", "VR_A.mp4", "notes.txt" },
-            Directory.GetFiles(Path.Combine(phone.Root, media)).Select(Path.GetFileName).Order(StringComparer.Ordinal));
+            Directory.GetFiles(Path.Combine(phone.Root, Media)).Select(Path.GetFileName).Order(StringComparer.Ordinal));
         Assert.Equal("B.jpg", Title(3, 0));
         Assert.Equal(Str("file_delete_ok"), run.Text(3, "UIController/Toast/TosatTop/Text"));
         Assert.Equal("D.jpg", Title(4, 0));

@@ -9,8 +9,6 @@ using static CameraTests;
 
 public class VideoTests
 {
-    const string Media = "sdcard/DCIM/X1-DV/media/";
-    const string Offline = "wait 1\ntap WifiConnectView OnClickCancelButton\ntap WifiConnectView SetVideoOfflineState\nwait 0.5\n";
     const string View = "UIController/ShowPhotosView/VideoView/";
     const string Player = "UIController/ShowPhotosView/VideoView.mMediaPlayerCtrl";
     // the file options' hardware decoding toggle turned off

@@ -9,7 +9,6 @@ using static Harness;
 
 public class ViewerTests
 {
-    const string Offline = "wait 1\ntap WifiConnectView OnClickCancelButton\ntap WifiConnectView SetVideoOfflineState\nwait 0.5\n";
     const string CameraPhotos = "tap MainView OpenGalleryView\nwait 0.5\ntap GalleryView OpenDVView\nwait 2\n";
     const string CardItem = "UIController/MainView/GalleryView/FileDevFragment/FileItemMover/Items/FileItem";
     const string Portrait = "UIController/MainView/PreviewView/Portrait/PortraitPanel/";
@@ -171,7 +170,7 @@ public class ViewerTests
         Assert.Equal("UV of the device", exif.GetUVInfo("file://" + plain + ".missing"));
     }
 
-    static string Media(Phone phone, string name) => phone.At("sdcard/DCIM/X1-DV/media/" + name);
+    static string Media(Phone phone, string name) => phone.At(Harness.Media + name);
 
     // A photo on the camera's card, written when given.
     static byte[] Card(StandIn camera, string name, byte[] jpeg = null)
