@@ -6,14 +6,14 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 using static Harness;
+using static CameraTests;
 
 public class ViewerTests
 {
     const string CameraPhotos = "tap MainView OpenGalleryView\nwait 0.5\ntap GalleryView OpenDVView\nwait 2\n";
     const string CardItem = "UIController/MainView/GalleryView/FileDevFragment/FileItemMover/Items/FileItem";
     const string Portrait = "UIController/MainView/PreviewView/Portrait/PortraitPanel/";
-    const string Viewer = "UIController/ShowPhotosView/", Dialog = "UIController/MidConfirmLoadingDialog/Title";
-    const string Toast = "UIController/Toast/TosatTop/Text";
+    const string Viewer = "UIController/ShowPhotosView/";
 
     [Fact]
     public void PhotosOpenFromTheCameraAndThePhoneWithTheirIndexProgressAndUV()
@@ -99,7 +99,7 @@ public class ViewerTests
         Assert.Contains(Viewer + "UI/SaveButton: active=True", run.Out);
         Assert.Equal(Str("tex_save_gallery"), run.Text(0, Viewer + "ShareDialog/DownToGalleryButton/Text"));
         Assert.Equal(Str("saved"), run.Text(1, Viewer + "ShareDialog/DownToGalleryButton/Text"));
-        Assert.Equal(Str("picture_save2gallery_succ"), run.Text(1, Toast));
+        Assert.Equal(Str("picture_save2gallery_succ"), run.Text(1, ToastText));
     }
 
     [Fact]
@@ -119,10 +119,10 @@ public class ViewerTests
             + "screen\nwait 2\nscreen\n" + save + "wait 2.5\ntap ShareDialog OnClickPlatformButton 0\nwait 0.5\nshow ShareDialog",
             camera.Prefs.Append(link.Pref).ToArray());
         Assert.Contains(Viewer + "UI/SaveButton: active=True", run.Out);
-        Assert.Equal(Str("offline_to_share"), run.Text(0, Dialog));
-        Assert.Equal(string.Format(Str("file_downloading_in_progress"), Half(c2)), run.Text(1, Dialog));
+        Assert.Equal(Str("offline_to_share"), run.Text(0, Dialog + "/Title"));
+        Assert.Equal(string.Format(Str("file_downloading_in_progress"), Half(c2)), run.Text(1, Dialog + "/Title"));
         Assert.Equal(c2, File.ReadAllBytes(Media(phone, "C2.jpg")));
-        Assert.Equal(Str("file_download_success"), run.Text(2, Toast));
+        Assert.Equal(Str("file_download_success"), run.Text(2, ToastText));
         Assert.Null(run.Text(2, Viewer + "ShareDialog/CancelButton/Text"));
         // Android's dialog hides the platform buttons (the system share opens by itself); their handler still shares
         Assert.Contains("Share to platform 0: \"\" " + phone.At("sdcard/Android/data/com.pi.xdv360/files/c2_3.jpg"), run.Out);
@@ -146,14 +146,14 @@ public class ViewerTests
         Assert.Equal(File.ReadAllBytes(Media(phone, "V.mp4")), File.ReadAllBytes(Path.Combine(server.Dir, "V.mp4")));
         Assert.Equal((64, 32), Size(File.ReadAllBytes(Path.Combine(server.Dir, "p_9.jpg"))));
         Assert.Contains("android.intent.extra.TEXT=" + urls[0], run.Out); // the photo's url is offered to share
-        Assert.StartsWith("上传成功: " + urls[1], run.Text(0, Dialog));
+        Assert.StartsWith("上传成功: " + urls[1], run.Text(0, Dialog + "/Title"));
 
         // connected, the upload first goes offline; a share server out of reach shows the failure
         using var camera = StandIn.Camera();
         phone.Wifi(HomeWifi, CameraWifi);
         run = phone.Play(JoinCamera + "tap MainView OpenGalleryView\ntap GalleryView OpenPhoneView\nwait 0.5\ntap FileItem1 OnClickItem\n"
             + "wait 0.5\n" + upload + "tap MidConfirmLoadingDialog OnClickOK\nwait 3.5\nscreen", camera.Prefs);
-        Assert.Equal(Str("fail") + ": Cannot connect to destination host", run.Text(0, Dialog));
+        Assert.Equal(Str("fail") + ": Cannot connect to destination host", run.Text(0, Dialog + "/Title"));
     }
 
     [Fact]
