@@ -1,6 +1,7 @@
 // Issue 3, the start: the Player's scene comes up on the connect screen, the back key, turning the phone, the info view.
 using Xunit;
 using static Harness;
+using static CameraTests;
 
 public class StartTests
 {
@@ -36,17 +37,14 @@ public class StartTests
         using var phone = new Phone().Wifi(HomeWifi, CameraWifi);
         const string look = "show SwitchBar\nshow UIController referenceResolution\nshow Preview\nshow ModeStatePanel\n";
         Run run = phone.Play(JoinCamera + look + "rotate\nwait 0.5\n" + look, camera.Prefs);
-        string[] shown = run.Out.Split('\n');
-        string Shown(int n, string start) => shown.Where(l => l.StartsWith(start)).ElementAt(n);
         const string preview = "UIController/MainView/PreviewView/";
-        Assert.StartsWith("UIController/MainView/SwitchBar: active=True", Shown(0, "UIController/MainView/SwitchBar:"));
-        Assert.Equal("UIController.referenceResolution = (800.0, 1280.0)", Shown(0, "UIController.referenceResolution"));
-        Assert.StartsWith(preview + "Portrait/PreviewRoot/Preview: active=True", Shown(0, preview + "Portrait/PreviewRoot/Preview:"));
-        Assert.StartsWith(preview + "Portrait/StatePanelRoot/ModeStatePanel:", Shown(0, preview + "Portrait/StatePanelRoot/ModeStatePanel:"));
-        Assert.StartsWith("UIController/MainView/SwitchBar: active=False", Shown(1, "UIController/MainView/SwitchBar:"));
-        Assert.Equal("UIController.referenceResolution = (1280.0, 800.0)", Shown(1, "UIController.referenceResolution"));
-        Assert.StartsWith(preview + "Landscape/PreviewRoot/Preview: active=True", Shown(0, preview + "Landscape/PreviewRoot/Preview:"));
-        Assert.Single(shown, l => l.StartsWith(preview + "Landscape/LandscapePanel/StatePanel/StatePanelRoot/ModeStatePanel:"));
+        // before and after the turn: the tabs go, the canvas turns, the preview and the mode state panel move to the landscape layout
+        Assert.Equal(new[] { "True", "False" }, Shown(run, "UIController/MainView/SwitchBar"));
+        Assert.Equal(new[] { "(800.0, 1280.0)", "(1280.0, 800.0)" }, Shown(run, "UIController.referenceResolution"));
+        Assert.Equal(new[] { "True" }, Shown(run, preview + "Portrait/PreviewRoot/Preview"));
+        Assert.Equal(new[] { "True" }, Shown(run, preview + "Landscape/PreviewRoot/Preview"));
+        Assert.Single(Shown(run, preview + "Portrait/StatePanelRoot/ModeStatePanel"));
+        Assert.Single(Shown(run, preview + "Landscape/LandscapePanel/StatePanel/StatePanelRoot/ModeStatePanel"));
     }
 
     [Fact]
@@ -57,9 +55,7 @@ public class StartTests
         const string look = "show InfoView\nshow PreviewView\n";
         Run run = phone.Play(JoinCamera + "tap PortraitPanel OnClickInfoButton\n" + look + "tap InfoView OnClickBack\n" + look
             + "rotate\nwait 0.5\ntap LandscapePanel OnClickInfoButton\n" + look + "tap InfoView OnClickBack\n" + look, camera.Prefs);
-        string[] info = run.Out.Split('\n').Where(l => l.StartsWith("UIController/InfoView:")).ToArray();
-        string[] preview = run.Out.Split('\n').Where(l => l.StartsWith("UIController/MainView/PreviewView:")).ToArray();
-        Assert.Equal(new[] { true, false, true, false }, info.Select(l => l.Contains("active=True")));
-        Assert.Equal(new[] { false, true, false, true }, preview.Select(l => l.Contains("active=True")));
+        Assert.Equal(new[] { "True", "False", "True", "False" }, Shown(run, "UIController/InfoView"));
+        Assert.Equal(new[] { "False", "True", "False", "True" }, Shown(run, "UIController/MainView/PreviewView"));
     }
 }
