@@ -49,9 +49,7 @@ public sealed class Phone : IDisposable
 
     // Runs the Player on this phone with the console lines given, until it quits or the timeout kills it.
     // Every setting points at 127.0.0.1 (ports nobody listens on unless `prefs` name a stand-in's); `prefs` come later and win.
-    public Run Play(string input, params string[] prefs) => Play(input, TimeSpan.FromSeconds(90), prefs);
-
-    public Run Play(string input, TimeSpan timeout, params string[] prefs) => Play(input, null, timeout, prefs);
+    public Run Play(string input, params string[] prefs) => Play(input, null, TimeSpan.FromSeconds(90), prefs);
 
     // `seen` hears each line the Player prints as it comes, for a test that acts beside the app at a point of the run.
     public Run Play(string input, Action<string> seen, TimeSpan timeout, params string[] prefs)
