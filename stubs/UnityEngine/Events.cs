@@ -27,8 +27,6 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction<T0> call) { runtime.Add(call); }
 
-        public void RemoveListener(UnityAction<T0> call) { runtime.Remove(call); }
-
         // Persistent listeners first (those not Off), then runtime ones, as Unity calls them; an exception goes to the caller.
         public void Invoke(T0 arg0)
         {

@@ -18,8 +18,6 @@ namespace UnityEngine
 
         public string tag = "Untagged";
 
-        public GameObject() : this("New Game Object") { }
-
         // As in Unity, `new GameObject(name, typeof(RectTransform))` makes a UI object with a RectTransform.
         public GameObject(string name, params Type[] components)
         {
@@ -202,7 +200,7 @@ namespace UnityEngine
 
         internal Transform() { }
 
-        public Transform parent { get { return mParent; } set { SetParent(value); } }
+        public Transform parent { get { return mParent; } }
         public int childCount { get { return children.Count; } }
         public Vector3 localScale { get { return mLocalScale; } set { mLocalScale = value; } }
         public Vector3 localPosition { get { return mLocalPosition; } set { mLocalPosition = value; } }
@@ -266,8 +264,6 @@ namespace UnityEngine
             mParent.children.Insert(Math.Max(0, Math.Min(index, mParent.children.Count)), this);
         }
 
-        public void SetParent(Transform parent) { SetParent(parent, true); }
-
         public void SetParent(Transform parent, bool worldPositionStays)
         {
             if (parent == mParent) return;
@@ -298,13 +294,6 @@ namespace UnityEngine
         public void Rotate(Vector3 axis, float angle, Space relativeTo)
         {
             Quaternion q = Quaternion.AngleAxis(angle, axis);
-            if (relativeTo == Space.Self) mLocalRotation = mLocalRotation * q;
-            else rotation = q * rotation;
-        }
-
-        public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
-        {
-            Quaternion q = Quaternion.Euler(eulers.x, eulers.y, eulers.z);
             if (relativeTo == Space.Self) mLocalRotation = mLocalRotation * q;
             else rotation = q * rotation;
         }

@@ -221,14 +221,12 @@ namespace UnityEngine
         }
     }
 
+    // Nothing is drawn: a sprite is only a name the scene's objects share.
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
-            return new Sprite { texture = texture, rect = rect };
+            return new Sprite();
         }
     }
 }

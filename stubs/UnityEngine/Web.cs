@@ -76,11 +76,9 @@ namespace UnityEngine
 
         public WWW(string url)
         {
-            this.url = url;
             transfer = new Transfer(url, null);
         }
 
-        public string url { get; }
         public bool isDone { get { return transfer.isDone; } }
         public float progress { get { return transfer.progress; } }
         // Like Unity: a failed connection, or the HTTP status of a non-2xx answer ("404 Not Found"); null while loading or on success.
