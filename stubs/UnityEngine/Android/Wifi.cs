@@ -59,8 +59,21 @@ namespace UnityEngine.AndroidJava
 
         public bool startScan()
         {
-            if (enabled) inReach = ReadNetworks(out _);
+            if (enabled) Refresh();
             return enabled;
+        }
+
+        // Reads the networks in reach again; the current one gone out of reach (its line left wifi.txt: the camera
+        // turned off) drops the phone, as Android does.
+        void Refresh()
+        {
+            inReach = ReadNetworks(out _);
+            WifiConfiguration current = configured.Find(c => c.networkId == currentId);
+            if (current != null && !inReach.Exists(n => "\"" + n.SSID + "\"" == current.SSID))
+            {
+                Debug.Log("Wi-Fi: lost " + current.SSID);
+                currentId = -1;
+            }
         }
 
         public JavaList getScanResults()
@@ -78,14 +91,8 @@ namespace UnityEngine.AndroidJava
 
         public WifiInfo getConnectionInfo()
         {
+            Refresh();
             WifiConfiguration current = configured.Find(c => c.networkId == currentId);
-            // a network gone out of reach (its line left wifi.txt: the camera turned off) drops the phone, as Android does
-            if (current != null && !ReadNetworks(out _).Exists(n => "\"" + n.SSID + "\"" == current.SSID))
-            {
-                Debug.Log("Wi-Fi: lost " + current.SSID);
-                currentId = -1;
-                current = null;
-            }
             return new WifiInfo(current == null ? "<unknown ssid>" : current.SSID, currentId);
         }
 
