@@ -283,8 +283,10 @@ static class Scene
     }
 
     // A fragment's mode toggle: one of a group, Normal on at start; the fragment hears when the user turns one on.
+    // The group lets the last one go off: refreshViews turns Normal off before it turns the camera's mode on.
     static Toggle Choice(Transform parent, string name, ToggleGroup group, Action chosen)
     {
+        group.allowSwitchOff = true;
         Toggle toggle = Control<Toggle>(parent, name);
         toggle.isOn = name == "Normal";
         toggle.group = group;

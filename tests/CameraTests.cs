@@ -184,12 +184,13 @@ public class CameraControlTests
     public async Task OptionsReachTheCameraAndComeBackInItsConfiguration()
     {
         using var camera = StandIn.Camera();
+        using var phone = new Phone().Wifi(HomeWifi, CameraWifi);
         const string record = "set " + Modes + "OptRecordFragment/", capture = "set " + Modes + "OptCaptureFragment/";
         const string sliders = "show " + Modes + "OptRecordFragment/Slider value\nshow " + Modes + "OptCaptureFragment/Slider value\n";
         Task<Run> run = Task.Run(() => Connected(camera, record + "Slow isOn true\n" + record + "Slider value 3\n" + record + "Loop isOn true\n"
             + record + "Slider value 2\ntap PreviewView OnClickVideoPorCapture\n" + capture + "Timing isOn true\n" + capture + "Slider value 1\n"
             + capture + "Auto isOn true\n" + capture + "Slider value 4\n" + capture + "Lapse isOn true\n" + capture + "Slider value 2\n"
-            + "wait 0.5\n" + sliders + "wait 4\n" + sliders));
+            + "wait 0.5\n" + sliders + "wait 4\n" + sliders, phone));
         await Until(camera, "NAT_CMD_NOTION_TAKE_PHOTO sid=1 value=2");
         await Task.Delay(1500);
         camera.Tell("offline"); // the camera drops the app: the app finds it again, connects and asks for its configuration
@@ -200,5 +201,13 @@ public class CameraControlTests
         // the last choice (loop, motion) before; the camera's configuration, time-lapse and timer first, after
         Assert.Equal(new[] { "2", "3" }, Shown(r, Modes + "OptRecordFragment/Slider.value"));
         Assert.Equal(new[] { "2", "1" }, Shown(r, Modes + "OptCaptureFragment/Slider.value"));
+        // a new session on the phone shows the camera's options (time-lapse, timer) with their values, and its card takes a recording
+        Run next = Connected(camera, "show " + Modes + "OptRecordFragment/Slow isOn\nshow " + Modes + "OptCaptureFragment/Timing isOn\n" + sliders
+            + "tap PreviewView OnClickVideoPorRecord\nwait 1\nshow " + Preview + "RecordCounter\n", phone);
+        Assert.Equal(new[] { "True" }, Shown(next, Modes + "OptRecordFragment/Slow.isOn"));
+        Assert.Equal(new[] { "True" }, Shown(next, Modes + "OptCaptureFragment/Timing.isOn"));
+        Assert.Equal(new[] { "3" }, Shown(next, Modes + "OptRecordFragment/Slider.value"));
+        Assert.Equal(new[] { "1" }, Shown(next, Modes + "OptCaptureFragment/Slider.value"));
+        Assert.Equal(new[] { "True" }, Shown(next, Preview + "RecordCounter"));
     }
 }

@@ -173,6 +173,7 @@ public class CardTests
         Assert.Equal(Str("main_choose_all"), run.Text(1, editor + "tap_bottom_choose"));
         Assert.Equal(string.Format(Str("main_has_select"), 2), run.Text(2, editor + "tap_bottom_tips"));
         Assert.True(File.Exists(a) && !File.Exists(b) && !File.Exists(c));
+        Assert.Contains("C.jpg deleted", camera.Log); // a photo, which has no thumbnail
         Assert.False(File.Exists(phone.At(Cache + "B.mp4")));
         Assert.Equal(Str("file_delete_ok"), run.Text(3, ToastText));
         Assert.Equal("A.mp4", run.Text(3, Row(0) + "Title"));

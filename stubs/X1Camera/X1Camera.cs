@@ -191,7 +191,9 @@ public class X1Camera {
 				return name + " not found";
 			}
 			File.Delete(file);
-			File.Delete(thumbOf(file));
+			if (File.Exists(thumbOf(file))) {
+				File.Delete(thumbOf(file));
+			}
 			return name + " deleted";
 		case IOTYPE.NAT_CMD_GET_IQPARAM:
 			string iq = Path.Combine(extsd(), "iqparam.txt");

@@ -20,13 +20,19 @@ public class UNService : MonoBehaviour {
 		return instance;
 	}
 
+	/** hands on what had come when the frame began; what comes while it is handled waits for the next frame */
 	void Update() {
-		while (posted.Count > 0) {
-			handOn(posted.Dequeue());
-		}
+		Queue<IOCtrlReturnMsg> came = posted;
+		posted = new Queue<IOCtrlReturnMsg>();
+		List<byte[]> datagrams = new List<byte[]>();
 		while (client != null && client.Available > 0) {
 			IPEndPoint from = null;
-			byte[] datagram = client.Receive(ref from);
+			datagrams.Add(client.Receive(ref from));
+		}
+		while (came.Count > 0) {
+			handOn(came.Dequeue());
+		}
+		foreach (byte[] datagram in datagrams) {
 			if (datagram.Length < 12) {
 				continue;
 			}
