@@ -28,6 +28,7 @@ static class Program
             else PlayerPrefs.SetString(kv[0], kv[1]);
         }
         SceneManager.LoadScene(Scene.Build);
+        Scene.Woken();
         UnityEngine.Player.Loop.Run(Console.In);
         return 0;
     }

@@ -445,7 +445,8 @@ static class Scene
         image.mWaitingObj = Make(image.transform, "Waiting");
         image.mWaitingText = Label(image.mWaitingObj.transform, "Text");
 
-        ShareDialog d = v.mShareDialog = Hide(Add<ShareDialog>(t, "ShareDialog"));
+        // woken with the scene under UIController, then hidden in the viewer (Woken)
+        ShareDialog d = v.mShareDialog = Add<ShareDialog>(parent, "ShareDialog");
         Transform dt = d.transform;
         d.mTitleObj = Make(dt, "Title");
         Label(d.mTitleObj.transform, "Text");
@@ -477,12 +478,22 @@ static class Scene
 
     static MidConfirmLoadingDialog BuildMidDialog(Transform parent)
     {
-        MidConfirmLoadingDialog d = Hide(Add<MidConfirmLoadingDialog>(parent, "MidConfirmLoadingDialog"));
+        MidConfirmLoadingDialog d = Add<MidConfirmLoadingDialog>(parent, "MidConfirmLoadingDialog");
         d.mTitle = Label(d.transform, "Title");
         d.mButton = LabelledButton(d.transform, "OKButton");
         d.mButtonCancel = LabelledButton(d.transform, "CancelButton");
         d.mAniImage = Make(d.transform, "AniImage");
         return d;
+    }
+
+    // After the scene has woken: the two dialogs woke shown, their buttons in place for Awake to label (Show hides
+    // them before a first wake); now they start hidden, the share dialog in the viewer.
+    public static void Woken()
+    {
+        UIController ui = UIController.GetInstance();
+        ui.mMidDialog.gameObject.SetActive(false);
+        ui.mShareDialog.gameObject.SetActive(false);
+        ui.mShareDialog.transform.SetParent(ui.mShowPhotosView.transform, false);
     }
 
     // ---- building blocks ----

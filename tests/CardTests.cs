@@ -144,6 +144,9 @@ public class CardTests
             + "tap EditorDialog OnClickSelectAll\ntap EditorDialog OnClickOK\nwait 1.5\ntap FileItem4 OnClickItem\nscreen\n"
             + "tap MidConfirmLoadingDialog OnClickOK\nwait 1\nscreen", phone);
         Assert.Equal(Str("confirm_cancel_download"), run.Text(0, Dialog + "/Title"));
+        Assert.Equal(Str("confirm"), run.Text(0, Dialog + "/OKButton/Text"));
+        Assert.Equal(Str("cancel"), run.Text(0, Dialog + "/CancelButton/Text"));
+        Assert.DoesNotContain("Exception", run.Out);
         Assert.Equal(100000, new FileInfo(phone.At(Media + "D.mp4")).Length);
         Assert.Equal(100000, new FileInfo(phone.At(Media + "E.mp4")).Length);
         Assert.Equal("cached", File.ReadAllText(phone.At(Media + "C.jpg")));

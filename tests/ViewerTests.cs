@@ -121,6 +121,8 @@ public class ViewerTests
         Assert.Contains(Viewer + "UI/SaveButton: active=True", run.Out);
         Assert.Equal(Str("offline_to_share"), run.Text(0, Dialog + "/Title"));
         Assert.Equal(string.Format(Str("file_downloading_in_progress"), Half(c2)), run.Text(1, Dialog + "/Title"));
+        Assert.Equal(Str("tex_download_local"), run.Text(1, Viewer + "ShareDialog/DownToPhoneButton/Text"));
+        Assert.DoesNotContain("Exception", run.Out);
         Assert.Equal(c2, File.ReadAllBytes(Media(phone, "C2.jpg")));
         Assert.Equal(Str("file_download_success"), run.Text(2, ToastText));
         Assert.Null(run.Text(2, Viewer + "ShareDialog/CancelButton/Text"));
