@@ -132,20 +132,27 @@ public class VideoTests
         string plain = phone.At("plain.mp4"), input = phone.At("in.mp4"), output = phone.At("out.mp4");
         Ffmpeg("-f", "lavfi", "-i", "testsrc=size=320x160:rate=10", "-f", "lavfi",
             "-i", "anullsrc=channel_layout=4.0:sample_rate=48000", "-t", "1", "-pix_fmt", "yuv420p", "-c:a", "aac", plain);
-        using (var ins = new FileStream(plain, FileMode.Open))
-        using (var outs = new FileStream(input, FileMode.Create))
-        {
-            Mp4Container mp4 = Mp4Container.GetInstanceFromLoad(ins);
-            Find(mp4, Constants.TAG_MP4A).boxList.Add(Sa3d.GetInstance(4, SpatMetaUtil.SPATIAL_AUDIO_DEFAULT_METADATA));
-            mp4.Save(ins, outs);
-        }
+        // the spatial audio box injected into the audio track, as the generator does when asked
+        var generator = new SpatMetaGenerator();
+        generator.Initialize(plain, input, "", "", true);
+        generator.Generate();
+        // a second mdat box after the moov box; an output file left over, larger than the new one
+        File.AppendAllText(input, "\0\0\0\u0010mdat12345678");
+        File.WriteAllBytes(output, new byte[1 << 20]);
         phone.Play("wait 0.5\nset TestSpatia filein " + input + "\nset TestSpatia fileout " + output + "\nkey G\nwait 0.5\n");
         string probe = Ffprobe("-show_entries", "stream=codec_type,channels:stream_side_data", output);
         Assert.Contains("side_data_type=Spherical Mapping", probe);
         Assert.Contains("codec_type=audio\nchannels=4", probe);
+        Assert.Equal(new FileInfo(input).Length, new FileInfo(output).Length); // the same boxes, nothing left over
+        Assert.Equal(Md5(plain), Md5(output));                           // the samples found where they are
         byte[] sa3d = Sa3dBox(input);
         Assert.Equal(36, sa3d.Length);                                   // 4 channels: ACN 0 1 2 3
         Assert.Equal(sa3d, Sa3dBox(output));
+        // what the file holds, read back
+        SpatMetaUtil.ParsedMetadata parsed = SpatMetaUtil.ParseMetadata(output);
+        Assert.Equal("equirectangular", ((Dictionary<string, string>)parsed.video["Track 0"])["ProjectionType"]);
+        Assert.Equal(4, parsed.audioChannelCount);
+        Assert.Equal(new uint[] { 0, 1, 2, 3 }, Assert.IsType<Sa3d>(parsed.audio).channelMap);
     }
 
     [Fact]
@@ -171,9 +178,6 @@ public class VideoTests
 
     static byte[] Be(uint v) => BitConverter.GetBytes(v).Reverse().ToArray();
 
-    static Container Find(Container c, string name) => c.boxList.OfType<Container>()
-        .Select(b => b.name == name ? b : Find(b, name)).FirstOrDefault(b => b != null);
-
     // The SA3D box of a file, as its bytes.
     static byte[] Sa3dBox(string path)
     {
@@ -186,6 +190,9 @@ public class VideoTests
     // A test video of that size, frames a second and length.
     static void Video(string size, int rate, int seconds, string path) =>
         Ffmpeg("-f", "lavfi", "-i", $"testsrc=size={size}:rate={rate}", "-t", seconds.ToString(), "-pix_fmt", "yuv420p", path);
+
+    // The MD5 of a file's decoded video.
+    static string Md5(string path) => Tool("ffmpeg", new[] { "-v", "error", "-i", path, "-map", "0:v", "-f", "md5", "-" });
 
     static string Ffprobe(params string[] args) => Tool("ffprobe", new[] { "-v", "error", "-of", "default=nw=1" }.Concat(args));
 }

@@ -149,7 +149,8 @@ public static class IOUtil {
     }
 
     public static decimal ReadDemical( FileStream fs) {
-        return Convert.ToDecimal( IOUtil.Read( fs, 16));
+        byte[] bytes = IOUtil.Read( fs, 16);
+        return new decimal( new int[] { BitConverter.ToInt32( bytes, 0), BitConverter.ToInt32( bytes, 4), BitConverter.ToInt32( bytes, 8), BitConverter.ToInt32( bytes, 12)});
     }
 
     /// <summary>
@@ -172,7 +173,7 @@ public static class IOUtil {
     public static byte[] Read( System.IO.Stream ms, int len){
         byte[] bytes = new byte[len];
        
-        ms.Read( bytes, 0, len);
+        ms.ReadExactly( bytes, 0, len);
         
         // リトルエンディアンを確認
         if( BitConverter.IsLittleEndian) {
@@ -262,7 +263,7 @@ public static class IOUtil {
     }
 
     public static void CopySection( System.IO.Stream input, string targetFile, int length, byte[] buffer) {
-        using( Stream output = File.OpenWrite( targetFile)) {
+        using( Stream output = File.Create( targetFile)) {
             int bytesRead = 1;
             try {
                 for( ; length > 0 && bytesRead > 0; length -= bytesRead) {
@@ -272,6 +273,7 @@ public static class IOUtil {
             }
             catch( Exception ex) {
                 Debug.Log( ex.Message);
+                throw;
             }
         }
     }

@@ -117,6 +117,7 @@ namespace mpeg{
 
                 if( box == null) {
                     UnityEngine.Debug.Log( "error, failed to load box");
+                    stack.Pop();
                     return null;
                 }
                 boxList.Add( box);
@@ -143,7 +144,7 @@ namespace mpeg{
         }
 
         public void Remove( string tag){                            
-            contentSize = 0;
+            contentSize = padding;
             var newList = new List<Box>();
             foreach( Box box in boxList) {
                 if( box.name != tag) {
@@ -171,7 +172,7 @@ namespace mpeg{
         private bool Merge( Container container){
 
             foreach( Box box in container.boxList) {
-                if( Add( box)) {
+                if( ! Add( box)) {
                     return false;                                   
                 }
             }

@@ -48,7 +48,7 @@ namespace mpeg
                 if ( box.name == Constants.TAG_FREE) {
                     mp4.freeBox = box;
                 }
-                if ( box.name == Constants.TAG_MDAT && box != mp4.firstMdatBox){
+                if ( box.name == Constants.TAG_MDAT && mp4.firstMdatBox == null){
                     mp4.firstMdatBox = box;
                 }
                 if ( box.name == Constants.TAG_FTYP){

@@ -119,14 +119,14 @@ public class SpatMetaUtil
 	{
 		foreach (var box in mp4Container.moovBox.boxList) {
 			if (box.name == Constants.TAG_TRAK) {
-				if (box is Box) {
+				if (!(box is Container)) {
 					continue;
 				}
 				foreach (var trakBoxEntry in ((Container)box).boxList) {
 					if (trakBoxEntry.name != Constants.TAG_MDIA) {
 						continue;
 					}
-					if (trakBoxEntry is Box) {
+					if (!(trakBoxEntry is Container)) {
 						continue;
 					}
 					Container mdiaBox = (Container)trakBoxEntry;
@@ -135,7 +135,7 @@ public class SpatMetaUtil
 						if (mediaEntry.name != Constants.TAG_HDLR) {
 							continue;
 						}
-						if (mediaEntry is Box) {
+						if (mediaEntry is Container) {
 							continue;
 						}
 						var handler_position = mediaEntry.GetContentStartPosition() + 8;
@@ -165,29 +165,29 @@ public class SpatMetaUtil
 	private static bool InjectSpatialAudioAtom(FileStream ins, Container audioMediaAtom, Dictionary<string, object> audio_metadata)
 	{
 		foreach (var mediaEntry in audioMediaAtom.boxList) {
-			if (mediaEntry.name == Constants.TAG_MINF) {
+			if (mediaEntry.name != Constants.TAG_MINF) {
 				continue;
 			}
-			if (mediaEntry is Box) {
+			if (!(mediaEntry is Container)) {
 				continue;
 			}
 			foreach (var mediaProperties in ((Container)mediaEntry).boxList) {
 				if (mediaProperties.name != Constants.TAG_STBL) {
 					continue;
 				}
-				if (mediaProperties is Box) {
+				if (!(mediaProperties is Container)) {
 					continue;
 				}
 				foreach (var sampleTableEntry in ((Container)mediaProperties).boxList) {
 					if (sampleTableEntry.name != Constants.TAG_STSD) {
 						continue;
 					}
-					if (sampleTableEntry is Box) {
+					if (!(sampleTableEntry is Container)) {
 						continue;
 					}
 					var audio_stsd_box = (Container)sampleTableEntry;
 					foreach (var sampleDescriptionTableEntry in audio_stsd_box.boxList) {
-						if (sampleDescriptionTableEntry is Box) {
+						if (!(sampleDescriptionTableEntry is Container)) {
 							continue;
 						}
 						var sample_description = (Container)sampleDescriptionTableEntry;
@@ -233,9 +233,9 @@ public class SpatMetaUtil
 			try
 			{
 				Debug.Log(content);
-				string search_rdf = "< rdf:SphericalVideo";
+				string search_rdf = "<rdf:SphericalVideo";
 				int first_tag = content.IndexOf(search_rdf);
-				if (first_tag == -1)
+				if (first_tag != -1)
 				{
 					first_tag += search_rdf.Length;
 					content = IOUtil.GetStrChunk(content, 0, first_tag) + 
@@ -253,19 +253,20 @@ public class SpatMetaUtil
 		var videoMetadataDict = new Dictionary<string, string>();
 		foreach (XmlNode node in (xmlDoc.DocumentElement.ChildNodes))
 		{
-			if (SPHERICAL_TAGS.ContainsKey(node.Name))
+			string name = "{" + node.NamespaceURI + "}" + node.LocalName;
+			if (SPHERICAL_TAGS.ContainsKey(name))
 			{
-				Debug.LogFormat("{0} = {1}",SPHERICAL_TAGS[node.Name],node.Value);
-				videoMetadataDict[SPHERICAL_TAGS[node.Name]] = node.Value;
+				Debug.LogFormat("{0} = {1}",SPHERICAL_TAGS[name],node.InnerText);
+				videoMetadataDict[SPHERICAL_TAGS[name]] = node.InnerText;
 			}
 			else
 			{
-				var key = node.Name;
-				if (IOUtil.GetStrChunk(node.Name,0,SPHERICAL_PREFIX.Length) == SPHERICAL_PREFIX)
+				var key = name;
+				if (IOUtil.GetStrChunk(name,0,SPHERICAL_PREFIX.Length) == SPHERICAL_PREFIX)
 				{
-					key = IOUtil.GetStrChunk(node.Name, SPHERICAL_PREFIX.Length, 1024);
+					key = IOUtil.GetStrChunk(name, SPHERICAL_PREFIX.Length, 1024);
 				}
-				Debug.LogFormat("unkown node:{0} value:{1}", key, node.Value); 
+				Debug.LogFormat("unkown node:{0} value:{1}", key, node.InnerText); 
 			}
 		}
 		return videoMetadataDict;
@@ -285,36 +286,36 @@ public class SpatMetaUtil
 				var mediaAtom = new Container();
 				foreach (var entry in ((Container)box).boxList)
 				{
-					if (entry is Box) {
+					if (!(entry is Container) && entry.name != Constants.TAG_UUID) {
 						continue;
 					}
-					var sub_entry = (Container)entry;
-					decimal uuid = 0;
-					if (sub_entry.name == Constants.TAG_UUID)
+					var sub_entry = entry;
+					string uuid = string.Empty;
+					if (!string.IsNullOrEmpty(sub_entry.contents))
 					{
-						uuid = Convert.ToDecimal(IOUtil.GetStrChunk(sub_entry.contents, 0, 16));
+						uuid = IOUtil.GetStrChunk(sub_entry.contents, 0, 16);
 					}
 					else
 					{
 						fs.Seek(sub_entry.GetContentStartPosition(), SeekOrigin.Begin);	//seek to uuid contents
-						uuid = IOUtil.ReadDemical(fs);
+						uuid = IOUtil.ReadString(fs, 16);
 					}
-					if (uuid == Convert.ToDecimal(SPHERICAL_UUID_ID))
+					if (uuid == Encoding.ASCII.GetString(IOUtil.HexStringToBytes(SPHERICAL_UUID_ID)))
 					{
 						string xmlContent;
 						//uuid has been parsed already
-						if (sub_entry.boxList != null)
+						if (!string.IsNullOrEmpty(sub_entry.contents))
 						{
 							xmlContent = IOUtil.GetStrChunk(sub_entry.contents, 16, 1024);
 						}
 						//uuid will be read as stream
 						else
 						{
-							xmlContent = IOUtil.ReadString(fs,(int)sub_entry.GetContentStartPosition()-16);
+							xmlContent = IOUtil.ReadString(fs,(int)sub_entry.contentSize-16);
 						}
 						metadata.video[trackName] = ParseSphericalXML(xmlContent);
 					}
-					mediaAtom = sub_entry;
+					if (sub_entry.name == Constants.TAG_MDIA) mediaAtom = (Container)sub_entry;
 				}
 				Debug.Log(mediaAtom.name);
 				if (mediaAtom.name == Constants.TAG_MDIA)
@@ -322,11 +323,11 @@ public class SpatMetaUtil
 					//mp4 and mov has same TAG
 					foreach (var mediaEntry in mediaAtom.boxList)
 					{
-						if (mediaEntry.name == Constants.TAG_MINF)
+						if (mediaEntry.name != Constants.TAG_MINF)
 						{
 							continue;
 						}
-						if (mediaEntry is Box) {
+						if (!(mediaEntry is Container)) {
 							continue;
 						}
 						foreach (var mediaProperties in ((Container)mediaEntry).boxList)
@@ -335,16 +336,16 @@ public class SpatMetaUtil
 							{
 								continue;
 							}
-							if (mediaProperties is Box) {
+							if (!(mediaProperties is Container)) {
 								continue;
 							}
 							foreach (var sampleTableEntry in ((Container)mediaProperties).boxList)
 							{
-								if (sampleTableEntry.name == Constants.TAG_STSD)
+								if (sampleTableEntry.name != Constants.TAG_STSD)
 								{
 									continue;
 								}
-								if (sampleTableEntry is Box) {
+								if (!(sampleTableEntry is Container)) {
 									continue;
 								}
 								var stsd = (Container)sampleTableEntry;
@@ -353,7 +354,7 @@ public class SpatMetaUtil
 									if (IOUtil.CheckStrInArray(Constants.SOUND_SAMPLE_DESCRIPTIONS, sampleDescriptionTableEntry.name) == false) {
 										continue;
 									}
-									if (sampleDescriptionTableEntry is Box) {
+									if (!(sampleDescriptionTableEntry is Container)) {
 										continue;
 									}
 									metadata.audioChannelCount = GetAudioChannelCount ((Container)sampleTableEntry, fs);
@@ -400,6 +401,7 @@ public class SpatMetaUtil
 			if(mp4Container == null)
 			{
 				Debug.Log("Error file could not be opened");
+				return;
 			}
 			if (AddMp4Spherical(mp4Container, ins, metadata.video) == false)
 			{
@@ -448,7 +450,7 @@ public class SpatMetaUtil
 
 	public static ParsedMetadata ParseMetadata(string src)
 	{
-		FileStream ins = IOUtil.GenFileStream(src);
+		using FileStream ins = IOUtil.GenFileStream(src);
 		if(ins == null)
 		{
 			return null;
@@ -464,7 +466,7 @@ public class SpatMetaUtil
 	public static void InjectMetadata(string src, string dest, Metadata metadata)
 	{
 		using(FileStream ins = new FileStream(src,FileMode.OpenOrCreate))
-		using(FileStream outs = new FileStream(dest,FileMode.OpenOrCreate))
+		using(FileStream outs = new FileStream(dest,FileMode.Create))
 		{
 			if(ins == null || outs == null) {
 				return;
@@ -643,7 +645,7 @@ public class SpatMetaUtil
 		//This box needs to be parsed in a special way: its an extension of a
 		//SampleDescription Box, as described in ISO/IEC 14496-12, wherein boxes can
 		//contain arbitrary data at certain points in the box definition.
-		foreach (Container child in container.boxList) 
+		foreach (Box child in container.boxList) 
 		{
 			if (child.name == Constants.TAG_WAVE)
 			{
@@ -706,7 +708,7 @@ public class SpatMetaUtil
 					{
 						continue;
 					}
-					if (trakBoxEntry is Box) {
+					if (!(trakBoxEntry is Container)) {
 						continue;
 					}
 					foreach (var mediaEntry in ((Container)trakBoxEntry).boxList)
