@@ -49,8 +49,9 @@ static class Scene
         Make(Make(null, "longPicture", typeof(longPicture)).transform, "PicturePanel");
     }
 
-    // ThreeDView: one child per show mode in enum order from SMT_ONED, then FbButtom, the main camera (which also
-    // plays the capture sound, so it lives through mode changes) and the VR camera object.
+    // ThreeDView: one child per show mode in enum order from SMT_ONED (FbButtom in SMT_MAX's place, so that the child of
+    // a mode is the mode's value less one), then the main camera (which also plays the capture sound, so it lives
+    // through mode changes) and the VR camera object.
     static ThreeDView BuildThreeDView()
     {
         GameObject go = new GameObject("ThreeDView", typeof(ThreeDView), typeof(PanoHPlugin));
@@ -71,6 +72,7 @@ static class Scene
         vr.mCanRotate = vr.mCanScale = false; // the head turns it
         Flat(t, Mode.SMT_ONE_EYE_PANO, 2f);
         Place(new GameObject("FbButtom"), t);
+        Round(t, Mode.SMT_FISHEYE, 60, 30, 0);
         GameObject camera = Place(new GameObject("Main Camera", typeof(Camera), typeof(AudioSource)), t);
         camera.tag = "MainCamera";
         v.mNormalCamera = camera.GetComponent<Camera>();

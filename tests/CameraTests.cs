@@ -201,13 +201,15 @@ public class CameraControlTests
         // the last choice (loop, motion) before; the camera's configuration, time-lapse and timer first, after
         Assert.Equal(new[] { "2", "3" }, Shown(r, Modes + "OptRecordFragment/Slider.value"));
         Assert.Equal(new[] { "2", "1" }, Shown(r, Modes + "OptCaptureFragment/Slider.value"));
-        // a new session on the phone shows the camera's options (time-lapse, timer) with their values, and its card takes a recording
+        // a new session on the phone shows the camera's options (time-lapse, timer) with their values; a time-lapse of 5 shows
+        // again after the loop's (of 3 at most); and its card takes a recording
         Run next = Connected(camera, "show " + Modes + "OptRecordFragment/Slow isOn\nshow " + Modes + "OptCaptureFragment/Timing isOn\n" + sliders
+            + record + "Slider value 5\nwait 0.5\n" + record + "Loop isOn true\n" + record + "Slow isOn true\n" + sliders
             + "tap PreviewView OnClickVideoPorRecord\nwait 1\nshow " + Preview + "RecordCounter\n", phone);
         Assert.Equal(new[] { "True" }, Shown(next, Modes + "OptRecordFragment/Slow.isOn"));
         Assert.Equal(new[] { "True" }, Shown(next, Modes + "OptCaptureFragment/Timing.isOn"));
-        Assert.Equal(new[] { "3" }, Shown(next, Modes + "OptRecordFragment/Slider.value"));
-        Assert.Equal(new[] { "1" }, Shown(next, Modes + "OptCaptureFragment/Slider.value"));
+        Assert.Equal(new[] { "3", "5" }, Shown(next, Modes + "OptRecordFragment/Slider.value"));
+        Assert.Equal(new[] { "1", "1" }, Shown(next, Modes + "OptCaptureFragment/Slider.value"));
         Assert.Equal(new[] { "True" }, Shown(next, Preview + "RecordCounter"));
     }
 }

@@ -1,5 +1,7 @@
 // Issue 6, the camera's card in the gallery: the camera tab, thumbnails, downloads, delete, card notices, ThumbDownloader.
+using System.Reflection;
 using System.Text.RegularExpressions;
+using UnityEngine;
 using Xunit;
 using static CameraTests;
 using static Harness;
@@ -24,17 +26,22 @@ public class CardTests
         return file;
     }
 
-    // The camera's thumbnail of a video: a 2x2 BMP of 32-bit pixels in video/.thumb/NAME.bmp.
+    // The camera's thumbnail of a video: a 2x2 BMP of 32-bit pixels (Bmp) in video/.thumb/NAME.bmp.
     static string Thumb(StandIn camera, string name)
+    {
+        string file = Path.Combine(camera.Dir, "mnt", "extsd", "video", ".thumb", name + ".bmp");
+        Directory.CreateDirectory(Path.GetDirectoryName(file));
+        File.WriteAllBytes(file, Bmp());
+        return file;
+    }
+
+    static byte[] Bmp()
     {
         byte[] bmp = new byte[54 + 16];
         bmp[0] = (byte)'B'; bmp[1] = (byte)'M'; bmp[2] = (byte)bmp.Length; bmp[10] = 54; bmp[14] = 40;
         bmp[18] = 2; bmp[22] = 2; bmp[26] = 1; bmp[28] = 32;
         for (int i = 54; i < bmp.Length; i++) bmp[i] = (byte)i;
-        string file = Path.Combine(camera.Dir, "mnt", "extsd", "video", ".thumb", name + ".bmp");
-        Directory.CreateDirectory(Path.GetDirectoryName(file));
-        File.WriteAllBytes(file, bmp);
-        return file;
+        return bmp;
     }
 
     // The index of the camera's first (or last) log line starting so; -1 if none.
@@ -75,14 +82,17 @@ public class CardTests
         string thumb = Thumb(camera, "A");
         File.Copy(Thumb(camera, "C"), phone.At(Thumbs + "C.bmp"));
         string look = string.Concat(Enumerable.Range(0, 3).Select(i => "show " + Row(i) + "Image texture\n"));
-        Run run = Connected(camera, Gallery + look, phone);
+        // then C is deleted: B, with no thumbnail, comes to C's row
+        Run run = Connected(camera, Gallery + look + "tap GalleryView OnClickFileTopRightButton\ntap FileOptSelectDialog OnLeftButtonClick\n"
+            + "tap FileItem0 OnClickItem\ntap EditorDialog OnClickOK\nwait 3\nshow " + Row(0) + "Image texture\n", phone);
         Assert.True(Line(camera, "NAT_CMD_GET_THUMBNAIL sid=1 /mnt/extsd/video/A.mp4 -> mnt/extsd/video/.thumb/A.bmp") >= 0, camera.Log);
         Assert.True(Line(camera, "NAT_CMD_GET_THUMBNAIL sid=1 /mnt/extsd/video/B.mp4 -> file not exist") >= 0, camera.Log);
         Assert.True(Line(camera, "NAT_CMD_GET_THUMBNAIL sid=1 /mnt/extsd/video/C.mp4") < 0, camera.Log);
         Assert.Equal(File.ReadAllBytes(thumb), File.ReadAllBytes(phone.At(Thumbs + "A.bmp")));
         Assert.False(File.Exists(phone.At(Thumbs + "B.bmp")));
         Assert.Equal(new[] { " (UnityEngine.Texture2D)", "default_icon (UnityEngine.Texture2D)", " (UnityEngine.Texture2D)" },
-            Enumerable.Range(0, 3).SelectMany(i => Shown(run, Row(i) + "Image.texture")));
+            Enumerable.Range(0, 3).Select(i => Shown(run, Row(i) + "Image.texture")[0]));
+        Assert.Equal("default_icon (UnityEngine.Texture2D)", Shown(run, Row(0) + "Image.texture")[1]);
     }
 
     [Fact]
@@ -164,22 +174,25 @@ public class CardTests
         using var phone = new Phone().Wifi(HomeWifi, CameraWifi);
         string a = Put(camera, "video/A.mp4", 1000, 1), b = Put(camera, "video/B.mp4", 1000, 2), c = Put(camera, "photo/C.jpg", 1000, 3);
         File.WriteAllText(phone.At(Cache + "B.mp4"), "cached");
-        // rows: B, A, C; all, none, then B and C
+        // rows: B, A, C; all, none, each one (the button then selects none), then B and C
+        const string each = "tap FileItem0 OnClickItem\ntap FileItem1 OnClickItem\ntap FileItem2 OnClickItem\n";
         Run run = Connected(camera, Gallery + "tap GalleryView OnClickFileTopRightButton\ntap FileOptSelectDialog OnLeftButtonClick\n"
-            + "tap EditorDialog OnClickSelectAll\nscreen\ntap EditorDialog OnClickSelectAll\nscreen\ntap FileItem0 OnClickItem\n"
-            + "tap FileItem2 OnClickItem\nscreen\ntap EditorDialog OnClickOK\nwait 3\nscreen\nshow FileDevFragment getCount", phone);
+            + "tap EditorDialog OnClickSelectAll\nscreen\ntap EditorDialog OnClickSelectAll\nscreen\n" + each + "tap EditorDialog OnClickSelectAll\n"
+            + "screen\ntap FileItem0 OnClickItem\ntap FileItem2 OnClickItem\nscreen\ntap EditorDialog OnClickOK\nwait 3\nscreen\nshow FileDevFragment getCount", phone);
         const string editor = "UIController/EditorDialog/";
         Assert.Equal(Str("file_opt_dev_delete"), run.Text(0, editor + "tap_top_tips"));
         Assert.Equal(string.Format(Str("main_has_select"), 3), run.Text(0, editor + "tap_bottom_tips"));
         Assert.Equal(Str("main_choose_none"), run.Text(0, editor + "tap_bottom_choose"));
         Assert.Equal(string.Format(Str("main_has_select"), 0), run.Text(1, editor + "tap_bottom_tips"));
         Assert.Equal(Str("main_choose_all"), run.Text(1, editor + "tap_bottom_choose"));
-        Assert.Equal(string.Format(Str("main_has_select"), 2), run.Text(2, editor + "tap_bottom_tips"));
+        Assert.Equal(string.Format(Str("main_has_select"), 0), run.Text(2, editor + "tap_bottom_tips"));
+        Assert.Equal(Str("main_choose_all"), run.Text(2, editor + "tap_bottom_choose"));
+        Assert.Equal(string.Format(Str("main_has_select"), 2), run.Text(3, editor + "tap_bottom_tips"));
         Assert.True(File.Exists(a) && !File.Exists(b) && !File.Exists(c));
         Assert.Contains("C.jpg deleted", camera.Log); // a photo, which has no thumbnail
         Assert.False(File.Exists(phone.At(Cache + "B.mp4")));
-        Assert.Equal(Str("file_delete_ok"), run.Text(3, ToastText));
-        Assert.Equal("A.mp4", run.Text(3, Row(0) + "Title"));
+        Assert.Equal(Str("file_delete_ok"), run.Text(4, ToastText));
+        Assert.Equal("A.mp4", run.Text(4, Row(0) + "Title"));
         Assert.Equal(new[] { "1" }, Shown(run, Count));
     }
 
@@ -210,5 +223,38 @@ public class CardTests
         Assert.Equal(capacity, run.Text(2, Tab + "CapacityText"));
         Assert.Equal("A.mp4", run.Text(2, Row(0) + "Title"));
         Assert.Null(run.Text(2, Tab + "EmptyView/Text"));
+    }
+
+    // The list's rows, reached by no console step: a scroll of several rows at once, and the thumbnail cache (51 kept).
+    [Fact]
+    public void RowsFollowAScrollOfSeveralRowsAndAShownThumbnailIsKept()
+    {
+        FileItemMover mover = new GameObject("FileItemMover", typeof(FileItemMover)).GetComponent<FileItemMover>();
+        mover.mAdapterTrans = (RectTransform)new GameObject("Items", typeof(RectTransform)).transform;
+        mover.mAdapterTrans.SetParent(mover.transform, false);
+        for (int i = 0; i < 3; i++)
+        {
+            GameObject row = new GameObject("Row" + i, typeof(ListItem));
+            row.transform.SetParent(mover.mAdapterTrans, false);
+            row.GetComponent<ListItem>().SetPosition(i);
+        }
+        mover.transform.localPosition = new Vector3(0, 5 * 120, 0); // five rows down in one change
+        mover.OnScrollRectChange(new Vector2(0, 0));
+        Assert.Equal(new[] { 5, 6, 7 }, Enumerable.Range(0, 3).Select(i => mover.mAdapterTrans.GetChild(i).GetComponent<ListItem>().GetPosition()));
+
+        using var phone = new Phone();
+        FileItem item = new GameObject("FileItem", typeof(FileItem)).GetComponent<FileItem>();
+        MethodInfo get = typeof(FileItem).GetMethod("GetTextureFormName", BindingFlags.Instance | BindingFlags.NonPublic);
+        Texture2D Load(int n)
+        {
+            string path = phone.At("thumb/" + n + ".bmp");
+            if (!File.Exists(path)) File.WriteAllBytes(path, Bmp());
+            return (Texture2D)get.Invoke(item, new object[] { path });
+        }
+        Texture2D first = Load(0);
+        for (int n = 1; n <= 50; n++) Load(n);
+        Load(0); // shown again, then one more comes
+        Load(51);
+        Assert.True(first);
     }
 }

@@ -61,7 +61,8 @@ public class ViewerTests
             + mode + "set ShowModeDropdown value 9\nwait 0.5\n" + mode + screen + "tap ShowPhotosView OnClickBack\nwait 0.5\n" + screen
             + "tap FileItem0 OnClickItem\nwait 0.5\nset ShowModeDropdown value 3\ndrag 360 200 360 1200\nwait 1\nshow SMT_SPHERE_OUT\n"
             + "drag 360 1200 360 100\nwait 1\nshow SMT_SPHERE_OUT\n" + fov + "drag 300 600 300 600\ndrag 300 600 300 600\nwait 0.5\n" + fov
-            + "pinch 100 600\nwait 0.3\n" + fov + "show longPicture\npinch 600 100\nwait 0.3\n" + fov, camera.Prefs);
+            + "pinch 100 600\nwait 0.3\n" + fov + "show longPicture\npinch 600 100\nwait 0.3\n" + fov
+            + "set ShowModeDropdown value 12\nshow ThreeDView mSelectShowMode\nshow SMT_FISHEYE\n", camera.Prefs);
         string[] Shown(string start) => run.Out.Split('\n').Where(l => l.StartsWith(start)).ToArray();
         Assert.Equal(new[] { "SMT_TWOD", "SMT_SINGLE_Left", "SMT_SINGLE_Right", "SMT_VR", "SMT_SPHERE_IN", "SMT_SINGLE_Left",
             "SMT_SINGLE_Right", "SMT_VR" }, Shown("ThreeDView.mShowModeType = ").Select(l => l.Split(" = ")[1]));
@@ -76,6 +77,9 @@ public class ViewerTests
         Assert.Equal(new[] { 100.0, 150, 100, 150 }, Shown("ThreeDView/Main Camera.fieldOfView").Select(l => Math.Round(double.Parse(l.Split(" = ")[1]))));
         float scale = float.Parse(Regex.Match(Shown("longPicture:")[0], @"scale=\(([\d.]+),").Groups[1].Value);
         Assert.InRange(scale, 1.1f, 5f);
+        // the fisheye mode, whose value lies after SMT_MAX, shows its own child
+        Assert.Equal(new[] { "ThreeDView.mSelectShowMode = SMT_FISHEYE (ShowMode)" }, Shown("ThreeDView.mSelectShowMode"));
+        Assert.Contains("active=True", Shown("ThreeDView/SMT_FISHEYE:")[0]);
     }
 
     [Fact]
@@ -83,8 +87,9 @@ public class ViewerTests
     {
         using var phone = new Phone();
         File.WriteAllBytes(Media(phone, "P.jpg"), Jpeg(64, 32));
+        File.WriteAllText(phone.At("sdcard/DCIM/Camera/.nomedia"), ""); // the gallery asks for a restart the first time
         const string save = "tap ShowPhotosView OnClickSaveButton\nwait 2.5\n";
-        Run run = phone.Play(Offline + "tap FileItem0 OnClickItem\nwait 0.5\n" + save + "screen\ntap ShareDialog OnClickDownToGallery\nwait 0.3\n"
+        Run run = phone.Play(Offline + "tap FileItem0 OnClickItem\nwait 0.5\n" + save + "wait 1\nscreen\ntap ShareDialog OnClickDownToGallery\nwait 0.3\n"
             + "screen\ntap ShareDialog OnClickCancel\nset ShowModeDropdown value 10\ntap ShowPhotosView OnClickBack\nwait 0.3\n"
             + "tap FileItem0 OnClickItem\nwait 0.5\ndrag 360 640 360 640\nwait 0.5\nshow SaveButton\n" + save);
         string saved = phone.At("sdcard/Android/data/com.pi.xdv360/files/p_3.jpg"), pano = saved.Replace("_3", "_9");
@@ -98,6 +103,8 @@ public class ViewerTests
         // the panorama mode hides the controls; reopened in it, a tap shows them with the save button
         Assert.Contains(Viewer + "UI/SaveButton: active=True", run.Out);
         Assert.Equal(Str("tex_save_gallery"), run.Text(0, Viewer + "ShareDialog/DownToGalleryButton/Text"));
+        // the restart notice stays until it is answered, past the timed "share" dialog it replaced
+        Assert.Equal(Str("video_save2gallery_need_reboot"), run.Text(0, Dialog + "/Title"));
         Assert.Equal(Str("saved"), run.Text(1, Viewer + "ShareDialog/DownToGalleryButton/Text"));
         Assert.Equal(Str("picture_save2gallery_succ"), run.Text(1, ToastText));
     }

@@ -792,6 +792,8 @@ public class PreviewView : MonoBehaviour
 		}
 		if (isCountCapture)
 		{
+			isTimeCapture = false;
+			isAutoCapture = true;
 			refreshTakePhoto();
 		}
 		if (isSlowRecording)
@@ -958,7 +960,7 @@ public class PreviewView : MonoBehaviour
 	
 	private string toTime(TimeSpan timeSpan)
 	{
-		return string.Format("{0:D2}:{1:D2}", timeSpan.Minutes, timeSpan.Seconds);
+		return string.Format("{0:D2}:{1:D2}", (int)timeSpan.TotalMinutes, timeSpan.Seconds);
 	}
 	
 	/** 慢动作设置回调 */

@@ -99,6 +99,7 @@ public class FileItem : ListItem
                 path = cachePath;
             }
 
+            mImage.texture = null;
             if (!string.IsNullOrEmpty(path) && mData.getType() == 0 && File.Exists(path))
             {
                 mImage.texture = GetTextureFormName(path);
@@ -118,11 +119,14 @@ public class FileItem : ListItem
         }
     }
     static Dictionary<string, Texture2D> mNameToTexture = new Dictionary<string, Texture2D>();
+    static List<string> mTextureNames = new List<string>(); // the cached ones, the least recently shown first
     private Texture2D GetTextureFormName(string name)
     {
         Texture2D tmp;
         if (mNameToTexture.TryGetValue(name, out tmp))
         {
+            mTextureNames.Remove(name);
+            mTextureNames.Add(name);
             return tmp;
         }
 
@@ -133,12 +137,13 @@ public class FileItem : ListItem
 
         if (mNameToTexture.Count > 50)
         {
-            var enumerator = mNameToTexture.GetEnumerator();
+            var enumerator = mTextureNames.GetEnumerator();
             if (enumerator.MoveNext())
             {
                 var oldest = enumerator.Current;
-                Destroy(oldest.Value);
-                mNameToTexture.Remove(oldest.Key);
+                Destroy(mNameToTexture[oldest]);
+                mNameToTexture.Remove(oldest);
+                mTextureNames.Remove(oldest);
             }
         }
 
@@ -158,7 +163,7 @@ public class FileItem : ListItem
                 fileStream.Read(header, 0, 54);
                 fileStream.Read(pixels, 0, pixels.Length);
 
-                if (header[0] != 66 && header[1] != 77)
+                if (header[0] != 66 || header[1] != 77)
                 {
                     return UIController.GetInstance().mMainView.mGalleryView.default_icon;
                 }
@@ -191,7 +196,10 @@ public class FileItem : ListItem
         }
 
         if(tmp)
+        {
             mNameToTexture.Add(name,tmp);
+            mTextureNames.Add(name);
+        }
 
         return tmp;
     }

@@ -381,7 +381,7 @@ public class ShowPhotosView : MonoBehaviour {
 
         if (string.IsNullOrEmpty (videoPath) || videoPath.Length <= 0 || !videoPath.Contains (".mp4")) {
             Debug.LogError ("videoPath invaild");
-            yield return null;
+            yield break;
         }
         fileName = new FileInfo (videoPath).Name;
         Debug.LogError ("Video Path:" + videoPath + " Name:" + fileName);
@@ -415,6 +415,9 @@ public class ShowPhotosView : MonoBehaviour {
                 Debug.LogError ("Video Form upload complete!");
                 Debug.LogError ("Response: " + www.downloadHandler.text);
                 PostResponse postResponse = PostResponse.CreateFromJSON (www.downloadHandler.text);
+                if (postResponse == null || postResponse.status != 0) {
+                    UIController.GetInstance ().mMidDialog.Show ("上传失败: " + www.downloadHandler.text, () => { return; });
+                }
                 if (postResponse != null) {
                     if (postResponse.status == 0) {
                         Debug.LogError ("content: " + postResponse.content);
@@ -478,7 +481,8 @@ public class ShowPhotosView : MonoBehaviour {
         imagePath = ThreeDView.mLastFileSavePath;
         if (string.IsNullOrEmpty(imagePath) || imagePath.Length <= 0 || !imagePath.Contains(".jpg")) {
             Debug.LogError ("imagePath invaild");
-            yield return null;
+            UIController.GetInstance().mMidDialog.Close ();
+            yield break;
         }
         fileName = new FileInfo(imagePath).Name;
         Debug.LogError ("Image Path:" + imagePath + " Name:" + fileName);
@@ -499,6 +503,9 @@ public class ShowPhotosView : MonoBehaviour {
                 Debug.LogError ("Image Form upload complete!");
                 Debug.LogError ("Response: " + www.downloadHandler.text);
                 PostResponse postResponse = PostResponse.CreateFromJSON (www.downloadHandler.text);
+                if (postResponse == null || postResponse.status != 0) {
+                    UIController.GetInstance ().mMidDialog.Show (StringRes.GetStringByName ("fail") + ": " + www.downloadHandler.text, () => { return; });
+                }
                 if (postResponse != null) {
                     if (postResponse.status == 0) {
                         Debug.LogError ("content: " + postResponse.content);

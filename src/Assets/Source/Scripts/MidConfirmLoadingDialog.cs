@@ -23,6 +23,7 @@ public class MidConfirmLoadingDialog : MonoBehaviour
 
     void HideAll()
     {
+        CancelInvoke();
         mButton.gameObject.SetActive(false);
         mButtonCancel.gameObject.SetActive(false);
         mAniImage.SetActive(false);

@@ -162,7 +162,7 @@ public class ThreeDView : MonoBehaviour
             tf.gameObject.SetActive(false);
         }
 
-        if ((int)mShowModeType < (int)ShowModeType.SMT_MAX && (int)mShowModeType > (int)ShowModeType.SMT_NONE)
+        if (((int)mShowModeType < (int)ShowModeType.SMT_MAX || mShowModeType == ShowModeType.SMT_FISHEYE) && (int)mShowModeType > (int)ShowModeType.SMT_NONE)
         {
             mSelectShowMode = transform.GetChild((int)mShowModeType - 1).GetComponent<ShowMode>();
 
@@ -741,7 +741,7 @@ public class ThreeDView : MonoBehaviour
         {
             recordState = UNJni.StartRecord(videoSavePath, width, height, frameRate, (int)(bitRate * 1024f * 1024f));
             ShowPhotosView.mMediaPlayerCtrl.Play();
-            while (!UIController.GetInstance().mShowPhotosView.mVideoView.IsEndOfRecord() && !ThreeDView.cancelRecord)
+            while ((!UIController.GetInstance().mShowPhotosView.mVideoView.IsEndOfRecord() || frameBuffers[0] != null || frameBuffers[1] != null) && !ThreeDView.cancelRecord)
             {
                 Thread.Sleep(1);
                 int bufferIndex = -1;
@@ -863,6 +863,10 @@ public class ThreeDView : MonoBehaviour
             GC.Collect();
             UIController.GetInstance().mMidDialog.Close();
         }
+        else
+        {
+            Destroy(needEncodeTex);
+        }
     }
 
     public IEnumerator SaveTexture(ThreeDType type, string name, string path, int width, float frameRate)
@@ -967,6 +971,7 @@ public class ThreeDView : MonoBehaviour
                 if (InsertXMPInfoForJpeg(mLastFileSavePath, width, height, bytes) < 0)
                 {
                     Debug.LogError("**** InsertXMPInfoForJpeg ERROR ****");
+                    Destroy(needEncodeTex);
                     yield break;
                 }
                 else

@@ -138,8 +138,8 @@ public class OptCaptureFragment : MonoBehaviour
         mSlider.gameObject.SetActive(true);
         mImageSliderBack.sprite = Screen.height > Screen.width ? drawable_lapse : drawable_lapse_lan;
         mSlider.onValueChanged.SetPersistentListenerState(0, UnityEventCallState.Off);
-        mSlider.value = CCGlobal.device.getCapture_notion();
         mSlider.maxValue = 3;
+        mSlider.value = CCGlobal.device.getCapture_notion();
         mSlider.onValueChanged.SetPersistentListenerState(0, UnityEventCallState.RuntimeOnly);
     }
 

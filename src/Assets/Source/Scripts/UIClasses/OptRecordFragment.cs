@@ -84,8 +84,8 @@ public class OptRecordFragment : MonoBehaviour
         mSliderRecode.gameObject.SetActive(true);
         mImageSliderBack.sprite = Screen.height > Screen.width ? drawable_duration : drawable_duration_lan;
         mSliderRecode.onValueChanged.SetPersistentListenerState(0, UnityEventCallState.Off);
-        mSliderRecode.value = CCGlobal.device.getRecord_duration();
         mSliderRecode.maxValue = 3;
+        mSliderRecode.value = CCGlobal.device.getRecord_duration();
         mSliderRecode.onValueChanged.SetPersistentListenerState(0, UnityEventCallState.RuntimeOnly);
     }
 
@@ -95,8 +95,8 @@ public class OptRecordFragment : MonoBehaviour
         mSliderRecode.gameObject.SetActive(true);
         mImageSliderBack.sprite = Screen.height > Screen.width ? drawable_delay_tm : drawable_delay_tm_lan;
         mSliderRecode.onValueChanged.SetPersistentListenerState(0, UnityEventCallState.Off);
-        mSliderRecode.value = CCGlobal.device.getRecord_delay_tm();
         mSliderRecode.maxValue = 6;
+        mSliderRecode.value = CCGlobal.device.getRecord_delay_tm();
         mSliderRecode.onValueChanged.SetPersistentListenerState(0, UnityEventCallState.RuntimeOnly);
     }
 

@@ -67,8 +67,8 @@ public class EditorDialog : MonoBehaviour
     public void setTapBottomTips(int count, bool isSelectAll)
     {
         setTapBottomTips(count);
-        isChooseAll = isSelectAll;
-        if (!isChooseAll)
+        isChooseAll = !isSelectAll;
+        if (!isSelectAll)
         {
             tap_bottom_choose.text = StringRes.GetStringByName("main_choose_all");
         }

@@ -605,7 +605,7 @@ public class FileDevFragment : FileFragmentBase, UNDLToolCallbackListener
                     {
                         Directory.CreateDirectory(CCGlobal.ExternalStorageDirectory + ("../Camera/"));
                     }
-                    File.Copy(CCGlobal.MEDIA_DIR + fileName, tmpPath);
+                    File.Copy(CCGlobal.MEDIA_DIR + "/" + fileName, tmpPath);
                     sMediaScanner.Call("Scan", tmpPath);
                 }
             }
@@ -678,7 +678,7 @@ public class FileDevFragment : FileFragmentBase, UNDLToolCallbackListener
         if (!fileName.Contains("bmp"))
         {
             Invoke("ShowDownLoadAllFileToast", 1.5f);
-            Toast.getInstance().Show(StringRes.GetStringByName(""));
+            Toast.getInstance().Show(StringRes.GetStringByName("file_download_success"));
             sendCmdStartPerView();
         }
         isDownLoad = false;

@@ -20,6 +20,9 @@ public class longPicture : MonoBehaviour {
         if (Input.touchCount < 2)
             return;
 
+        if ((Input.GetTouch(0).phase == TouchPhase.Began) || (Input.GetTouch(1).phase == TouchPhase.Began))
+            olddis = Vector2.Distance(Input.GetTouch(0).position, Input.GetTouch(1).position);
+
         if ((Input.GetTouch(0).phase == TouchPhase.Moved) || (Input.GetTouch(1).phase == TouchPhase.Moved))
         {
             Debug.LogError("touching");
@@ -34,6 +37,7 @@ public class longPicture : MonoBehaviour {
                     transform.localScale -= thisScale * Time.deltaTime * 2;
                     Debug.LogError("touching2");
                     panleScale -= panleScale * Time.deltaTime * 2;
+                    transform.Find("PicturePanel").localScale = panleScale;
                 }
             }
             if (newdis > olddis)
@@ -42,6 +46,7 @@ public class longPicture : MonoBehaviour {
                 {
                     transform.localScale += thisScale * Time.deltaTime * 2;
                     panleScale += panleScale * Time.deltaTime * 2;
+                    transform.Find("PicturePanel").localScale = panleScale;
                     Debug.LogError("touching3");
                 }
             }

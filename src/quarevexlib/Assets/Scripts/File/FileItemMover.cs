@@ -49,7 +49,7 @@ public class FileItemMover : MonoBehaviour {
         oldPos.y = -pos * 120;
         mAdapterTrans.localPosition = oldPos;
         int p = mAdapterTrans.GetChild(0).GetComponent<ListItem>().GetPosition();
-        if (p != pos)
+        while (p != pos)
         {
             if (p > pos)
             {
@@ -63,6 +63,7 @@ public class FileItemMover : MonoBehaviour {
                 first.transform.SetSiblingIndex(mAdapterTrans.childCount-1);
                 first.SetPosition(p + mAdapterTrans.childCount);
             }
+            p = mAdapterTrans.GetChild(0).GetComponent<ListItem>().GetPosition();
         }
     }
     
