@@ -24,12 +24,12 @@ public class CardTests
         return file;
     }
 
-    // The camera's thumbnail of a video: a 2x2 BMP of 32-bit pixels in video/.thumb/NAME.bmp.
-    static string Thumb(StandIn camera, string name)
+    // The camera's thumbnail of a video: a BMP (2x2 of 32-bit pixels unless told; rows padded to 4 bytes) in video/.thumb/NAME.bmp.
+    static string Thumb(StandIn camera, string name, int width = 2, int height = 2, int bits = 32)
     {
-        byte[] bmp = new byte[54 + 16];
-        bmp[0] = (byte)'B'; bmp[1] = (byte)'M'; bmp[2] = (byte)bmp.Length; bmp[10] = 54; bmp[14] = 40;
-        bmp[18] = 2; bmp[22] = 2; bmp[26] = 1; bmp[28] = 32;
+        byte[] bmp = new byte[54 + ((width * bits / 8 + 3) & ~3) * height];
+        bmp[0] = (byte)'B'; bmp[1] = (byte)'M'; BitConverter.GetBytes(bmp.Length).CopyTo(bmp, 2); bmp[10] = 54; bmp[14] = 40;
+        bmp[18] = (byte)width; bmp[22] = (byte)height; bmp[26] = 1; bmp[28] = (byte)bits;
         for (int i = 54; i < bmp.Length; i++) bmp[i] = (byte)i;
         string file = Path.Combine(camera.Dir, "mnt", "extsd", "video", ".thumb", name + ".bmp");
         Directory.CreateDirectory(Path.GetDirectoryName(file));
@@ -88,16 +88,17 @@ public class CardTests
     [Fact]
     public void ThumbDownloaderAnswersTheDefaultIconUntilTheThumbnailHasCome()
     {
-        using var camera = StandIn.Camera();
+        using var camera = StandIn.Camera("--kbps", "32");
         using var phone = new Phone();
-        Thumb(camera, "A");
+        Thumb(camera, "A", 128, 128); // 64 KB: it takes two seconds to come
+        Thumb(camera, "B", 5, 2, 24);
         string port = camera.Prefs.First(p => p.StartsWith("device_http_port=")).Split('=')[1];
-        string ask = "show ThumbDownloader GetTextureFormName http://127.0.0.1:" + port + "/mnt/extsd/video/.thumb/A.bmp\n";
-        Run run = phone.Play(ask + "wait 1\n" + ask, camera.Prefs);
+        string Ask(string name) => "show ThumbDownloader GetTextureFormName http://127.0.0.1:" + port + "/mnt/extsd/video/.thumb/" + name + ".bmp\n";
+        // A asked again while it comes, as the list's refreshes do; then B, of 24-bit pixels
+        Run run = phone.Play(Ask("A") + "wait 0.5\n" + Ask("A") + "wait 4.5\n" + Ask("B") + "wait 1.5\n" + Ask("B") + Ask("A"), camera.Prefs);
         string[] answers = run.Out.Split('\n').Where(l => l.StartsWith("ThumbDownloader.GetTextureFormName(")).ToArray();
-        Assert.Equal(2, answers.Length);
-        Assert.EndsWith(") = default_icon (UnityEngine.Texture2D)", answers[0]);
-        Assert.EndsWith(") =  (UnityEngine.Texture2D)", answers[1]);
+        const string icon = "default_icon (UnityEngine.Texture2D)", thumb = " (UnityEngine.Texture2D)";
+        Assert.Equal(new[] { icon, icon, icon, thumb, thumb }, answers.Select(a => a.Split(") = ")[1]));
         Assert.True(Line(camera, "GET /mnt/extsd/video/.thumb/A.bmp 200") >= 0, camera.Log);
     }
 

@@ -140,7 +140,8 @@ public class IjkMediaPlayer {
 
         mDataSource = path;
 
-        IjkMediaPlayer_setDataSourceAndHeaders(path);
+        if (IjkMediaPlayer_setDataSourceAndHeaders(path) < 0)
+            throw new System.IO.IOException("setDataSource failed: " + path);
     }
 
     public void prepareAsync()
@@ -260,11 +261,11 @@ public class IjkMediaPlayer {
 
                 if (mOnErrorListener != null)
                 {
-                    if(mOnErrorListener(arg1, arg2))
+                    if(!mOnErrorListener(arg1, arg2))
                     {
-                        if (mOnSeekCompleteListener != null)
+                        if (mOnCompletionListener != null)
                         {
-                            mOnSeekCompleteListener();
+                            mOnCompletionListener();
                         }
                     }
                 }

@@ -66,6 +66,7 @@ public class IjkMediaPlayerCtrl : MonoBehaviour, IMediaPlayerCtrlBase
 
         try
         {
+            stopPlayback();
             mMediaPlayer = createPlayer();
             mMediaPlayer.setOnPreparedListener(() =>
             {

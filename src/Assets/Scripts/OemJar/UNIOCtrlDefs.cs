@@ -26,8 +26,8 @@ public class UNIOCtrlDefs {
 			return 84;
 		}
 		public string toString() {
-			String uid = Encoding.ASCII.GetString(UID).Trim();
-			String ip = Encoding.ASCII.GetString(IP).Trim();
+			String uid = Encoding.ASCII.GetString(UID).Trim('\0');
+			String ip = Encoding.ASCII.GetString(IP).Trim('\0');
 			return "LanSearchInfo [UID=" + uid + ", IP=" + ip + ", port=" + port + "]";
 		}
 	}

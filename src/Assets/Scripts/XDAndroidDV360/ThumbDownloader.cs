@@ -41,13 +41,16 @@ public class ThumbDownloader : MonoBehaviour {
 				
 				if( bytes.Length > 54 && bytes[0] == 0x42 && bytes[1] == 0x4d ){
 					
-					byte[] bytesContent = new byte[bytes.Length-54];
-					Array.Copy(bytes, 54, bytesContent,0,bytesContent.Length);
-					
 					int width  = bytes[18] | bytes[19] << 8 | bytes[20]<<16 | bytes[21]<<24 ;
 					int height = bytes[22]| bytes[23] << 8| bytes[24]<<16 | bytes[25]<<24;
+					int pixelSize = bytes[28] / 8;
 					
-					tex = new Texture2D(width,height,TextureFormat.ARGB32,false);
+					// rows of 24-bit or 32-bit pixels, each padded to 4 bytes
+					byte[] bytesContent = new byte[width*height*pixelSize];
+					for(int row = 0; row < height; row++)
+						Array.Copy(bytes, 54 + row*((width*pixelSize+3)&~3), bytesContent,row*width*pixelSize,width*pixelSize);
+					
+					tex = new Texture2D(width,height,pixelSize == 3 ? TextureFormat.RGB24 : TextureFormat.ARGB32,false);
 					
 					tex.LoadRawTextureData(bytesContent);
 					
@@ -86,7 +89,7 @@ public class ThumbDownloader : MonoBehaviour {
 						tex = retTex;
 					}
 					
-					mNameToTexture.Add(downloader.url,tex);
+					mNameToTexture[downloader.url] = tex;
 					
 					//Max Thumnail cache is  50
 					if(mNameToTexture.Count > 50){
@@ -168,13 +171,16 @@ public class ThumbDownloader : MonoBehaviour {
 						
 						if( bytes.Length > 54 && bytes[0] == 0x42 && bytes[1] == 0x4d ){
 							
-							byte[] bytesContent = new byte[bytes.Length-54];
-							Array.Copy(bytes, 54, bytesContent,0,bytesContent.Length);
-							
 							int width  = bytes[18] | bytes[19] << 8 | bytes[20]<<16 | bytes[21]<<24 ;
 							int height = bytes[22]| bytes[23] << 8| bytes[24]<<16 | bytes[25]<<24;
+							int pixelSize = bytes[28] / 8;
 							
-							tex = new Texture2D(width,height,TextureFormat.ARGB32,false);
+							// rows of 24-bit or 32-bit pixels, each padded to 4 bytes
+							byte[] bytesContent = new byte[width*height*pixelSize];
+							for(int row = 0; row < height; row++)
+								Array.Copy(bytes, 54 + row*((width*pixelSize+3)&~3), bytesContent,row*width*pixelSize,width*pixelSize);
+							
+							tex = new Texture2D(width,height,pixelSize == 3 ? TextureFormat.RGB24 : TextureFormat.ARGB32,false);
 							
 							tex.LoadRawTextureData(bytesContent);
 							
@@ -186,6 +192,9 @@ public class ThumbDownloader : MonoBehaviour {
 
 							tex.Apply(true);
 
+						}else{
+							tex = new Texture2D(2,2);
+							tex.LoadImage(bytes);
 						}
 						
 						
@@ -210,7 +219,7 @@ public class ThumbDownloader : MonoBehaviour {
 								tex = retTex;
 							}
 							
-							mNameToTexture.Add(url,tex);
+							mNameToTexture[url] = tex;
 							
 							//Max Thumnail cache is  50
 							if(mNameToTexture.Count > 50){

@@ -82,8 +82,9 @@ public class UNDLRunnable  {
 
 	public void cancelDownload(){
 		Debug.Log ("cancelDownload() name = " + dlFile.getName());
-		if (mAndroidDLClient != null) {
-			mAndroidDLClient.Call("CancelDownload");
+		AndroidJavaObject client = mAndroidDLClient;
+		if (client != null) {
+			client.Call("CancelDownload");
 		}
 	}
 
@@ -150,8 +151,8 @@ public class UNDLRunnable  {
 				break;
 			}
 			if (mMessage == UNDLTool.TAG_DOWNLOAD_PROGRESS) {
-				runnableListener.downloadRtn (mMessage, this);
-				mMessage = 0;
+				runnableListener.downloadRtn (UNDLTool.TAG_DOWNLOAD_PROGRESS, this);
+				System.Threading.Interlocked.CompareExchange (ref mMessage, 0, UNDLTool.TAG_DOWNLOAD_PROGRESS);
 			}
 			yield return new WaitForSeconds(0.5f);
 		}
@@ -197,7 +198,6 @@ public class UNDLRunnable  {
 	//新Android download回调接口 start -------------------------
 	private void AndroidDLCompletedCallback(bool isCancelled, string error) {
 		Debug.Log ("androidDL complete");
-		mAndroidDLClient = null;
 		if (!String.IsNullOrEmpty (error)) {//error
 			mMessage = UNDLTool.TAG_DOWNLOAD_FAIL;
 			Debug.LogFormat("********** TAG_DOWNLOAD_FAIL mAndroidClientNull: {0} mMessage:{1} name:{2}",mAndroidDLClient ==null,mMessage,dlFile.getName());
@@ -208,6 +208,7 @@ public class UNDLRunnable  {
 			mMessage = UNDLTool.TAG_DOWNLOAD_SUCCESS;
 			Debug.LogFormat("********** TAG_DOWNLOAD_SUCCESS mAndroidClientNull:{0} mMessage:{1} name:{2}",mAndroidDLClient ==null,mMessage,dlFile.getName());
 		}
+		mAndroidDLClient = null;
 	}
 	
 	public void AndroidDLProgressChangeCallback(float progress) {

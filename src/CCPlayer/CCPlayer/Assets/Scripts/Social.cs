@@ -45,17 +45,20 @@ public class Social{
 
 		public void onResult(AndroidJavaObject platform){
 			Debug.Log("onResult platform:" + platform);
-			shareDelegate((SHARE_MEDIA)platform.Call<int>("ordinal"),SUCCESS,string.Empty);
+			if ( shareDelegate != null )
+				shareDelegate((SHARE_MEDIA)platform.Call<int>("ordinal"),SUCCESS,string.Empty);
 		}
 
 		public void onError(AndroidJavaObject platform , AndroidJavaObject t){
 			Debug.LogError("onError platform:" + platform + " message:" + t.Call<string>("getMessage"));
-			shareDelegate((SHARE_MEDIA)platform.Call<int>("ordinal"),0,t.Call<string>("getMessage"));
+			if ( shareDelegate != null )
+				shareDelegate((SHARE_MEDIA)platform.Call<int>("ordinal"),0,t.Call<string>("getMessage"));
 		}
 
 		public void onCancel(AndroidJavaObject platform){
 			Debug.Log("onCancel platform:" + platform);
-			shareDelegate((SHARE_MEDIA)platform.Call<int>("ordinal"),CANCEL,string.Empty);
+			if ( shareDelegate != null )
+				shareDelegate((SHARE_MEDIA)platform.Call<int>("ordinal"),CANCEL,string.Empty);
 		}
 	}
 
@@ -103,6 +106,8 @@ public class Social{
         catch (AndroidJavaException exp)
         {
             Debug.LogError(exp.Message);
+            if (callback != null)
+                callback(platform, 0, exp.Message);
         }
         yield return null;
     }

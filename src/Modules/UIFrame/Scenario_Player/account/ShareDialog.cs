@@ -51,7 +51,8 @@ public class ShareDialog : MonoBehaviour
             mAppSecret = StringRes.GetStringByName("appsecret_Magicsee360");
         }
         Debug.LogError("mAppId: "+mAppId);
-        InitAndroidSocialSDK();
+        if (Application.platform == RuntimePlatform.Android)
+            InitAndroidSocialSDK();
         InitIPhoneSocialSDK();
     }
 
@@ -77,6 +78,8 @@ public class ShareDialog : MonoBehaviour
         mPlatformsRootObj.interactable = true;
 
         gameObject.SetActive(true);
+        mButtonDownToGallery.GetComponentInChildren<Text>().text = StringRes.GetStringByName("tex_save_gallery");
+        mButtonDownToGallery.GetComponentInChildren<Text>().color = mButtonCancel.GetComponentInChildren<Text>().color;
         mUrl = url;
         bool isNetUrl = url.ToLower().Contains("http://");
         if (isNetUrl)
@@ -283,7 +286,7 @@ public class ShareDialog : MonoBehaviour
             intent.Call<AndroidJavaObject>("putExtra", "android.intent.extra.TEXT", "text"); 
             intent.Call<AndroidJavaObject>("putExtra", "android.intent.extra.TITLE", "title");
             intent.Call<AndroidJavaObject>("putExtra", "android.intent.extra.SUBJECT", "subject");
-            intent.Call<AndroidJavaObject>("setType", "video/*;image/*");
+            intent.Call<AndroidJavaObject>("setType", filePath.EndsWith(".jpg") ? "image/*" : "video/*");
 
             AndroidJavaClass intentClass = new AndroidJavaClass("android.content.Intent");
             AndroidJavaObject shareIntent = intentClass.CallStatic<AndroidJavaObject>("createChooser", intent, "share to: ");

@@ -256,6 +256,7 @@ public class WifiConnectView : MonoBehaviour {
     public void OnClickRefreshButton()
     {
         UIController.GetInstance().mWifiSelectView.JumpToWifiSelect();
+        CancelInvoke();
         SetConnecting();
         mConnectErrorObj.SetActive(false);
     }

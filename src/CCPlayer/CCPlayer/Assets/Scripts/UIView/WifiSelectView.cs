@@ -266,7 +266,7 @@ public class WifiSelectView : ListAdapter
             bRet = mMainActivity_Java.Call<bool>("disableNetwork", net_id); //true 表示操作成功
             bRet = mMainActivity_Java.Call<bool>("disconnect");  //true 表示操作成功
 
-            if (!mMainActivity_Java.Call<bool>("isWifiEnabled"))
+            if (mMainActivity_Java.Call<bool>("isWifiEnabled"))
             {
                 bRet = mMainActivity_Java.Call<bool>("setWifiEnabled", false);
             }
