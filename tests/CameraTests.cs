@@ -1,4 +1,4 @@
-// Issue 5, the camera link: connecting, the live preview, recording, photos, slow motion, the options, the camera's
+// The camera link: connecting, the live preview, recording, photos, slow motion, the options, the camera's
 // Wi-Fi password and losing the camera's Wi-Fi, each through the Player with the camera stand-in.
 using System.Diagnostics;
 using System.Xml.Linq;

@@ -1,4 +1,4 @@
-// Issue 6, the camera's card in the gallery: the camera tab, thumbnails, downloads, delete, card notices, ThumbDownloader.
+// The camera's card in the gallery: the camera tab, thumbnails, downloads, delete, card notices, ThumbDownloader.
 using System.Reflection;
 using System.Text.RegularExpressions;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Issue 4, the phone: the connect screen names the phone's Wi-Fi, choosing a network, the offline gallery of the phone's media.
+// The phone: the connect screen names the phone's Wi-Fi, choosing a network, the offline gallery of the phone's media.
 using System.Globalization;
 using System.Text.RegularExpressions;
 using Xunit;

@@ -1,4 +1,4 @@
-// Issue 3, the start: the Player's scene comes up on the connect screen, the back key, turning the phone, the info view.
+// The start: the Player's scene comes up on the connect screen, the back key, turning the phone, the info view.
 using Xunit;
 using static Harness;
 using static CameraTests;

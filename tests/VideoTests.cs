@@ -1,4 +1,4 @@
-// Issue 8, video: both players in the viewer, the fallback to the software player, the transcode to a VR MP4,
+// Video: both players in the viewer, the fallback to the software player, the transcode to a VR MP4,
 // TestSpatia's spherical metadata and the spatial audio box (SA3D).
 using System.Globalization;
 using System.Text.RegularExpressions;

@@ -1,4 +1,4 @@
-// Issue 7: the photo viewer, its view modes, saving a view, the share dialog and the upload to the share server.
+// The photo viewer, its view modes, saving a view, the share dialog and the upload to the share server.
 using System.Net;
 using System.Net.Sockets;
 using System.Text;

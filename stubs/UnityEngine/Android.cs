@@ -1,4 +1,4 @@
-// Part of the Unity engine stand-in: AndroidJavaObject and friends, dispatching Java class names to the C# classes of stubs/UnityEngine/Android (BRIEF §2), and MainThread.
+// Part of the Unity engine stand-in: AndroidJavaObject and friends, dispatching Java class names to the C# classes of stubs/UnityEngine/Android, and MainThread.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

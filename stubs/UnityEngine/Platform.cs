@@ -7,7 +7,7 @@ using System.Text.Json;
 
 namespace UnityEngine
 {
-    // The folder that holds the emulated phone (BRIEF §3): set by the Player's --phone before anything else.
+    // The folder that holds the emulated phone: set by the Player's --phone before anything else.
     public static class Phone
     {
         public static string Root = Path.GetFullPath("phone");
