@@ -6,7 +6,7 @@ using System.Linq;
 using System.Collections.Generic;
 
 public static class IOUtil {
-    static Dictionary<int, byte[]> IntToBytes = new Dictionary<int, byte[]>();
+    static Dictionary<int, byte[]> BytesPool = new Dictionary<int, byte[]>();
 
     /// <summary>バイト配列の結合</summary>
     public static byte[] Append( this byte[] buffer, byte[] newBytes) {
@@ -188,15 +188,15 @@ public static class IOUtil {
     /// <param name="len"></param>
     /// <returns></returns>
     private static byte[] GetBytesFromPool( int len) {
-        if ( ! IntToBytes.ContainsKey( len)) {
-            IntToBytes.Add( len, new byte[len]);
+        if ( ! BytesPool.ContainsKey( len)) {
+            BytesPool.Add( len, new byte[len]);
         }
 
         // 値をクリア
-        for( int i = 0; i < IntToBytes[len].Length; i++) {
-            IntToBytes[len][i] = 0x00;
+        for( int i = 0; i < BytesPool[len].Length; i++) {
+            BytesPool[len][i] = 0x00;
         }
-        return IntToBytes[len];
+        return BytesPool[len];
     }
 
     /// <summary>

@@ -41,7 +41,7 @@ namespace mpeg{
             box.position    = position;
             box.headerSize  = headerSize;
             box.contentSize = size - headerSize;
-            if ( box.name == "uuid") {
+            if ( box.name == Constants.TAG_UUID) {
                 Debug.Log( "22222222222222:" + box.contentSize);
             }
             return box;                                           
@@ -77,58 +77,58 @@ namespace mpeg{
         /// <param name="modeLen">サンプルごとに何バイト移動するか</param>
         /// <param name="delta">差分</param>
         public static void IndexCopy( FileStream ins, FileStream outs, Box box, string mode, int modeLen, long delta = 0) {
-            Stream fromStreamLocal1 = null;
+            Stream source = null;
             if (string.IsNullOrEmpty(box.contents)) {// contentsが空ならファイルから中身を読む
                 ins.Seek(box.GetContentStartPosition(), SeekOrigin.Begin);
-                fromStreamLocal1 = ins;
+                source = ins;
             }
             else {
-                fromStreamLocal1 = new MemoryStream( Encoding.ASCII.GetBytes( box.contents)); // contentsがあればそれをStreamにして読む
+                source = new MemoryStream( Encoding.ASCII.GetBytes( box.contents)); // contentsがあればそれをStreamにして読む
             }
 
             byte[] bytes = new byte[ 0];
-            byte[] toArray = IOUtil.Read( fromStreamLocal1, 4);
+            byte[] toArray = IOUtil.Read( source, 4);
 
             bytes = IOUtil.Append( bytes, toArray);
 
-            uint cnt = IOUtil.ReadUInt32( fromStreamLocal1);
+            uint cnt = IOUtil.ReadUInt32( source);
             toArray = BitConverter.GetBytes( cnt);
             Array.Reverse( toArray);
             bytes = IOUtil.Append( bytes, toArray);
             long available = string.IsNullOrEmpty(box.contents) ? box.contentSize : box.contents.Length;
             long maxEntries = modeLen > 0 ? Math.Max(0L, (available - 8) / modeLen) : 0L;
             long entryCount = Math.Min((long)cnt, maxEntries);
-            uint outStream1_uint = (uint) 0;
-            ulong outStream2_ulong = (ulong) 0;
+            uint offset32 = 0;
+            ulong offset64 = 0;
             for (long index = 0; index < entryCount; ++index) { // エントリ数の分だけfor文
 
                 if ( mode == ">I") {     //stco 
-                    byte[] toArray2 = IOUtil.Read(fromStreamLocal1, modeLen);
+                    byte[] entry = IOUtil.Read(source, modeLen);
 
-                    outStream1_uint = IOUtil.BytesToUInt32(toArray2);
-                    outStream1_uint += (uint)delta;
-                    Array.Clear(toArray2,0,toArray2.Length);
-                    toArray2 = BitConverter.GetBytes(outStream1_uint);
+                    offset32 = IOUtil.BytesToUInt32(entry);
+                    offset32 += (uint)delta;
+                    Array.Clear(entry,0,entry.Length);
+                    entry = BitConverter.GetBytes(offset32);
 
                     if (BitConverter.IsLittleEndian) {
-                        Array.Reverse(toArray2);
+                        Array.Reverse(entry);
                     }
-                    bytes = IOUtil.Append( bytes, toArray2);
+                    bytes = IOUtil.Append( bytes, entry);
                 }
                 else if (mode == ">Q") { //co64 
 
-                    byte[] toArray3 = IOUtil.Read( fromStreamLocal1, modeLen);
+                    byte[] entry = IOUtil.Read( source, modeLen);
           
-                    outStream2_ulong = IOUtil.BytesToUInt64( toArray3);     
-                    outStream2_ulong += (ulong) delta;
-                    Array.Clear(toArray3,0,toArray3.Length);
-                    toArray3 = BitConverter.GetBytes( outStream2_ulong);
+                    offset64 = IOUtil.BytesToUInt64( entry);     
+                    offset64 += (ulong) delta;
+                    Array.Clear(entry,0,entry.Length);
+                    entry = BitConverter.GetBytes( offset64);
 
                     if ( BitConverter.IsLittleEndian) {
-                        Array.Reverse( toArray3);
+                        Array.Reverse( entry);
                     }
 
-                    bytes = IOUtil.Append( bytes, toArray3);
+                    bytes = IOUtil.Append( bytes, entry);
                 }
             }
             IOUtil.WriteBytes( outs, bytes, false);        

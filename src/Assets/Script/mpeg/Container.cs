@@ -15,7 +15,7 @@ namespace mpeg{
         {
             fs.Seek(position, SeekOrigin.Begin);
             int headerSize = 8; // 8固定​​
-            long size = (long)IOUtil.ReadUInt32(fs); //長さ取得
+            long size = IOUtil.ReadUInt32(fs); //長さ取得
             string name = IOUtil.ReadString(fs, 4); //文字列取得 
             bool isNotContainer = ! IOUtil.CheckStrInArray( Constants.CONTAINERS_LIST, name);
 
@@ -86,7 +86,7 @@ namespace mpeg{
             }
 
             cList.Add(container.name);
-            if ( container.name == "uuid"){
+            if ( container.name == Constants.TAG_UUID){
                  UnityEngine.Debug.Log( "box.contentSize: "+container.contentSize);
              }                                        
             return container;

@@ -108,7 +108,7 @@ public class IjkMediaPlayerCtrl : MonoBehaviour, IMediaPlayerCtrlBase
             });
             mCurrentBufferPercentage = 0;
             Debug.Log("mMediaPlayer.setDataSource(mUri.ToString())");
-            mMediaPlayer.setDataSource(mUri.ToString());
+            mMediaPlayer.setDataSource(mUri);
 
             Debug.Log("mMediaPlayer.prepareAsync()");
             mMediaPlayer.prepareAsync();
@@ -125,12 +125,8 @@ public class IjkMediaPlayerCtrl : MonoBehaviour, IMediaPlayerCtrlBase
 
     public IjkMediaPlayer createPlayer()
     {
-        IjkMediaPlayer mediaPlayer = null;
         Debug.Log("createPlayer()");
-
-        mediaPlayer = new IjkMediaPlayer();
-
-        return mediaPlayer;
+        return new IjkMediaPlayer();
     }
 
     public void Play()

@@ -130,8 +130,7 @@ public class UNIOCtrlDefs {
 			Array.Copy(result, index + 4, firmware_version, 0, firmware_version.Length);
 		}
 		public string toString() {
-			string tmp = string.Empty;
-			tmp = System.Text.Encoding.UTF8.GetString (firmware_version).Trim('\0');
+			string tmp = System.Text.Encoding.UTF8.GetString (firmware_version).Trim('\0');
 
 			return new StringBuilder().Append("AW_cdr_net_config [record_quality=").Append(record_quality)
 				.Append(", record_duration=").Append(record_duration)
@@ -186,32 +185,23 @@ public class UNIOCtrlDefs {
 			byte[] data = new byte[getTotalSize()];
 
 			//tm_sec
-			byte[] dataTotal_1 = Packet.intToByteArray_Little(sec);
-			Array.Copy(dataTotal_1, 0, data, 0, 4);
+			Array.Copy(Packet.intToByteArray_Little(sec), 0, data, 0, 4);
 			//tm_min
-			byte[] dataTotal_2 = Packet.intToByteArray_Little(min);
-			Array.Copy(dataTotal_2, 0, data, 4, 4);
+			Array.Copy(Packet.intToByteArray_Little(min), 0, data, 4, 4);
 			//tm_hour
-			byte[] dataTotal_3 = Packet.intToByteArray_Little(hour);
-			Array.Copy(dataTotal_3, 0, data, 8, 4);
+			Array.Copy(Packet.intToByteArray_Little(hour), 0, data, 8, 4);
 			//tm_mday
-			byte[] dataTotal_4 = Packet.intToByteArray_Little(day);
-			Array.Copy(dataTotal_4, 0, data, 12, 4);
+			Array.Copy(Packet.intToByteArray_Little(day), 0, data, 12, 4);
 			//tm_mon
-			byte[] dataTotal_5 = Packet.intToByteArray_Little(month);
-			Array.Copy(dataTotal_5, 0, data, 16, 4);
+			Array.Copy(Packet.intToByteArray_Little(month), 0, data, 16, 4);
 			//tm_year   year - 1900
-			byte[] dataTotal_6 = Packet.intToByteArray_Little(year);
-			Array.Copy(dataTotal_6, 0, data, 20, 4);
+			Array.Copy(Packet.intToByteArray_Little(year), 0, data, 20, 4);
 			//tm_wday
-			byte[] dataTotal_7 = Packet.intToByteArray_Little(0);
-			Array.Copy(dataTotal_7, 0, data, 24, 4);
+			Array.Copy(Packet.intToByteArray_Little(0), 0, data, 24, 4);
 			//tm_yday
-			byte[] dataTotal_8 = Packet.intToByteArray_Little(0);
-			Array.Copy(dataTotal_8, 0, data, 28, 4);
+			Array.Copy(Packet.intToByteArray_Little(0), 0, data, 28, 4);
 			//tm_isdst
-			byte[] dataTotal_9 = Packet.intToByteArray_Little(0);
-			Array.Copy(dataTotal_9, 0, data, 32, 4);
+			Array.Copy(Packet.intToByteArray_Little(0), 0, data, 32, 4);
 			return data;
 		}
 	}

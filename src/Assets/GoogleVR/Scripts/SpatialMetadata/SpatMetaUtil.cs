@@ -71,8 +71,6 @@ public class SpatMetaUtil
 		var spherical_uuid = new Box();
 		spherical_uuid.name = Constants.TAG_UUID;
 		spherical_uuid.headerSize = 8;
-		spherical_uuid.contentSize = 0;
-		spherical_uuid.contents = SPHERICAL_UUID_ID + metadata ;
 		spherical_uuid.contents = metadata;
 		spherical_uuid.contentSize = metadata.Length + 16;
 		return spherical_uuid;
@@ -289,33 +287,32 @@ public class SpatMetaUtil
 					if (!(entry is Container) && entry.name != Constants.TAG_UUID) {
 						continue;
 					}
-					var sub_entry = entry;
 					string uuid = string.Empty;
-					if (!string.IsNullOrEmpty(sub_entry.contents))
+					if (!string.IsNullOrEmpty(entry.contents))
 					{
-						uuid = IOUtil.GetStrChunk(sub_entry.contents, 0, 16);
+						uuid = IOUtil.GetStrChunk(entry.contents, 0, 16);
 					}
 					else
 					{
-						fs.Seek(sub_entry.GetContentStartPosition(), SeekOrigin.Begin);	//seek to uuid contents
+						fs.Seek(entry.GetContentStartPosition(), SeekOrigin.Begin);	//seek to uuid contents
 						uuid = IOUtil.ReadString(fs, 16);
 					}
 					if (uuid == Encoding.ASCII.GetString(IOUtil.HexStringToBytes(SPHERICAL_UUID_ID)))
 					{
 						string xmlContent;
 						//uuid has been parsed already
-						if (!string.IsNullOrEmpty(sub_entry.contents))
+						if (!string.IsNullOrEmpty(entry.contents))
 						{
-							xmlContent = IOUtil.GetStrChunk(sub_entry.contents, 16, 1024);
+							xmlContent = IOUtil.GetStrChunk(entry.contents, 16, 1024);
 						}
 						//uuid will be read as stream
 						else
 						{
-							xmlContent = IOUtil.ReadString(fs,(int)sub_entry.contentSize-16);
+							xmlContent = IOUtil.ReadString(fs,(int)entry.contentSize-16);
 						}
 						metadata.video[trackName] = ParseSphericalXML(xmlContent);
 					}
-					if (sub_entry.name == Constants.TAG_MDIA) mediaAtom = (Container)sub_entry;
+					if (entry.name == Constants.TAG_MDIA) mediaAtom = (Container)entry;
 				}
 				Debug.Log(mediaAtom.name);
 				if (mediaAtom.name == Constants.TAG_MDIA)
@@ -594,7 +591,7 @@ public class SpatMetaUtil
 		ins.Seek (sampleDesc.GetContentStartPosition () + 8, SeekOrigin.Begin);
 		var version = IOUtil.ReadShort (ins); 			//version: must be in (0,1,2)
 		short revisionLevel = IOUtil.ReadShort (ins);       //revision level
-		int vendorType = (int)IOUtil.ReadInt32 (ins);      //vendor
+		int vendorType = IOUtil.ReadInt32 (ins);      //vendor
 		int numAudioChannels;
 		if(version==0)
 		{
@@ -608,10 +605,10 @@ public class SpatMetaUtil
 			numAudioChannels =IOUtil.ReadShort (ins);
 			short sampleSize = IOUtil.ReadShort (ins);
 			//set before starting the compression to try to keep the channel count the same between input and output
-			int compressionID = (int)IOUtil.ReadInt32 (ins);
-			int packetSize = (int)IOUtil.ReadInt32 (ins);
-			int samplesPerPacket = (int)IOUtil.ReadInt32 (ins);
-			var bytesPerSample = (int)IOUtil.ReadInt32 (ins);
+			int compressionID = IOUtil.ReadInt32 (ins);
+			int packetSize = IOUtil.ReadInt32 (ins);
+			int samplesPerPacket = IOUtil.ReadInt32 (ins);
+			var bytesPerSample = IOUtil.ReadInt32 (ins);
 		}
 		else if(version==2)
 		{
@@ -623,7 +620,7 @@ public class SpatMetaUtil
 			var always65536 = IOUtil.ReadInt32 (ins);
 			var sizeOfStructOnly = IOUtil.ReadInt32 (ins);
 			double audioSampleRate = IOUtil.ReadDouble (ins);
-			numAudioChannels = (int)IOUtil.ReadInt32 (ins);
+			numAudioChannels = IOUtil.ReadInt32 (ins);
 		}
 		else
 		{
@@ -683,14 +680,14 @@ public class SpatMetaUtil
 			int audio_spec_config_length = GetDescriptorLen (ins);
 
 			var audio_spec_config = IOUtil.ReadShort (ins);
-			int object_type = (Convert.ToInt32("F800", 16) & audio_spec_config) >> 11;
-			int freq_index = (Convert.ToInt32("0780", 16) & audio_spec_config) >> 7;
+			int object_type = (0xF800 & audio_spec_config) >> 11;
+			int freq_index = (0x0780 & audio_spec_config) >> 7;
 			if (freq_index == 0)
 			{
 				Debug.Log("Error: Greater than 48khz audio is currently not supported.");
 				return -1;
 			}
-			num_channels = (Convert.ToInt32("0078",16) & audio_spec_config) >> 3;
+			num_channels = (0x0078 & audio_spec_config) >> 3;
 		}
 		ins.Seek (prevPosition, SeekOrigin.Begin);
 		return num_channels;
