@@ -216,7 +216,7 @@ public class FileDevFragment : FileFragmentBase, UNDLToolCallbackListener
         {
             mCapacityText.text = new System.Text.StringBuilder(StringRes.GetStringByName("mmsize_left")).Append(CCGlobal.getFileSizeInM2G(size_left)).Append(" ").
                 Append(StringRes.GetStringByName("mmsize_total")).Append(CCGlobal.getFileSizeInM2G(size_total)).ToString();
-            local_size_progress.value = (float)((float)(size_total - size_left) / (float)size_total);
+            local_size_progress.value = (float)(size_total - size_left) / size_total;
         }
     }
 
@@ -302,13 +302,13 @@ public class FileDevFragment : FileFragmentBase, UNDLToolCallbackListener
                 tmpFileSize = long.Parse(tmpFiles[1]);
                 tmpFile = new X1File(tmpFileName);
                 tmpFile.setSize(tmpFileSize);
-                tmpFile.setUrl(setFileName2Base64(tmpFile.getLocation()));
+                tmpFile.setUrl(getFileUrl(tmpFile.getLocation()));
                 switch (tmpFile.getType())
                 {
-                    case (0):
+                    case 0:
                         photoFiles.Add(tmpFile);
                         break;
-                    case (1):
+                    case 1:
                         videoFiles.Add(tmpFile);
                         break;
                 }
@@ -345,7 +345,7 @@ public class FileDevFragment : FileFragmentBase, UNDLToolCallbackListener
             for (int i = 0; i < size; i++)
             {
                 tmpFile = list[i];
-                tmpFile.setUrl(setFileName2Base64(tmpFile.getLocation()));
+                tmpFile.setUrl(getFileUrl(tmpFile.getLocation()));
                 if (tmpFile.getType() == 1) //video
                 {
                     string thumbUrl = baseUrl + Path.DirectorySeparatorChar + "mnt/extsd/video/.thumb/" + CCGlobal.getFileNameNoEx(tmpFile.getName()) + ".bmp";
@@ -373,11 +373,9 @@ public class FileDevFragment : FileFragmentBase, UNDLToolCallbackListener
         return Path.GetFileName(file.getName());
     }
 
-    private string setFileName2Base64(string name)
+    private string getFileUrl(string name)
     {
-        string url = string.Empty;
-        url = baseUrl + name;
-        return url;
+        return baseUrl + name;
     }
 
     private void handleSendGetThumbNail(X1File file)
@@ -393,20 +391,20 @@ public class FileDevFragment : FileFragmentBase, UNDLToolCallbackListener
 
     private void handleLatestFile()
     {
-        string firstVideoName2 = string.Empty;
-        string firstCaptureName2 = string.Empty;
+        string firstVideoName = string.Empty;
+        string firstCaptureName = string.Empty;
 
         if (videoFiles != null && videoFiles.Count > 0)
         {
-            firstVideoName2 = videoFiles[0].getName();
+            firstVideoName = videoFiles[0].getName();
         }
         if (photoFiles != null && photoFiles.Count > 0)
         {
-            firstCaptureName2 = photoFiles[0].getName();
+            firstCaptureName = photoFiles[0].getName();
         }
-        Debug.Log("handleLatestFile() firstVideoName2=" + firstVideoName2 + " firstCaptureName2=" + firstCaptureName2);
+        Debug.Log("handleLatestFile() firstVideoName=" + firstVideoName + " firstCaptureName=" + firstCaptureName);
 
-        int result = firstCaptureName2.CompareTo(firstVideoName2);
+        int result = firstCaptureName.CompareTo(firstVideoName);
 
         if (result > 0)
         {
@@ -552,7 +550,7 @@ public class FileDevFragment : FileFragmentBase, UNDLToolCallbackListener
 
 
     private List<X1File> selectDownLoadFiles = new List<X1File>();
-    private long files_size = 0l;
+    private long files_size = 0L;
 
     #region lan overrides
     protected override void refreshList()
@@ -599,11 +597,11 @@ public class FileDevFragment : FileFragmentBase, UNDLToolCallbackListener
             {
                 if (fileName.Contains("mp4"))
                 {
-                    string tmpPath = CCGlobal.ExternalStorageDirectory + ("../Camera/") + Path.GetFileName(fileName);
+                    string tmpPath = CCGlobal.ExternalStorageDirectory + "../Camera/" + Path.GetFileName(fileName);
 
-                    if (!Directory.Exists(CCGlobal.ExternalStorageDirectory + ("../Camera/")))
+                    if (!Directory.Exists(CCGlobal.ExternalStorageDirectory + "../Camera/"))
                     {
-                        Directory.CreateDirectory(CCGlobal.ExternalStorageDirectory + ("../Camera/"));
+                        Directory.CreateDirectory(CCGlobal.ExternalStorageDirectory + "../Camera/");
                     }
                     File.Copy(CCGlobal.MEDIA_DIR + "/" + fileName, tmpPath);
                     sMediaScanner.Call("Scan", tmpPath);
@@ -670,7 +668,6 @@ public class FileDevFragment : FileFragmentBase, UNDLToolCallbackListener
         handleDownLoadAllfile(fileName);
     }
 
-    private static MidConfirmLoadingDialog.OK cj;
     private void handleDownLoadAllfile(string fileName)
     {
         Debug.Log("handleDownLoadAllfile");
@@ -715,12 +712,12 @@ public class FileDevFragment : FileFragmentBase, UNDLToolCallbackListener
     {
         Debug.Log("showDownLoadDialog()");
         UIController.GetInstance().mMidDialog.Show(StringRes.GetStringByName("confirm_cancel_download"),
-                new MidConfirmLoadingDialog.OK((() =>
+                new MidConfirmLoadingDialog.OK(() =>
                 {
                     UNDLTool.getInstance().CancelDownload();
                     isDownLoad = false;
                     setDownMode(false);
-                })), new MidConfirmLoadingDialog.OK(() => { }));
+                }), new MidConfirmLoadingDialog.OK(() => { }));
     }
 
     public void setDownMode(bool b)

@@ -2,6 +2,4 @@ using UnityEngine;
 using UnityEngine.UI;
 
 public class PlayDevMp4View : MonoBehaviour {
-	public PlayDevMp4View() {
-	}
 }

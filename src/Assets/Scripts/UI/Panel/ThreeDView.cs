@@ -116,7 +116,7 @@ public class ThreeDView : MonoBehaviour
     {
         if (mShowModeType == ShowModeType.SMT_VR)
         {
-            mShowModeType = (ThreeDView.ShowModeType)((mLastShowModeType == ShowModeType.SMT_NONE) ? ShowModeType.SMT_NORMAL : mLastShowModeType);
+            mShowModeType = mLastShowModeType == ShowModeType.SMT_NONE ? ShowModeType.SMT_NORMAL : mLastShowModeType;
 
 
             CCGlobal.isLastExitVR = true;
@@ -162,7 +162,7 @@ public class ThreeDView : MonoBehaviour
             tf.gameObject.SetActive(false);
         }
 
-        if (((int)mShowModeType < (int)ShowModeType.SMT_MAX || mShowModeType == ShowModeType.SMT_FISHEYE) && (int)mShowModeType > (int)ShowModeType.SMT_NONE)
+        if ((mShowModeType < ShowModeType.SMT_MAX || mShowModeType == ShowModeType.SMT_FISHEYE) && mShowModeType > ShowModeType.SMT_NONE)
         {
             mSelectShowMode = transform.GetChild((int)mShowModeType - 1).GetComponent<ShowMode>();
 
@@ -239,15 +239,14 @@ public class ThreeDView : MonoBehaviour
                 t.gameObject.SetActive(false);
             }
 
-            ShowMode sm = mSelectShowMode.GetComponent<ShowMode>();
             if (isCaptureMode)
             {
-                sm.mAspectRatio = 2.2f;
+                mSelectShowMode.mAspectRatio = 2.2f;
                 mSelectShowMode.transform.GetChild(0).gameObject.SetActive(true);
             }
             else
             {
-                sm.mAspectRatio = 2.2f;
+                mSelectShowMode.mAspectRatio = 2.2f;
                 mSelectShowMode.transform.GetChild(0).gameObject.SetActive(true);
             }
             OnCameraPixelRectChange();
@@ -261,7 +260,7 @@ public class ThreeDView : MonoBehaviour
             float asp = mSelectShowMode.mAspectRatio;
             if (asp > 0)
             {
-                float nowAsp = (float)mCameraPixelRect.width / mCameraPixelRect.height;
+                float nowAsp = mCameraPixelRect.width / mCameraPixelRect.height;
                 if (asp > nowAsp)
                 {
                     Camera.main.orthographicSize = 50 * asp / nowAsp;
@@ -1072,9 +1071,9 @@ public class ThreeDView : MonoBehaviour
 
             using (FileStream fileStream = File.OpenWrite(filePath))
             {
-                int headerLen = (int)bytes[18];
-                int menuLen = (int)bytes[19];
-                int codeStartIndex = 20 + headerLen * menuLen;
+                int thumbnailWidth = bytes[18];
+                int thumbnailHeight = bytes[19];
+                int codeStartIndex = 20 + thumbnailWidth * thumbnailHeight;
                 fileStream.Write(bytes, 0, codeStartIndex);
 
                 string xpacketStr = "http://ns.adobe.com/xap/1.0/\0" + "<?xpacket begin='";
@@ -1106,9 +1105,9 @@ public class ThreeDView : MonoBehaviour
                 fileStream.Write(xmpBytes1, 0, xmpBytes1.Length);
                 Debug.LogError("xmpBytes1.Length: " + xmpBytes1.Length);
 
-                foreach (byte abpps in xmpBytes1)
+                foreach (byte b in xmpBytes1)
                 {
-                    Debug.Log(abpps);
+                    Debug.Log(b);
                 }
 
                 fileStream.WriteByte((byte)0xEF);
@@ -1119,9 +1118,9 @@ public class ThreeDView : MonoBehaviour
                 fileStream.Write(xmpBytes2, 0, xmpBytes2.Length);
                 Debug.LogError("xmpBytes1.Length: " + xmpBytes2.Length);
 
-                foreach (byte ss in xmpBytes2)
+                foreach (byte b in xmpBytes2)
                 {
-                    Debug.Log(ss);
+                    Debug.Log(b);
                 }
 
                 fileStream.Seek(codeStartIndex + 1 + 1 + 1024, SeekOrigin.Begin);
@@ -1172,9 +1171,9 @@ public class ThreeDView : MonoBehaviour
                 fileStream.Write(panoBytes, 0, panoBytes.Length);
                 Debug.LogError("panoBytes.Length: " + panoBytes.Length);
 
-                foreach (byte dce in panoBytes)
+                foreach (byte b in panoBytes)
                 {
-                    Debug.Log(dce);
+                    Debug.Log(b);
                 }
 
                 fileStream.Close();

@@ -63,7 +63,7 @@ public class LandscapePanel : MonoBehaviour {
         {
             mSwitchToggles[index].isOn = true;
         }
-        if ((int)UIController.GetInstance().mThreeDView.mShowModeType >= 8)
+        if (UIController.GetInstance().mThreeDView.mShowModeType >= ThreeDView.ShowModeType.SMT_SINGLE_Right)
         {
             SetToggleOn((int)UIController.GetInstance().mThreeDView.mShowModeType - 1);
         }
@@ -134,7 +134,7 @@ public class LandscapePanel : MonoBehaviour {
 
     public void OnShowModeChange(int v)
     {
-        if (v == 7 && CCGlobal.toggleSinglecount % 2 == 0)
+        if (v == (int)ThreeDView.ShowModeType.SMT_SINGLE_Left && CCGlobal.toggleSinglecount % 2 == 0)
         {
             v++;
         }
@@ -145,7 +145,7 @@ public class LandscapePanel : MonoBehaviour {
         }
         else
         {
-            mBackButtonObj.SetActive(v == 9);
+            mBackButtonObj.SetActive(v == (int)ThreeDView.ShowModeType.SMT_VR);
             UIController.GetInstance().mThreeDView.mShowModeType = (ThreeDView.ShowModeType)v;
             UIController.GetInstance().mThreeDView.SetGravityAndCamDirToggle(mGravityToggle, mCamDevDirToggle);
         }
