@@ -17,7 +17,7 @@ public class ListItem : MonoBehaviour
         return mPosition;
     }
 
-    public virtual void Refresh(ListAdapter parent, bool b)
+    public virtual void Refresh(ListAdapter parent, bool isDownload)
     {
     }
 }

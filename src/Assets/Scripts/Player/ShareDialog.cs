@@ -268,14 +268,14 @@ public class ShareDialog : MonoBehaviour
         if (platform == 13)
         {
             string filePath = null;
-            string gallserynmae = CCGlobal.ExternalStorageDirectory + Path.GetFileName(ThreeDView.mLastFileSavePath);
-            if (!File.Exists(gallserynmae))
+            string galleryPath = CCGlobal.ExternalStorageDirectory + Path.GetFileName(ThreeDView.mLastFileSavePath);
+            if (!File.Exists(galleryPath))
             {
                 filePath = ThreeDView.mLastFileSavePath;
             }
             else
             {
-                filePath = gallserynmae;
+                filePath = galleryPath;
             }
             AndroidJavaObject intent = new AndroidJavaObject("android.content.Intent", "android.intent.action.MAIN");
             intent.Call<AndroidJavaObject>("setAction", "android.intent.action.SEND");
@@ -314,12 +314,12 @@ public class ShareDialog : MonoBehaviour
         Social.DirectShare((SHARE_MEDIA)platform, shareText, ThreeDView.mLastFileSavePath,
         delegate (SHARE_MEDIA p, int stCode, string errorMsg)
         {
-            if (stCode == 200)
+            if (stCode == Social.SUCCESS)
             {
                 Invoke("Close", 0);
                 Debug.Log("share success!");
             }
-            else if (stCode == 100)
+            else if (stCode == Social.CANCEL)
             {
                 Invoke("Close", 0);
                 Debug.Log("share cancel!");

@@ -80,7 +80,7 @@ public class WifiItem : ListItem
             Refresh(mParent);
         }
     }
-    public override void Refresh(ListAdapter parent, bool b = false)
+    public override void Refresh(ListAdapter parent, bool isDownload = false)
     {
         mParent = parent as WifiSelectView;
         mData = null;
@@ -160,21 +160,21 @@ public class WifiSelectView : ListAdapter
     public void getScanWifis()
     {
         Debug.Log("getScanWifis");
-        AndroidJavaObject mMainActivity_Java = PiMessage.mCurrentActivity.Call<AndroidJavaObject>("getSystemService", "wifi");
-        int state = mMainActivity_Java.Call<int>("getWifiState");
+        AndroidJavaObject wifiManager_Java = PiMessage.mCurrentActivity.Call<AndroidJavaObject>("getSystemService", "wifi");
+        int state = wifiManager_Java.Call<int>("getWifiState");
         Debug.Log("getScanWifis " + state);
         InvokeRepeating("scanWiFiOption", 0, 1);
     }
     void scanWiFiOption()
     {
-        AndroidJavaObject mMainActivity_Java = PiMessage.mCurrentActivity.Call<AndroidJavaObject>("getSystemService", "wifi");
-        int state = mMainActivity_Java.Call<int>("getWifiState");
+        AndroidJavaObject wifiManager_Java = PiMessage.mCurrentActivity.Call<AndroidJavaObject>("getSystemService", "wifi");
+        int state = wifiManager_Java.Call<int>("getWifiState");
         if (state == 3)
         {
             currentSSID = PiMessage.getCurrentSSID();
             scanList.Clear();
-            mMainActivity_Java.Call<bool>("startScan");
-            AndroidJavaObject scanResults_Java = mMainActivity_Java.Call<AndroidJavaObject>("getScanResults");
+            wifiManager_Java.Call<bool>("startScan");
+            AndroidJavaObject scanResults_Java = wifiManager_Java.Call<AndroidJavaObject>("getScanResults");
             if (scanResults_Java != null)
             {
                 int size = scanResults_Java.Call<int>("size");
@@ -229,7 +229,7 @@ public class WifiSelectView : ListAdapter
                     secured = false;
                     capabilities = X1WiFi.OPEN;
                 }
-                int level = mMainActivity_Java.CallStatic<int>("calculateSignalLevel", item.Get<int>("level"), 3);
+                int level = wifiManager_Java.CallStatic<int>("calculateSignalLevel", item.Get<int>("level"), 3);
                 X1Device deviceInfo = CCGlobal.getDeviceFromFileBySSID(SSID);
                 bool savedPassword = (deviceInfo != null
                         && !string.IsNullOrEmpty(deviceInfo.getPassword()));
@@ -247,28 +247,28 @@ public class WifiSelectView : ListAdapter
     {
         Toast.getInstance().Show(StringRes.GetStringByName("opening_wifi"));
         bool bRet = true;
-        AndroidJavaObject mMainActivity_Java = PiMessage.mCurrentActivity.Call<AndroidJavaObject>("getSystemService", "wifi");
-        if (!mMainActivity_Java.Call<bool>("isWifiEnabled"))
+        AndroidJavaObject wifiManager_Java = PiMessage.mCurrentActivity.Call<AndroidJavaObject>("getSystemService", "wifi");
+        if (!wifiManager_Java.Call<bool>("isWifiEnabled"))
         {
-            bRet = mMainActivity_Java.Call<bool>("setWifiEnabled", true);
+            bRet = wifiManager_Java.Call<bool>("setWifiEnabled", true);
         }
         return bRet;
     }
     public bool CloseWifi()
     {
         bool bRet = true;
-        AndroidJavaObject mMainActivity_Java = PiMessage.mCurrentActivity.Call<AndroidJavaObject>("getSystemService", "wifi");
-        AndroidJavaObject connectionInfo_Java = mMainActivity_Java.Call<AndroidJavaObject>("getConnectionInfo");
+        AndroidJavaObject wifiManager_Java = PiMessage.mCurrentActivity.Call<AndroidJavaObject>("getSystemService", "wifi");
+        AndroidJavaObject connectionInfo_Java = wifiManager_Java.Call<AndroidJavaObject>("getConnectionInfo");
         if (connectionInfo_Java != null)
         {
             int net_id = connectionInfo_Java.Call<int>("getNetworkId");
             Debug.LogError("netId: " + net_id);
-            bRet = mMainActivity_Java.Call<bool>("disableNetwork", net_id); //true 表示操作成功
-            bRet = mMainActivity_Java.Call<bool>("disconnect");  //true 表示操作成功
+            bRet = wifiManager_Java.Call<bool>("disableNetwork", net_id); //true 表示操作成功
+            bRet = wifiManager_Java.Call<bool>("disconnect");  //true 表示操作成功
 
-            if (mMainActivity_Java.Call<bool>("isWifiEnabled"))
+            if (wifiManager_Java.Call<bool>("isWifiEnabled"))
             {
-                bRet = mMainActivity_Java.Call<bool>("setWifiEnabled", false);
+                bRet = wifiManager_Java.Call<bool>("setWifiEnabled", false);
             }
             Debug.LogError("bRet: " + bRet);
         }
@@ -321,10 +321,10 @@ public class WifiSelectView : ListAdapter
         {
             return false;
         }
-        AndroidJavaObject mMainActivity_Java = PiMessage.mCurrentActivity.Call<AndroidJavaObject>("getSystemService", "wifi");
+        AndroidJavaObject wifiManager_Java = PiMessage.mCurrentActivity.Call<AndroidJavaObject>("getSystemService", "wifi");
 
-        int net_id = mMainActivity_Java.Call<int>("addNetwork", wifiConfig);
-        bool bRet = mMainActivity_Java.Call<bool>("enableNetwork", net_id, true);
+        int net_id = wifiManager_Java.Call<int>("addNetwork", wifiConfig);
+        bool bRet = wifiManager_Java.Call<bool>("enableNetwork", net_id, true);
 
         return bRet;
     }
