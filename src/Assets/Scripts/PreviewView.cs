@@ -38,10 +38,8 @@ public class PreviewView : MonoBehaviour
 
 	public Text[] mRecordModeText;
 	public Text[] mCaptureModeText;
-	static  //por
-	public bool isTimeCapture;
-	static
-	public bool isAutoCapture;
+	public static bool isTimeCapture;
+	public static bool isAutoCapture;
 	bool isCountOnce = false;
 	public static bool isCountCapture = false;//是否正在倒数拍照 获取动作拍照的图片
 	public static bool isLostVideoPackage = false;
@@ -218,12 +216,11 @@ public class PreviewView : MonoBehaviour
 			Debug.Log(" ------------- ONCLICK POR CAPTURE RESP-------------");
 			if (result == 0 && CCGlobal.device.getCapture_notion() == 0)
 			{
-				bool tmpF = isCountCapture;
+				bool wasCountCapture = isCountCapture;
 				refreshTakePhoto();
-				if (isCountCapture == false && tmpF == false)
+				if (isCountCapture == false && wasCountCapture == false)
 				{
-					if (isCountCapture == false)
-						showCommonCapLoadingDialog();
+					showCommonCapLoadingDialog();
 				}
 			}
 			else if (result == 0 && CCGlobal.device.getCapture_notion() != 0)
@@ -426,10 +423,8 @@ public class PreviewView : MonoBehaviour
 		por_three.gameObject.SetActive(index == 2);
 	}
 
-	static
-	public bool isRecording;
-	static public  //por
-	bool isSlowRecording;
+	public static bool isRecording;
+	public static bool isSlowRecording;
 
 	/************************* 所有OnClick监听方法 ****************************/
 	/** 判断是否正在录像中 or 倒数拍照中 */
@@ -510,20 +505,20 @@ public class PreviewView : MonoBehaviour
 	private void playMotionCapSound()
 	{
 		int motion = CCGlobal.device.getCapture_notion();
-		int w = 0;
+		int playCount = 0;
 		if (motion == 1)
 		{
-			w = 3;
+			playCount = 3;
 		}
 		else if (motion == 2)
 		{
-			w = 5;
+			playCount = 5;
 		}
 		else if (motion == 3)
 		{
-			w = 10;
+			playCount = 10;
 		}
-		StartCoroutine("playSound", w);
+		StartCoroutine("playSound", playCount);
 	}
 
 	IEnumerator playSound(int playCount)
@@ -720,8 +715,7 @@ public class PreviewView : MonoBehaviour
 		CCGlobal.device.setWatermark(config.watermark);
 		CCGlobal.device.setDev_type(config.dev_type);
 
-		string firmWare = string.Empty;
-		firmWare = System.Text.Encoding.UTF8.GetString(config.firmware_version).Trim(new char[] { '\0' });
+		string firmWare = System.Text.Encoding.UTF8.GetString(config.firmware_version).Trim(new char[] { '\0' });
 		CCGlobal.device.setFirmware_version(firmWare);
 		CCGlobal.modifyDevValueInFileByUID(CCGlobal.device.getUid(), "version", CCGlobal.device.getFirmware_version());
 		
@@ -953,8 +947,6 @@ public class PreviewView : MonoBehaviour
 		CancelInvoke("handleRefreshVideoCounterTxt");
 		tv_video_counter.text = "00:00";
 	}
-
-	private static MidConfirmLoadingDialog.OK dh;
 
 	private System.DateTime video_counter;
 	

@@ -137,10 +137,9 @@ public class FileItem : ListItem
 
         if (mNameToTexture.Count > 50)
         {
-            var enumerator = mTextureNames.GetEnumerator();
-            if (enumerator.MoveNext())
+            if (mTextureNames.Count > 0)
             {
-                var oldest = enumerator.Current;
+                var oldest = mTextureNames[0];
                 Destroy(mNameToTexture[oldest]);
                 mNameToTexture.Remove(oldest);
                 mTextureNames.Remove(oldest);

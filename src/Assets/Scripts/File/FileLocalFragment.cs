@@ -63,9 +63,9 @@ public class FileLocalFragment : FileFragmentBase
             }
 
 
-            int fileSize = fileList.Count;
+            int fileCount = fileList.Count;
 
-            if (fileSize > 0)
+            if (fileCount > 0)
             {
                 fileList.Sort((FileInfo x, FileInfo y) => { return x.Name.CompareTo(y.Name); });
                 for (int i = 0; i < fileList.Count; i++)
@@ -192,9 +192,9 @@ public class FileLocalFragment : FileFragmentBase
     /// </summary>
     private void handleDeleteFiles()
     {
-        int messageCount = selectedFiles.Count;
-        UnityEngine.Debug.Log("handleDeleteFiles() size = " + messageCount);
-        for (int i = 0; i < messageCount; i++)
+        int count = selectedFiles.Count;
+        UnityEngine.Debug.Log("handleDeleteFiles() size = " + count);
+        for (int i = 0; i < count; i++)
         {
             FileInfo file = new FileInfo(selectedFiles[i].getLocation());
             if (file.Exists)
@@ -221,8 +221,8 @@ public class FileLocalFragment : FileFragmentBase
     private void shareOpt()
     {
         UnityEngine.Debug.Log("shareOpt()");
-        int messageCount = selectedFiles.Count;
-        if (null == selectedFiles || 0 >= messageCount)
+        int count = selectedFiles.Count;
+        if (null == selectedFiles || 0 >= count)
         {
             return;
         }
@@ -267,10 +267,7 @@ public class FileLocalFragment : FileFragmentBase
         {
             type = "*";
         }
-        if (end.Equals("apk"))
-        {
-        }
-        else
+        if (!end.Equals("apk"))
         {
             type += "/*";
         }
@@ -323,6 +320,5 @@ public class FileLocalFragment : FileFragmentBase
 
     public void OpenSelectDirectoryDialog()
     {
-        string path = null;
     }
 }

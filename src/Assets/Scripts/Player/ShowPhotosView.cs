@@ -130,7 +130,7 @@ public class ShowPhotosView : MonoBehaviour {
         SetShowModeDropdownValue (UIController.GetInstance ().mThreeDView.mShowModeType);
         UIController.GetInstance().mThreeDView.SetGravityAndCamDirToggle(mGravityToggle, mCamDevDirToggle);
 
-        if (mShowModeDropdown.value == 12) {
+        if (mShowModeDropdown.value == (int)ThreeDView.ShowModeType.SMT_FISHEYE) {
             if (!Application.isMobilePlatform) {
                 mSaveTexButtonObj.SetActive(false);
             } else {
@@ -333,7 +333,7 @@ public class ShowPhotosView : MonoBehaviour {
             SetShowModeDropdownValue(UIController.GetInstance().mThreeDView.mShowModeType);
             UIController.GetInstance().mThreeDView.SetGravityAndCamDirToggle(mGravityToggle, mCamDevDirToggle);
         } else {
-            if (int.Parse(mShowModeDropdown.options[v].text) == 12) {
+            if (int.Parse(mShowModeDropdown.options[v].text) == (int)ThreeDView.ShowModeType.SMT_FISHEYE) {
                 if (!Application.isMobilePlatform) {
                     mSaveTexButtonObj.SetActive(false);
                 }
@@ -738,14 +738,14 @@ public class ShowPhotosView : MonoBehaviour {
 
         if (mThreeDType == ThreeDView.ThreeDType.TDT_SHOW_VIDEO)
         {
-            int mVideo_hardware = 1;
+            int videoHardware = 1;
 #if UNITY_IOS
-            mVideo_hardware = PlayerPrefs.GetInt("video_hardware", 0);
+            videoHardware = PlayerPrefs.GetInt("video_hardware", 0);
 #else
-            mVideo_hardware = PlayerPrefs.GetInt("video_hardware", 1);
+            videoHardware = PlayerPrefs.GetInt("video_hardware", 1);
 #endif
-            Debug.LogError("video_hardware: " + mVideo_hardware);
-            if (mVideo_hardware == 1)
+            Debug.LogError("video_hardware: " + videoHardware);
+            if (videoHardware == 1)
             {
                 mMediaPlayerCtrl.Stop();
                 mMediaPlayerCtrl.UnLoad();
@@ -813,10 +813,10 @@ public class ShowPhotosView : MonoBehaviour {
 
     IEnumerator PreSaveTexture(string path, bool isOnly = false) {
         if (mThreeDType == ThreeDView.ThreeDType.TDT_SHOW_VIDEO) {
-            int mVideo_hardware = PlayerPrefs.GetInt("video_hardware");
+            int videoHardware = PlayerPrefs.GetInt("video_hardware");
 
-            Debug.LogError("video_hardware: " + mVideo_hardware);
-            if (mVideo_hardware == 1) {
+            Debug.LogError("video_hardware: " + videoHardware);
+            if (videoHardware == 1) {
                 UIController.GetInstance().mMidDialog.Show(StringRes.GetStringByName("video_hardware"), () => {
                     OnClickBack();
                     UIController.GetInstance().mMainView.mGalleryView.OnClickFileTopRightButton();

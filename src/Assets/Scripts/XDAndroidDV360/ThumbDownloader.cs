@@ -156,7 +156,6 @@ public class ThumbDownloader : MonoBehaviour {
 
 				mDownloadList.RemoveAt(0);
 
-				string pr = @"file://C:\Users\devuser\AppData\LocalLow\ExampleStudio\XDV360\X1-DV\F3J9A9NE4E6RUH6PSFZ1\thumb\20160319_110630A.bmp";
 
 				using(WWW www = new WWW(url)){
 					
